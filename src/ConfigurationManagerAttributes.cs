@@ -5,15 +5,10 @@ using Comfort.Common;
 using EFT;
 using EFT.InventoryLogic;
 using HarmonyLib;
-using Helpers;
 using SPT.Reflection.Patching;
-using SPT.Reflection.Utils;
 using UnityEngine;
 using UnityEngine.UI;
-using TMPro;
 using Object = UnityEngine.Object;
-using WeekendDropsModule;
-using WeekendTextLayout;
 
 namespace WeekendDropsUI {
     /// <summary>

@@ -10,7 +10,6 @@ using BepInEx.Logging;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SPT.Common.Http;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using WeekendDropsUI.Integration;

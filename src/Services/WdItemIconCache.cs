@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using Comfort.Common;
 using UnityEngine;
 using EFT;

@@ -4,7 +4,6 @@ using Comfort.Common;
 using ProjectBrainiac.WeekendTextLayout;
 using WeekendDropsUI.Models;
 using WeekendDropsUI.Services;
-using TMPro;
 
 namespace WeekendDropsUI.UI
 {

@@ -33,7 +33,7 @@ namespace WeekendDropsUI.UI
                     SetZoneGap, SetZoneGap);
                 GUI.DrawTexture(slot, _texItemArt);
                 WdItemIconCache.Request(bc.TemplateId);
-                Texture2D bcIcon = WdItemIconCache.Get(bc.TemplateId);
+                Sprite bcIcon = WdItemIconCache.Get(bc.TemplateId);
                 WdItemIconCache.Draw(slot, bcIcon, Color.white);
                 // thin hairline outline (reference shows plain outline, not 2px bracket)
                 GUI.color = ok

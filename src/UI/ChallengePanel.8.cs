@@ -187,7 +187,7 @@ namespace WeekendDropsUI.UI
         /// Each entry holds a button label, the command string it sends, and the button width in
         /// pixels.
         /// </summary>
-        private static readonly (string zh, string en, float w)[] DebugButtons = new[]
+        private static readonly (string btn, string action, float w)[] DebugButtons = new[]
         {
             ("Wk: Cmplt +1",     "completeone",          110f),
             ("Wk: Cmplt All",    "completeall",           110f),

@@ -1,0 +1,65 @@
+// Stand-in game's host-facing driver (not a game API): boots the menu with the player's profile and lets
+// the host move between the menu, the inventory screen and a raid, each a thin call into the game flow.
+using Comfort.Common;
+using EFT.InventoryLogic;
+using EFT.UI;
+using UnityEngine;
+
+namespace EFT
+{
+    public static class GameDriver
+    {
+        public static Inventory Inventory { get; private set; }
+        public static InventoryController Controller { get; private set; }
+        public static MenuScreen Menu { get; private set; }
+        public static InventoryScreen InventoryScreen { get; private set; }
+
+        /// <summary>Creates the application's screens and the player's profile; the main menu shows.</summary>
+        public static void Boot()
+        {
+            Inventory = new Inventory();
+            Controller = new InventoryController(Inventory);
+            Singleton<ItemFactory>.Instance = new ItemFactory();
+            Singleton<GUISounds>.Instance = new GUISounds();
+            new GameObject("ItemUiContext").AddComponent<ItemUiContext>().Configure(Controller);
+            Menu = new GameObject("MenuScreen").AddComponent<MenuScreen>();
+            var inv = new GameObject("InventoryScreen");
+            inv.SetActive(false);
+            InventoryScreen = inv.AddComponent<InventoryScreen>();
+        }
+
+        public static void ShowMainMenu()
+        {
+            InventoryScreen.Close();
+            foreach (var end in Object.FindObjectsOfType<UI.SessionEnd.SessionResultExitStatus>()) Object.Destroy(end.gameObject);
+            Menu.gameObject.SetActive(true);
+        }
+
+        public static void OpenInventory()
+        {
+            Menu.gameObject.SetActive(false);
+            InventoryScreen.Show(Controller);
+        }
+
+        /// <summary>Puts a stack of a template into the stash; false when the stash is full.</summary>
+        public static bool AddToStash(string templateId, int count, bool foundInRaid) =>
+            Inventory.Stash.Grid.Add(new Item(templateId, count) { MarkedAsSpawnedInSession = foundInRaid });
+
+        public static void StartRaid(string location, bool isScav, bool coop = false)
+        {
+            InventoryScreen.Close();
+            Menu.gameObject.SetActive(false);
+            MainApplication.Instance.InternalStartGame(location, isScav, coop);
+        }
+
+        /// <summary>Ends the running raid and shows its end screen; false when no raid is running.</summary>
+        public static bool EndRaid(ExitStatus status)
+        {
+            var game = LocalGame.Current;
+            if (game == null || game.State != LocalGame.Phase.Running) return false;
+            game.Leave(status);
+            new GameObject("SessionResultExitStatus").AddComponent<UI.SessionEnd.SessionResultExitStatus>();
+            return true;
+        }
+    }
+}

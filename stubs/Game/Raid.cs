@@ -1,0 +1,277 @@
+// Stand-in for the game's raid (Assembly-CSharp): the application that starts a raid, the raid's game with
+// its loading, deploy countdown, start and end, the game world with its players and bots, and damage.
+// Every method a plug-in may hook is a plain method that this flow calls at its moment.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using Comfort.Common;
+using EFT.UI.SessionEnd;
+using UnityEngine;
+
+namespace EFT
+{
+    public enum EPlayerSide { Usec, Bear, Savage }
+    public enum ExitStatus { Survived, Killed, Left, Runner, MissingInAction }
+    public enum EBodyPart { Head, Chest, Stomach, LeftArm, RightArm, LeftLeg, RightLeg, Common }
+    public enum EDamageType { Bullet, Melee, GrenadeFragment, Explosion, Fall }
+
+    public class Player : MonoBehaviour
+    {
+        public string ProfileId { get; set; } = Guid.NewGuid().ToString("N");
+        public string Nickname { get; set; } = "";
+        public EPlayerSide Side { get; set; }
+        /// <summary>The spawn role of a bot ("assault", "pmcBot", "bossKilla" ...); empty for a human.</summary>
+        public string Role { get; set; } = "";
+        public bool IsYourPlayer { get; set; }
+        public float Health { get; set; } = 100f;
+        public bool IsAlive => Health > 0f;
+        public Vector3 Position { get => transform.position; set => transform.position = value; }
+        public BotOwner AIData { get; internal set; }
+
+        /// <summary>A hit lands on a body part; the player dies when health runs out.</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void ApplyDamageInfo(DamageInfo damageInfo, EBodyPart bodyPartType)
+        {
+            if (!IsAlive) return;
+            Health = Mathf.Max(0f, Health - damageInfo.Damage);
+            if (!IsAlive) Singleton<GameWorld>.Instance?.OnPlayerDied(this, damageInfo);
+        }
+    }
+
+    public struct DamageInfo
+    {
+        public Player Player;
+        public EDamageType DamageType;
+        public float Damage;
+        public Vector3 HitPoint;
+    }
+
+    public class StandartBotBrain
+    {
+        public BotOwner Owner { get; }
+        public bool Active { get; private set; }
+
+        public StandartBotBrain(BotOwner owner) { Owner = owner; }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Activate() => Active = true;
+    }
+
+    public class BotOwner : MonoBehaviour
+    {
+        public Player GetPlayer { get; internal set; }
+        public StandartBotBrain Brain { get; private set; }
+        public Vector3 Position => GetPlayer.Position;
+
+        /// <summary>The bot wakes up once spawned: its brain starts.</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Activate()
+        {
+            Brain = new StandartBotBrain(this);
+            Brain.Activate();
+        }
+    }
+
+    public class GameWorld : MonoBehaviour
+    {
+        public string LocationId { get; internal set; } = "";
+        public Player MainPlayer { get; internal set; }
+        public List<Player> AllAlivePlayers { get; } = new List<Player>();
+
+        public event Action<Player, DamageInfo> PlayerDied;
+
+        internal void OnPlayerDied(Player victim, DamageInfo info)
+        {
+            AllAlivePlayers.Remove(victim);
+            PlayerDied?.Invoke(victim, info);
+        }
+
+        /// <summary>Spawns a bot of the given role and side at a point; it activates at once.</summary>
+        public BotOwner SpawnBot(string role, EPlayerSide side, Vector3 at)
+        {
+            var go = new GameObject("Bot " + role);
+            var player = go.AddComponent<Player>();
+            player.Role = role;
+            player.Side = side;
+            player.Nickname = role + " " + (AllAlivePlayers.Count + 1);
+            player.Position = at;
+            var owner = go.AddComponent<BotOwner>();
+            owner.GetPlayer = player;
+            player.AIData = owner;
+            AllAlivePlayers.Add(player);
+            owner.Activate();
+            return owner;
+        }
+
+        /// <summary>Starts an airdrop: a crate falls towards the point (or a point the game picks).</summary>
+        public void InitAirdrop(string lootTemplateId = null, bool takeNearbyPoint = false, Vector3 position = default)
+        {
+            var go = new GameObject("Airdrop");
+            var box = go.AddComponent<Airdrop.AirdropBox>();
+            box.Drop(position == default ? new Vector3(UnityEngine.Random.Range(-200f, 200f), 0f, UnityEngine.Random.Range(-200f, 200f)) : position);
+        }
+    }
+
+    /// <summary>The game's application: it takes the player from the menu into a raid.</summary>
+    public class MainApplication
+    {
+        public static MainApplication Instance { get; } = new MainApplication();
+
+        /// <summary>Begins loading into a raid on a map; the raid's game takes it from here.</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void InternalStartGame(string location, bool isScav, bool coop)
+        {
+            var go = new GameObject("LocalGame");
+            var game = go.AddComponent<LocalGame>();
+            game.Begin(location, isScav, coop);
+        }
+    }
+
+    /// <summary>One raid: loading, the deploy countdown, the raid itself and its end.</summary>
+    public class LocalGame : MonoBehaviour
+    {
+        public const float LoadingSeconds = 6f;
+        public const float CountdownSeconds = 3f;
+
+        private float _phaseStart;
+        private float _raidStart;
+        private bool _coop;
+
+        public enum Phase { Loading, Countdown, Running, Ended }
+
+        public static LocalGame Current { get; private set; }
+        public Phase State { get; private set; }
+        public string Location { get; private set; }
+        public bool IsScav { get; private set; }
+        public GameWorld World { get; private set; }
+
+        internal void Begin(string location, bool isScav, bool coop)
+        {
+            Current = this;
+            Location = location;
+            IsScav = isScav;
+            _coop = coop;
+            State = Phase.Loading;
+            _phaseStart = Time.time;
+        }
+
+        /// <summary>The co-op loading stage: waiting for the other players.</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void method_37() { }
+
+        /// <summary>Each frame of the deploy countdown, with the seconds left (0 when it ends).</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void UpdateDeployCountdown(float secondsLeft) { }
+
+        /// <summary>The raid has started: the player is in the world.</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void OnGameStarted() { }
+
+        /// <summary>Ends the raid with how the player left it and the time spent in it.</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void Stop(ExitStatus exitStatus, float playTime)
+        {
+            State = Phase.Ended;
+            SessionResultExitStatus.LastStatus = exitStatus;
+        }
+
+        public float SecondsInRaid => State == Phase.Running ? Time.time - _raidStart : 0f;
+
+        private void Update()
+        {
+            float t = Time.time - _phaseStart;
+            switch (State)
+            {
+                case Phase.Loading:
+                    if (_coop && t >= LoadingSeconds / 2f && !_coopStaged) { _coopStaged = true; method_37(); }
+                    if (t < LoadingSeconds) return;
+                    State = Phase.Countdown;
+                    _phaseStart = Time.time;
+                    CreateWorld();
+                    UpdateDeployCountdown(CountdownSeconds);
+                    break;
+                case Phase.Countdown:
+                    UpdateDeployCountdown(Mathf.Max(0f, CountdownSeconds - t));
+                    if (t < CountdownSeconds) return;
+                    State = Phase.Running;
+                    _raidStart = Time.time;
+                    OnGameStarted();
+                    break;
+            }
+        }
+
+        private bool _coopStaged;
+
+        private void CreateWorld()
+        {
+            var go = new GameObject("GameWorld");
+            World = go.AddComponent<GameWorld>();
+            World.LocationId = Location;
+            Singleton<GameWorld>.Instance = World;
+            var me = go.AddComponent<Player>();
+            me.IsYourPlayer = true;
+            me.Nickname = "You";
+            me.Side = IsScav ? EPlayerSide.Savage : EPlayerSide.Usec;
+            World.MainPlayer = me;
+            World.AllAlivePlayers.Add(me);
+        }
+
+        /// <summary>Leaves the raid: the end screen shows and the world goes away.</summary>
+        public void Leave(ExitStatus status)
+        {
+            if (State != Phase.Running) return;
+            Stop(status, SecondsInRaid);
+            Singleton<GameWorld>.Instance = null;
+            if (World != null) Destroy(World.gameObject);
+            foreach (var bot in FindObjectsOfType<BotOwner>()) Destroy(bot.gameObject);
+            Current = null;
+            Destroy(gameObject);
+        }
+    }
+}
+
+namespace EFT.Airdrop
+{
+    /// <summary>A supply crate: it picks its landing point, falls and comes to rest on what is below it.</summary>
+    public class AirdropBox : MonoBehaviour
+    {
+        public const float StartHeight = 200f;
+        public const float FallSpeed = 25f;
+
+        public Vector3 Target { get; private set; }
+        public bool Landed { get; private set; }
+        public float RestHeight { get; private set; }
+
+        internal void Drop(Vector3 requested)
+        {
+            Target = ChooseDropPoint(requested);
+            transform.position = new Vector3(Target.x, Target.y + StartHeight, Target.z);
+            RestHeight = SurfaceBelow(transform.position);
+        }
+
+        /// <summary>Where the crate will come down.</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public Vector3 ChooseDropPoint(Vector3 requested) => requested;
+
+        /// <summary>The crate has come to rest.</summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public void OnLanded() => Landed = true;
+
+        private void Update()
+        {
+            if (Landed) return;
+            var p = transform.position;
+            p.y = Mathf.Max(RestHeight, p.y - FallSpeed * Time.deltaTime);
+            transform.position = p;
+            if (p.y <= RestHeight) OnLanded();
+        }
+
+        // The top of the first collider under the crate, else the ground at height 0.
+        private static float SurfaceBelow(Vector3 from)
+        {
+            var hits = Physics.RaycastAll(from, Vector3.down, 1000f, LayersMaskController.HighPolyWithTerrainMask);
+            return hits.Length == 0 ? 0f : hits.OrderBy(h => h.distance).First().point.y;
+        }
+    }
+}
