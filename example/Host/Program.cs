@@ -1,0 +1,123 @@
+// The host example: it plays the loader (loads the plug-in into a GameObject and lists it), the game
+// (runs the stand-in engine's frames in real time around the stand-in game) and the player (reads typed
+// commands from standard input, one a line).
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using BepInEx;
+using BepInEx.Bootstrap;
+using EFT;
+using UnityEngine;
+
+namespace WeekendDrops.Host
+{
+    public static class Program
+    {
+        private const float FrameSeconds = 1f / 30f;
+
+        private static readonly BlockingCollection<string> Commands = new BlockingCollection<string>();
+
+        public static int Main(string[] args)
+        {
+            GameDriver.Boot();
+            LoadPlugin(Path.Combine(AppContext.BaseDirectory, "WeekendDropsUI.dll"));
+            Console.WriteLine("[host] Game running. Commands: wait S, screen, click TEXT, key KEY, drag X1 Y1 X2 Y2, menu, inventory, tab TEXT, raid MAP [scav], extract, die, quit");
+
+            new Thread(() =>
+            {
+                string line;
+                while ((line = Console.ReadLine()) != null) Commands.Add(line);
+                Commands.CompleteAdding();
+            }) { IsBackground = true }.Start();
+
+            var clock = Stopwatch.StartNew();
+            double last = 0, resumeAt = 0;
+            while (true)
+            {
+                double now = clock.Elapsed.TotalSeconds;
+                if (now >= resumeAt)
+                {
+                    if (Commands.TryTake(out var cmd))
+                    {
+                        float wait = Run(cmd.Trim());
+                        if (wait < 0) return 0;
+                        resumeAt = now + wait;
+                    }
+                    else if (Commands.IsCompleted) return 0;
+                }
+                EngineDriver.Frame((float)Math.Max(FrameSeconds, now - last));
+                last = now;
+                Thread.Sleep(TimeSpan.FromSeconds(FrameSeconds));
+            }
+        }
+
+        // As the loader does: every plug-in class of the assembly on its own GameObject, listed by GUID.
+        private static void LoadPlugin(string path)
+        {
+            var asm = Assembly.LoadFrom(path);
+            foreach (var type in asm.GetTypes().Where(t => typeof(BaseUnityPlugin).IsAssignableFrom(t) && !t.IsAbstract))
+            {
+                if (type.GetCustomAttribute<BepInPlugin>() == null) continue;
+                var plugin = (BaseUnityPlugin)new GameObject("BepInEx_Manager " + type.Name).AddComponent(type);
+                Chainloader.PluginInfos[plugin.Info.Metadata.GUID] = plugin.Info;
+            }
+        }
+
+        /// <summary>Runs one command; returns how long to keep running frames before the next, or -1 to quit.</summary>
+        private static float Run(string line)
+        {
+            if (line.Length == 0 || line.StartsWith("#")) return 0;
+            Console.WriteLine("> " + line);
+            var parts = line.Split(' ', 2);
+            string verb = parts[0].ToLowerInvariant(), rest = parts.Length > 1 ? parts[1].Trim() : "";
+            var words = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            switch (verb)
+            {
+                case "wait":
+                    return float.TryParse(rest, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var s) ? s : 1f;
+                case "screen":
+                    foreach (var r in EngineDriver.LastFrame.Where(r => r.Kind != "texture" && r.Kind != "scroll" && r.Alpha > 0f && r.Text.Length > 0))
+                        Console.WriteLine("  " + r);
+                    return 0;
+                case "click":
+                    if (!EngineDriver.Click(rest)) Console.WriteLine("[host] nothing on screen reads '" + rest + "'");
+                    return FrameSeconds * 2;
+                case "key":
+                    if (Enum.TryParse(rest, true, out KeyCode key)) EngineDriver.QueueKey(key);
+                    else Console.WriteLine("[host] unknown key '" + rest + "'");
+                    return FrameSeconds * 2;
+                case "drag":
+                    var n = words.Select(w => float.Parse(w, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+                    EngineDriver.QueueDrag(new Vector2(n[0], n[1]), new Vector2(n[2], n[3]));
+                    return FrameSeconds * 2;
+                case "menu":
+                    GameDriver.ShowMainMenu();
+                    return 0;
+                case "inventory":
+                    GameDriver.OpenInventory();
+                    return 0;
+                case "tab":
+                    if (!GameDriver.InventoryScreen.ClickTab(rest)) Console.WriteLine("[host] no inventory tab reads '" + rest + "'");
+                    return 0;
+                case "raid":
+                    GameDriver.StartRaid(words.FirstOrDefault() ?? "bigmap", words.Skip(1).Contains("scav"));
+                    return 0;
+                case "extract":
+                    if (!GameDriver.EndRaid(ExitStatus.Survived)) Console.WriteLine("[host] no raid is running");
+                    return 0;
+                case "die":
+                    if (!GameDriver.EndRaid(ExitStatus.Killed)) Console.WriteLine("[host] no raid is running");
+                    return 0;
+                case "quit":
+                    return -1;
+                default:
+                    Console.WriteLine("[host] unknown command '" + verb + "'");
+                    return 0;
+            }
+        }
+    }
+}
