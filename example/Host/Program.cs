@@ -25,7 +25,7 @@ namespace WeekendDrops.Host
         {
             GameDriver.Boot();
             LoadPlugin(Path.Combine(AppContext.BaseDirectory, "WeekendDropsUI.dll"));
-            Console.WriteLine("[host] Game running. Commands: wait S, screen, click TEXT, key KEY, drag X1 Y1 X2 Y2, menu, inventory, tab TEXT, raid MAP [scav], extract, die, quit");
+            Console.WriteLine("[host] Game running. Commands: wait S, screen, click TEXT, key KEY, drag X1 Y1 X2 Y2, menu, inventory, tab TEXT, raid MAP [scav], kill ROLE [options], extract, die, quit");
 
             new Thread(() =>
             {
@@ -67,6 +67,28 @@ namespace WeekendDrops.Host
             }
         }
 
+        // kill options: head|legs|arms|stomach, melee|grenade, m=DISTANCE, class=WEAPONCLASS, suppressed, optic|iron.
+        private static GameDriver.Shot ParseShot(System.Collections.Generic.IEnumerable<string> options)
+        {
+            var shot = new GameDriver.Shot();
+            foreach (var word in options)
+            {
+                var o = word.ToLowerInvariant();
+                if (o == "head") shot.Part = EBodyPart.Head;
+                else if (o == "legs") shot.Part = EBodyPart.LeftLeg;
+                else if (o == "arms") shot.Part = EBodyPart.RightArm;
+                else if (o == "stomach") shot.Part = EBodyPart.Stomach;
+                else if (o == "melee") shot.Damage = EDamageType.Melee;
+                else if (o == "grenade") shot.Damage = EDamageType.GrenadeFragment;
+                else if (o.StartsWith("m=")) shot.Meters = float.Parse(o.Substring(2), System.Globalization.CultureInfo.InvariantCulture);
+                else if (o.StartsWith("class=")) shot.WeaponClass = word.Substring(6);
+                else if (o == "suppressed") shot.Suppressed = true;
+                else if (o == "optic") shot.Optic = true;
+                else if (o == "iron") shot.Optic = false;
+            }
+            return shot;
+        }
+
         /// <summary>Runs one command; returns how long to keep running frames before the next, or -1 to quit.</summary>
         private static float Run(string line)
         {
@@ -106,6 +128,10 @@ namespace WeekendDrops.Host
                 case "raid":
                     GameDriver.StartRaid(words.FirstOrDefault() ?? "bigmap", words.Skip(1).Contains("scav"));
                     return 0;
+                case "kill":
+                    if (words.Length == 0 || !GameDriver.Kill(words[0], ParseShot(words.Skip(1)), words.Contains("bybot")))
+                        Console.WriteLine("[host] kill ROLE [options] needs a running raid");
+                    return FrameSeconds * 2;
                 case "extract":
                     if (!GameDriver.EndRaid(ExitStatus.Survived)) Console.WriteLine("[host] no raid is running");
                     return 0;

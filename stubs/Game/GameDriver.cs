@@ -52,6 +52,42 @@ namespace EFT
             MainApplication.Instance.InternalStartGame(location, isScav, coop);
         }
 
+        /// <summary>How the host's kill lands: where it hits, with what, and from how far.</summary>
+        public class Shot
+        {
+            public EBodyPart Part = EBodyPart.Chest;
+            public EDamageType Damage = EDamageType.Bullet;
+            public float Meters = 25f;
+            public string WeaponClass = "assaultRifle";
+            public bool Suppressed;
+            public bool Optic;
+        }
+
+        /// <summary>A bot of the role appears at the distance and dies to the shot: yours, or another bot's
+        /// when byBot. False when no raid is running.</summary>
+        public static bool Kill(string role, Shot shot, bool byBot = false)
+        {
+            var world = Singleton<GameWorld>.Instance;
+            if (world == null || LocalGame.Current?.State != LocalGame.Phase.Running) return false;
+            var me = world.MainPlayer;
+            var victim = world.SpawnBot(role, SideOf(role), me.Position + new Vector3(shot.Meters, 0f, 0f)).GetPlayer;
+            var killer = byBot ? world.SpawnBot("assault", EPlayerSide.Savage, victim.Position + new Vector3(0f, 0f, 10f)).GetPlayer : me;
+            Weapon weapon = shot.Damage == EDamageType.Bullet
+                ? new Weapon("a0000000000000000000000a", shot.WeaponClass) { HasSuppressor = shot.Suppressed, HasOptic = shot.Optic }
+                : null;
+            victim.ApplyDamageInfo(new DamageInfo { Player = killer, DamageType = shot.Damage, Damage = 1000f, HitPoint = victim.Position, Weapon = weapon }, shot.Part);
+            return true;
+        }
+
+        // PMC roles fight for a faction; every other role is on the Scav side.
+        private static EPlayerSide SideOf(string role)
+        {
+            var r = (role ?? "").ToLowerInvariant();
+            if (r.Contains("usec")) return r == "exusec" ? EPlayerSide.Savage : EPlayerSide.Usec;
+            if (r.Contains("bear")) return EPlayerSide.Bear;
+            return EPlayerSide.Savage;
+        }
+
         /// <summary>Ends the running raid and shows its end screen; false when no raid is running.</summary>
         public static bool EndRaid(ExitStatus status)
         {

@@ -30,6 +30,16 @@ namespace EFT.InventoryLogic
         public override string ToString() => $"{ShortName} x{StackObjectsCount}";
     }
 
+    /// <summary>A firearm: its class ("assaultRifle", "pistol" ...) and what is mounted on it.</summary>
+    public class Weapon : Item
+    {
+        public string WeapClass { get; set; }
+        public bool HasSuppressor { get; set; }
+        public bool HasOptic { get; set; }
+
+        public Weapon(string templateId, string weapClass) : base(templateId) { WeapClass = weapClass; }
+    }
+
     /// <summary>Where an item sits: a cell of a grid, or an equipment slot.</summary>
     public class ItemAddress
     {

@@ -45,6 +45,7 @@ namespace EFT
         public EDamageType DamageType;
         public float Damage;
         public Vector3 HitPoint;
+        public InventoryLogic.Weapon Weapon;
     }
 
     public class StandartBotBrain
