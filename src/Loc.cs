@@ -59,7 +59,7 @@ namespace WeekendDropsUI
         // ------------------------------------------------------------------
 
         /// <summary>Current language code, e.g. "en". Resolves on first use.</summary>
-        public static string Language { get { return _language ?? FallbackLanguage; } }
+        public static string Language { get { EnsureLoaded(); return _language ?? FallbackLanguage; } }
 
         /// <summary>
         /// Translate a key. Falls back to English, then to the raw key, which is

@@ -343,7 +343,9 @@ namespace WeekendDropsUI.UI
 
             // A null result falls back to "failed" for both the localisation key suffix and the
             // fallback text, so the banner always shows something.
-            this._marketMsg = Loc.Or("ui.market.err." + (result ?? "failed"), result ?? "failed");
+            string code = result ?? "failed";
+            // Not Loc.Or: it prefers its fallback (the raw code) to the English entry.
+            this._marketMsg = Loc.Has("ui.market.err." + code) ? Loc.T("ui.market.err." + code) : code;
             // The error banner stays up for 2.5 seconds of unscaled time.
             this._marketMsgUntil = Time.unscaledTime + 2.5f;
         }
