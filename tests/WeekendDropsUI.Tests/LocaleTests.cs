@@ -25,7 +25,7 @@ namespace WeekendDropsUI.Tests
             ["ui.trophy.quip."] = Steps(typeof(TrophyCeremony), "QuipCount", 1),
             ["ui.record."] = typeof(RecordIds).GetFields().Where(f => f.IsLiteral).Select(f => (string)f.GetRawConstantValue()),
             // The result codes the server answers a Night Market reveal or buy with.
-            ["ui.market.err."] = new[] { "market_closed", "bad_index", "not_revealed", "already_bought", "insufficient_tarcoins", "failed" },
+            ["ui.market.err."] = new[] { "market_closed", "bad_index", "already_revealed", "not_revealed", "already_bought", "insufficient_tarcoins", "failed" },
             // Zone names fall back to the client's own table (Loc.Or), so they need no entry.
             ["ui.zone."] = new string[0],
         };
