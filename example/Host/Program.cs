@@ -25,7 +25,7 @@ namespace WeekendDrops.Host
         {
             GameDriver.Boot();
             LoadPlugin(Path.Combine(AppContext.BaseDirectory, "WeekendDropsUI.dll"));
-            Console.WriteLine("[host] Game running. Commands: wait S, screen, click TEXT, key KEY, drag X1 Y1 X2 Y2, menu, inventory, tab TEXT, raid MAP [scav], kill ROLE [options], extract, die, quit");
+            Console.WriteLine("[host] Game running. Commands: wait S, screen, click TEXT, key KEY, drag X1 Y1 X2 Y2, menu, inventory, tab TEXT, stash [TEMPLATE COUNT [fir]], raid MAP [scav], kill ROLE [options], extract, die, quit");
 
             new Thread(() =>
             {
@@ -102,7 +102,7 @@ namespace WeekendDrops.Host
                 case "wait":
                     return float.TryParse(rest, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var s) ? s : 1f;
                 case "screen":
-                    foreach (var r in EngineDriver.LastFrame.Where(r => r.Kind != "texture" && r.Kind != "scroll" && r.Alpha > 0f && r.Text.Length > 0))
+                    foreach (var r in EngineDriver.LastFrame.Where(r => (r.Kind != "texture" || r.Text.StartsWith("icon:")) && r.Kind != "scroll" && r.Alpha > 0f && r.Text.Length > 0))
                         Console.WriteLine("  " + r);
                     return 0;
                 case "click":
@@ -124,6 +124,15 @@ namespace WeekendDrops.Host
                     return 0;
                 case "tab":
                     if (!GameDriver.InventoryScreen.ClickTab(rest)) Console.WriteLine("[host] no inventory tab reads '" + rest + "'");
+                    return 0;
+                case "stash":
+                    if (words.Length == 0)
+                        Console.WriteLine("[host] stash: " + string.Join(", ", GameDriver.Inventory.Stash.GetAllVisibleItems()
+                            .Select(i => i + (i.MarkedAsSpawnedInSession ? " fir" : ""))));
+                    else if (words.Length < 2 || !int.TryParse(words[1], out var count) || count <= 0)
+                        Console.WriteLine("[host] stash TEMPLATE COUNT [fir]");
+                    else if (!GameDriver.AddToStash(words[0], count, words.Skip(2).Contains("fir")))
+                        Console.WriteLine("[host] the stash is full");
                     return 0;
                 case "raid":
                     GameDriver.StartRaid(words.FirstOrDefault() ?? "bigmap", words.Skip(1).Contains("scav"));

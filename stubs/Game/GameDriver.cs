@@ -26,6 +26,25 @@ namespace EFT
             var inv = new GameObject("InventoryScreen");
             inv.SetActive(false);
             InventoryScreen = inv.AddComponent<InventoryScreen>();
+            StartingProfile();
+        }
+
+        // What the player owns at the start: coin stacks to deposit, the rifle trade-in's skull and roosters,
+        // collectibles found in raid and one not (the lion), and gear.
+        private static void StartingProfile()
+        {
+            AddToStash("5d235b4d86f7742e017bc88a", 50, false);
+            AddToStash("5d235b4d86f7742e017bc88a", 20, false);
+            AddToStash("5d235b4d86f7742e017bc88a", 5, false);
+            AddToStash("69dd0de23dfe95d9e70b5ebb", 6, false);
+            AddToStash("69dd0de23dfe95d9e70b5ebb", 4, false);
+            AddToStash("a00000000000000000000003", 1, true);
+            AddToStash("a00000000000000000000005", 1, true);
+            AddToStash("a00000000000000000000005", 1, true);
+            AddToStash("a0000000000000000000000d", 1, false);
+            AddToStash("a00000000000000000000008", 1, true);
+            Inventory.Equip("FirstPrimaryWeapon", new Weapon("a0000000000000000000000a", "assaultRifle"));
+            Inventory.Equip("SecuredContainer", new Item("5857a8bc2459772bad15db29"));
         }
 
         public static void ShowMainMenu()
