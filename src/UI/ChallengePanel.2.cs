@@ -389,7 +389,7 @@ namespace WeekendDropsUI.UI
             float cx = (sw - maxCw) * 0.5f;
             float y = MY + panelY;
             // every actionable widget under the card gets dimmed and inert once a popup grabs focus.
-            bool modal = _depositOpen || _giftOpen || _marketOpen || _abandonConfirm || _rerollConfirmId != null;
+            bool modal = _depositOpen || _giftOpen || _marketOpen || _abandonConfirm || _rerollConfirmId != null || _donateConfirmTpl != null;
             bool prevEnabled = GUI.enabled;
             if (modal) GUI.enabled = false;
 
