@@ -1,5 +1,6 @@
 using System.Linq;
 using EFT;
+using EFT.InventoryLogic;
 using UnityEngine;
 using WeekendDrops.Server;
 using Xunit;
@@ -10,10 +11,16 @@ namespace WeekendDropsUI.Tests
     {
         private const string Skull = "a00000000000000000000003", Lion = "a0000000000000000000000d";
 
-        // The item, if any, is in the stash before the plug-in loads, so the tab's scan finds it.
+        // The stash holds no collectible but the test's item, put there before the plug-in loads so the tab's scan finds it.
         private static TestHost OpenTab(string tab, System.Action<ServerState> arrange = null, string item = null, bool foundInRaid = true)
         {
-            var host = new TestHost(arrange, h => { if (item != null) GameDriver.AddToStash(item, 1, foundInRaid); });
+            var host = new TestHost(arrange, h =>
+            {
+                var tpls = h.Server.Read(s => s.Collection.Sets.SelectMany(x => x.Items).Select(i => i.TemplateId).ToHashSet());
+                foreach (var it in GameDriver.Inventory.AllRealPlayerItems.Where(i => tpls.Contains(i.StringTemplateId)).ToList())
+                    GameDriver.Controller.TryRunNetworkTransaction(ItemManipulator.Remove(it, GameDriver.Controller, false));
+                if (item != null) GameDriver.AddToStash(item, 1, foundInRaid);
+            });
             host.OpenPanel();
             host.Click("Skip");
             host.Click(tab);
