@@ -133,7 +133,7 @@ namespace UnityEngine
         }
 
         // Rich-text tags take no room.
-        private string Plain(string text)
+        internal string Plain(string text)
         {
             if (string.IsNullOrEmpty(text)) return "";
             return richText ? System.Text.RegularExpressions.Regex.Replace(text, "</?(b|i|size|color)(=[^>]*)?>", "") : text;
@@ -246,7 +246,7 @@ namespace UnityEngine
             switch (e.type)
             {
                 case EventType.Repaint:
-                    Draw("button", position, content?.text, content?.image);
+                    Draw("button", position, style?.Plain(content?.text) ?? content?.text, content?.image);
                     return false;
                 case EventType.MouseDown:
                     if (enabled && MouseIn(position, e.ScreenMouse)) { LastMouseDown = e.ScreenMouse; e.Use(); }
@@ -266,7 +266,8 @@ namespace UnityEngine
 
         public static void Label(Rect position, string text) => Label(position, new GUIContent(text), skin.label);
         public static void Label(Rect position, string text, GUIStyle style) => Label(position, new GUIContent(text), style);
-        public static void Label(Rect position, GUIContent content, GUIStyle style) => Draw("label", position, content?.text, content?.image);
+        // The record holds the text as read: rich-text tags are not shown.
+        public static void Label(Rect position, GUIContent content, GUIStyle style) => Draw("label", position, style?.Plain(content?.text) ?? content?.text, content?.image);
 
         public static void Box(Rect position, string text) => Draw("box", position, text);
 
