@@ -224,7 +224,8 @@ namespace WeekendDropsUI
             _stateService = new StateService(Logger);
             _stateService.OnChallengeCompleted += c =>
             {
-                _notifs.PushChallengeComplete(c);
+                // A completion already toasted live in the raid is not toasted again when the server confirms it.
+                if (!_liveCompleted.Contains(c.Id)) _notifs.PushChallengeComplete(c);
                 Log.LogInfo($"[WeekendDrops] Challenge complete: {c.Description}");
             };
             _stateService.OnTierClaimed += tier =>

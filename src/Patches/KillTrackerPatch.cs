@@ -54,8 +54,8 @@ namespace WeekendDropsUI.Patches
             bool isCultist = r.StartsWith("sectant");
             bool isRaider = r == "pmcbot";
             bool isRogue = r == "exusec";
-            // Boss guards count as Scavs; raiders, rogues and cultists have challenges of their own.
-            bool isScav = !isPmc && !isBoss && !isCultist && !isRaider && !isRogue;
+            // Boss guards and cultists count as Scavs; raiders and rogues have kill totals of their own.
+            bool isScav = !isPmc && !isBoss && !isRaider && !isRogue;
             var weapon = damageInfo.Weapon;
             var sight = weapon == null ? InRaidProgressTracker.SightKind.None
                 : weapon.HasOptic ? InRaidProgressTracker.SightKind.Optic : InRaidProgressTracker.SightKind.Iron;

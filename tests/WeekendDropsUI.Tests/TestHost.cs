@@ -35,6 +35,8 @@ namespace WeekendDropsUI.Tests
         {
             new Harmony("tests").UnpatchAll();
             EngineDriver.Reset();
+            // The raid state is static: a test that stopped mid-raid must not leave the next one in a raid.
+            WeekendDropsUI.Patches.RaidStatus.OnRaidEnded();
             Chainloader.PluginInfos.Clear();
             Root = Path.Combine(Path.GetTempPath(), "wd-tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Root);
