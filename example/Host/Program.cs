@@ -24,8 +24,25 @@ namespace WeekendDrops.Host
         public static int Main(string[] args)
         {
             GameDriver.Boot();
+            // Optional plug-ins load before Weekend Drops, each when its start option is given.
+            foreach (var arg in args)
+            {
+                switch (arg.Split('=')[0])
+                {
+                    case "--configmanager": LoadPlugin(Path.Combine(AppContext.BaseDirectory, "ConfigurationManager.dll")); break;
+                    case "--lootnet": LoadPlugin(Path.Combine(AppContext.BaseDirectory, "LootNet.dll")); break;
+                    case "--fika":
+                        // --fika=host|client|headless: which side of the co-op raid this game is on.
+                        var side = arg.Contains('=') ? arg.Substring(arg.IndexOf('=') + 1) : "host";
+                        Fika.Core.Main.Utils.FikaBackendUtils.IsHeadless = side == "headless";
+                        Fika.Core.Main.Utils.FikaBackendUtils.IsServer = side != "client";
+                        LoadPlugin(Path.Combine(AppContext.BaseDirectory, "Fika.Core.dll"));
+                        break;
+                    default: Console.WriteLine("[host] unknown start option '" + arg + "'"); break;
+                }
+            }
             LoadPlugin(Path.Combine(AppContext.BaseDirectory, "WeekendDropsUI.dll"));
-            Console.WriteLine("[host] Game running. Commands: wait S, screen, click TEXT, key KEY, drag X1 Y1 X2 Y2, menu, inventory, tab TEXT, raid MAP [scav], kill ROLE [options], extract, die, quit");
+            Console.WriteLine("[host] Game running. Commands: wait S, screen, click TEXT, key KEY, drag X1 Y1 X2 Y2, menu, inventory, tab TEXT, raid MAP [scav], kill ROLE [options], loot TEMPLATE, extract, die, set SECTION KEY VALUE, configmanager open|close, quit");
 
             new Thread(() =>
             {
@@ -131,6 +148,25 @@ namespace WeekendDrops.Host
                 case "kill":
                     if (words.Length == 0 || !GameDriver.Kill(words[0], ParseShot(words.Skip(1)), words.Contains("bybot")))
                         Console.WriteLine("[host] kill ROLE [options] needs a running raid");
+                    return FrameSeconds * 2;
+                case "loot":
+                    if (!GameDriver.PickUp(rest)) Console.WriteLine("[host] loot TEMPLATE needs a running raid");
+                    return FrameSeconds * 2;
+                case "set":
+                    // As the Configuration Manager's window does: the loaded plug-in's setting takes the value.
+                    var name = string.Join(" ", words.Skip(1).Take(words.Length - 2));
+                    var entry = words.Length < 3 ? null : Chainloader.PluginInfos.Values.SelectMany(p => p.Instance.Config.Entries)
+                        .FirstOrDefault(e => e.Definition.Section.Equals(words[0], StringComparison.OrdinalIgnoreCase) && e.Definition.Key.Equals(name, StringComparison.OrdinalIgnoreCase));
+                    if (entry == null) Console.WriteLine("[host] set SECTION KEY VALUE: no setting [" + (words.FirstOrDefault() ?? "") + "] " + name);
+                    else
+                    {
+                        entry.SetSerializedValue(words[words.Length - 1]);
+                        Console.WriteLine("[host] " + entry.Definition + " = " + entry.GetSerializedValue());
+                    }
+                    return FrameSeconds * 2;
+                case "configmanager":
+                    if (!Chainloader.PluginInfos.TryGetValue("com.bepis.bepinex.configurationmanager", out var cm)) Console.WriteLine("[host] start with --configmanager");
+                    else ((ConfigurationManager.ConfigurationManager)cm.Instance).DisplayingWindow = rest.ToLowerInvariant() == "open";
                     return FrameSeconds * 2;
                 case "extract":
                     if (!GameDriver.EndRaid(ExitStatus.Survived)) Console.WriteLine("[host] no raid is running");

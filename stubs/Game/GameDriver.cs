@@ -79,6 +79,15 @@ namespace EFT
             return true;
         }
 
+        /// <summary>The player picks up an item of the template in the running raid; false when no raid is running.</summary>
+        public static bool PickUp(string templateId)
+        {
+            var world = Singleton<GameWorld>.Instance;
+            if (world == null || LocalGame.Current?.State != LocalGame.Phase.Running) return false;
+            world.MainPlayer.Loot.Add(new Item(templateId));
+            return true;
+        }
+
         // PMC roles fight for a faction; every other role is on the Scav side.
         private static EPlayerSide SideOf(string role)
         {

@@ -28,6 +28,8 @@ namespace EFT
         public bool IsAlive => Health > 0f;
         public Vector3 Position { get => transform.position; set => transform.position = value; }
         public BotOwner AIData { get; internal set; }
+        /// <summary>What the player picked up in this raid.</summary>
+        public List<InventoryLogic.Item> Loot { get; } = new List<InventoryLogic.Item>();
 
         /// <summary>A hit lands on a body part; the player dies when health runs out.</summary>
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using BepInEx;
 using BepInEx.Bootstrap;
@@ -36,6 +37,11 @@ namespace WeekendDropsUI.Tests
             new Harmony("tests").UnpatchAll();
             EngineDriver.Reset();
             Chainloader.PluginInfos.Clear();
+            // A fresh game: out of any raid, and the plug-in looks for the optional plug-ins again.
+            foreach (var type in new[] { typeof(LootNetInterop), typeof(Integration.LootNetBridge), typeof(Plugin).Assembly.GetType("WeekendDropsUI.Services.FikaCompat") })
+                foreach (var field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Where(f => !f.IsLiteral && !f.IsInitOnly))
+                    field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
+            Patches.RaidStatus.OnRaidEnded();
             Root = Path.Combine(Path.GetTempPath(), "wd-tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Root);
             Paths.BepInExRootPath = Path.Combine(Root, "BepInEx");
