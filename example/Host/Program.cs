@@ -24,6 +24,8 @@ namespace WeekendDrops.Host
         public static int Main(string[] args)
         {
             GameDriver.Boot();
+            // Start options: plug-ins the loader loads before Weekend Drops.
+            if (args.Contains("--bigbrain")) LoadPlugin(Path.Combine(AppContext.BaseDirectory, "BigBrain.dll"));
             LoadPlugin(Path.Combine(AppContext.BaseDirectory, "WeekendDropsUI.dll"));
             Console.WriteLine("[host] Game running. Commands: wait S, screen, click TEXT, key KEY, drag X1 Y1 X2 Y2, menu, inventory, tab TEXT, raid MAP [scav], kill ROLE [options], extract, die, quit");
 
@@ -131,6 +133,18 @@ namespace WeekendDrops.Host
                 case "kill":
                     if (words.Length == 0 || !GameDriver.Kill(words[0], ParseShot(words.Skip(1)), words.Contains("bybot")))
                         Console.WriteLine("[host] kill ROLE [options] needs a running raid");
+                    return FrameSeconds * 2;
+                case "bot":
+                    // bot ROLE: the raid's living bots of the role, where they are and what leads their brain;
+                    // bot ROLE move X Z first puts one of them at that point.
+                    if (words.Length == 0) { Console.WriteLine("[host] bot ROLE [move X Z]"); return 0; }
+                    if (words.Length == 4 && words[1] == "move")
+                    {
+                        var at = words.Skip(2).Select(w => float.Parse(w, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+                        if (!GameDriver.MoveBot(words[0], at[0], at[1])) Console.WriteLine("[host] no living " + words[0] + " in the raid");
+                    }
+                    foreach (var b in GameDriver.Bots(words[0]))
+                        Console.WriteLine($"  {b.GetPlayer.Nickname} at {b.Position}, brain: {b.Brain?.Current?.Name ?? "-"}");
                     return FrameSeconds * 2;
                 case "extract":
                     if (!GameDriver.EndRaid(ExitStatus.Survived)) Console.WriteLine("[host] no raid is running");

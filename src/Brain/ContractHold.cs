@@ -28,5 +28,11 @@ namespace WeekendDropsUI.Brain
         }
 
         public static bool Holds(string role) => !string.IsNullOrEmpty(role) && _roles.Contains(role);
+
+        /// <summary>Boss roles get the looser leash, so a bounty keeps its own behaviour.</summary>
+        public static bool IsBoss(string role) => role != null && role.StartsWith("boss", System.StringComparison.OrdinalIgnoreCase);
+
+        /// <summary>How far a held bot of the role may stray from its anchor before it is walked back.</summary>
+        public static float LeashFor(string role) => IsBoss(role) ? BossLeashRadius : CrewLeashRadius;
     }
 }

@@ -1,5 +1,7 @@
 // Stand-in game's host-facing driver (not a game API): boots the menu with the player's profile and lets
 // the host move between the menu, the inventory screen and a raid, each a thin call into the game flow.
+using System.Collections.Generic;
+using System.Linq;
 using Comfort.Common;
 using EFT.InventoryLogic;
 using EFT.UI;
@@ -63,14 +65,15 @@ namespace EFT
             public bool Optic;
         }
 
-        /// <summary>A bot of the role appears at the distance and dies to the shot: yours, or another bot's
-        /// when byBot. False when no raid is running.</summary>
+        /// <summary>A living bot of the role that the raid brought in, else one that appears at the distance, dies
+        /// to the shot: yours, or another bot's when byBot. False when no raid is running.</summary>
         public static bool Kill(string role, Shot shot, bool byBot = false)
         {
             var world = Singleton<GameWorld>.Instance;
             if (world == null || LocalGame.Current?.State != LocalGame.Phase.Running) return false;
             var me = world.MainPlayer;
-            var victim = world.SpawnBot(role, SideOf(role), me.Position + new Vector3(shot.Meters, 0f, 0f)).GetPlayer;
+            var victim = Bots(role).FirstOrDefault()?.GetPlayer
+                ?? world.SpawnBot(role, SideOf(role), me.Position + new Vector3(shot.Meters, 0f, 0f)).GetPlayer;
             var killer = byBot ? world.SpawnBot("assault", EPlayerSide.Savage, victim.Position + new Vector3(0f, 0f, 10f)).GetPlayer : me;
             Weapon weapon = shot.Damage == EDamageType.Bullet
                 ? new Weapon("a0000000000000000000000a", shot.WeaponClass) { HasSuppressor = shot.Suppressed, HasOptic = shot.Optic }
@@ -79,8 +82,23 @@ namespace EFT
             return true;
         }
 
+        /// <summary>The living bots of the role that the running raid brought in.</summary>
+        public static List<BotOwner> Bots(string role) =>
+            LocalGame.Current?.Bots.Where(b => b.GetPlayer.IsAlive && string.Equals(b.GetPlayer.Role, role, System.StringComparison.OrdinalIgnoreCase)).ToList()
+            ?? new List<BotOwner>();
+
+        /// <summary>Puts the first living bot of the role at a point of the map; false when there is none.</summary>
+        public static bool MoveBot(string role, float x, float z)
+        {
+            var bot = Bots(role).FirstOrDefault();
+            if (bot == null) return false;
+            bot.StopMove();
+            bot.GetPlayer.Position = new Vector3(x, bot.Position.y, z);
+            return true;
+        }
+
         // PMC roles fight for a faction; every other role is on the Scav side.
-        private static EPlayerSide SideOf(string role)
+        internal static EPlayerSide SideOf(string role)
         {
             var r = (role ?? "").ToLowerInvariant();
             if (r.Contains("usec")) return r == "exusec" ? EPlayerSide.Savage : EPlayerSide.Usec;

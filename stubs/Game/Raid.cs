@@ -1,12 +1,20 @@
 // Stand-in for the game's raid (Assembly-CSharp): the application that starts a raid, the raid's game with
-// its loading, deploy countdown, start and end, the game world with its players and bots, and damage.
+// its loading, deploy countdown, start and end, the game world with its players and bots (brains that walk
+// them, and the bots the backend adds to a map), and damage.
 // Every method a plug-in may hook is a plain method that this flow calls at its moment.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using System.Net.Http;
 using System.Runtime.CompilerServices;
+using System.Text;
+using System.Threading.Tasks;
 using Comfort.Common;
 using EFT.UI.SessionEnd;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 
 namespace EFT
@@ -48,22 +56,85 @@ namespace EFT
         public InventoryLogic.Weapon Weapon;
     }
 
+    /// <summary>One behaviour of a bot's brain, with the priority the brain asks it in.</summary>
+    public abstract class BotLayer
+    {
+        protected BotLayer(BotOwner owner, int priority) { Owner = owner; Priority = priority; }
+
+        public BotOwner Owner { get; }
+        public int Priority { get; }
+        public abstract string Name { get; }
+
+        /// <summary>Whether the layer wants control at this brain update.</summary>
+        public abstract bool ShallUseNow();
+
+        /// <summary>Acts for the bot while the layer has control.</summary>
+        public abstract void Update();
+    }
+
+    /// <summary>The game's idle behaviour: the bot roams, walking to a point some way off, pausing, and on again.</summary>
+    public class PatrolLayer : BotLayer
+    {
+        public const int PatrolPriority = 20;
+        private float _nextWalk = -1f;
+
+        public PatrolLayer(BotOwner owner) : base(owner, PatrolPriority) { }
+
+        public override string Name => "Patrol";
+
+        public override bool ShallUseNow() => true;
+
+        public override void Update()
+        {
+            if (Owner.IsMoving) return;
+            if (_nextWalk < 0f) { _nextWalk = Time.time + UnityEngine.Random.Range(2f, 6f); return; }
+            if (Time.time < _nextWalk) return;
+            _nextWalk = -1f;
+            float angle = UnityEngine.Random.Range(0f, 2f * Mathf.PI), meters = UnityEngine.Random.Range(10f, 40f);
+            Owner.GoToPoint(Owner.Position + new Vector3(Mathf.Cos(angle) * meters, 0f, Mathf.Sin(angle) * meters));
+        }
+    }
+
     public class StandartBotBrain
     {
         public BotOwner Owner { get; }
         public bool Active { get; private set; }
+        /// <summary>The brain's behaviours; other code may add its own before or as the brain activates.</summary>
+        public List<BotLayer> Layers { get; } = new List<BotLayer>();
+        /// <summary>The layer that had control at the last update.</summary>
+        public BotLayer Current { get; private set; }
 
         public StandartBotBrain(BotOwner owner) { Owner = owner; }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public void Activate() => Active = true;
+        public void Activate()
+        {
+            Layers.Add(new PatrolLayer(Owner));
+            Active = true;
+        }
+
+        /// <summary>One brain update: the layers are asked by priority, and the first that wants control acts.</summary>
+        public void Update()
+        {
+            if (!Active) return;
+            Current = Layers.OrderByDescending(l => l.Priority).FirstOrDefault(l => l.ShallUseNow());
+            Current?.Update();
+        }
     }
 
     public class BotOwner : MonoBehaviour
     {
+        public const float MoveSpeed = 4f;
+
         public Player GetPlayer { get; internal set; }
         public StandartBotBrain Brain { get; private set; }
         public Vector3 Position => GetPlayer.Position;
+        /// <summary>The role its spawn wave asked for; the profile the backend made may carry another (the
+        /// backend turns a share of some roles into PMCs).</summary>
+        public string WaveRole { get; internal set; } = "";
+        /// <summary>Where the bot is walking to; null while it stands.</summary>
+        public Vector3? Destination { get; private set; }
+        public bool IsMoving => Destination.HasValue;
 
         /// <summary>The bot wakes up once spawned: its brain starts.</summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -71,6 +142,22 @@ namespace EFT
         {
             Brain = new StandartBotBrain(this);
             Brain.Activate();
+        }
+
+        public void GoToPoint(Vector3 point) => Destination = point;
+
+        public void StopMove() => Destination = null;
+
+        // Each frame a living bot's brain decides, then the bot walks on towards its point.
+        private void Update()
+        {
+            if (GetPlayer == null || !GetPlayer.IsAlive) return;
+            Brain?.Update();
+            if (!(Destination is Vector3 to)) return;
+            var way = to - Position;
+            float left = way.magnitude, step = MoveSpeed * Time.deltaTime;
+            if (left <= step) { GetPlayer.Position = to; Destination = null; }
+            else GetPlayer.Position = Position + way / left * step;
         }
     }
 
@@ -88,8 +175,9 @@ namespace EFT
             PlayerDied?.Invoke(victim, info);
         }
 
-        /// <summary>Spawns a bot of the given role and side at a point; it activates at once.</summary>
-        public BotOwner SpawnBot(string role, EPlayerSide side, Vector3 at)
+        /// <summary>Spawns a bot of the given role and side at a point; it activates at once. waveRole is the
+        /// role its wave asked for, when the backend made it as another.</summary>
+        public BotOwner SpawnBot(string role, EPlayerSide side, Vector3 at, string waveRole = null)
         {
             var go = new GameObject("Bot " + role);
             var player = go.AddComponent<Player>();
@@ -99,6 +187,7 @@ namespace EFT
             player.Position = at;
             var owner = go.AddComponent<BotOwner>();
             owner.GetPlayer = player;
+            owner.WaveRole = waveRole ?? role;
             player.AIData = owner;
             AllAlivePlayers.Add(player);
             owner.Activate();
@@ -134,7 +223,10 @@ namespace EFT
     {
         public const float LoadingSeconds = 6f;
         public const float CountdownSeconds = 3f;
+        public const float WaveDelaySeconds = 2f;
 
+        private Task<List<RaidBots.Bot>> _waves;
+        private bool _wavesSpawned;
         private float _phaseStart;
         private float _raidStart;
         private bool _coop;
@@ -146,6 +238,8 @@ namespace EFT
         public string Location { get; private set; }
         public bool IsScav { get; private set; }
         public GameWorld World { get; private set; }
+        /// <summary>The bots the raid's own waves brought in.</summary>
+        public List<BotOwner> Bots { get; } = new List<BotOwner>();
 
         internal void Begin(string location, bool isScav, bool coop)
         {
@@ -155,6 +249,7 @@ namespace EFT
             _coop = coop;
             State = Phase.Loading;
             _phaseStart = Time.time;
+            _waves = RaidBots.FetchAsync(location);
         }
 
         /// <summary>The co-op loading stage: waiting for the other players.</summary>
@@ -199,6 +294,22 @@ namespace EFT
                     _raidStart = Time.time;
                     OnGameStarted();
                     break;
+                case Phase.Running:
+                    // The backend's bots for this map come in a moment after the start, once its answer is in.
+                    if (!_wavesSpawned && Time.time - _raidStart >= WaveDelaySeconds && _waves.IsCompleted) SpawnWaves();
+                    break;
+            }
+        }
+
+        private void SpawnWaves()
+        {
+            _wavesSpawned = true;
+            foreach (var b in _waves.Result)
+            {
+                var role = string.IsNullOrEmpty(b.ProfileRole) ? b.Role : b.ProfileRole;
+                var bot = World.SpawnBot(role, GameDriver.SideOf(role), new Vector3(b.X, b.Y, b.Z), b.Role);
+                Bots.Add(bot);
+                Debug.Log($"[game] {b.Role} spawned as {bot.GetPlayer.Nickname} at {bot.Position}");
             }
         }
 
@@ -228,6 +339,42 @@ namespace EFT
             foreach (var bot in FindObjectsOfType<BotOwner>()) Destroy(bot.gameObject);
             Current = null;
             Destroy(gameObject);
+        }
+    }
+}
+
+namespace EFT
+{
+    /// <summary>The game's backend request for the bots a raid's map gets from the server: each with the role its
+    /// wave asked for, the role of the profile the server made, and where it spawns.</summary>
+    public static class RaidBots
+    {
+        private static readonly HttpClient Http = new HttpClient();
+
+        public class Bot
+        {
+            public string Role;
+            public string ProfileRole;
+            public float X, Y, Z;
+        }
+
+        public static async Task<List<Bot>> FetchAsync(string location)
+        {
+            try
+            {
+                var url = (Environment.GetEnvironmentVariable("SPT_BACKEND_URL") ?? "http://127.0.0.1:6969").TrimEnd('/') + "/client/raid/contractbots";
+                var body = new StringContent(JsonConvert.SerializeObject(new { location }), Encoding.UTF8, "application/json");
+                var reply = await Http.PostAsync(url, body);
+                var bytes = await reply.Content.ReadAsByteArrayAsync();
+                // The answer is zlib: a two-byte header, then deflate.
+                using var inflate = new StreamReader(new DeflateStream(new MemoryStream(bytes, 2, bytes.Length - 2), CompressionMode.Decompress));
+                return JObject.Parse(inflate.ReadToEnd())["data"]?["bots"]?.ToObject<List<Bot>>() ?? new List<Bot>();
+            }
+            catch (Exception ex)
+            {
+                Debug.LogWarning("[game] No raid bots from the backend: " + ex.Message);
+                return new List<Bot>();
+            }
         }
     }
 }

@@ -115,7 +115,8 @@ namespace WeekendDrops.Server
             string error = null;
             try
             {
-                string key = req.HttpMethod + " " + (path.StartsWith(RoutePrefix) ? path.Substring(RoutePrefix.Length) : "");
+                // The mod's routes go by their name under the prefix; the few game routes by their whole path.
+                string key = req.HttpMethod + " " + (path.StartsWith(RoutePrefix) ? path.Substring(RoutePrefix.Length) : path);
                 if (!_routes.TryGetValue(key, out var route))
                 {
                     status = 404;

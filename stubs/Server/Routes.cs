@@ -40,6 +40,7 @@ namespace WeekendDrops.Server
             ["POST giftgp"] = GiftGp,
             ["POST contractresult"] = ContractResult,
             ["POST raidend"] = RaidEnd,
+            ["POST /client/raid/contractbots"] = ContractBots,
         };
 
         private static string Id(JObject body) => (string)body["id"] ?? "";
@@ -258,6 +259,25 @@ namespace WeekendDrops.Server
             if ((bool?)b["survived"] != true) return Result("not_survived");
             CompleteContract(s, c);
             return Result("ok");
+        }
+
+        // The game asks, while loading into a raid, which bots the server adds on its map: the active contract's
+        // targets at the contract's spawn, each made as its role or, at the role's conversion chance, as a PMC.
+        private object ContractBots(ServerState s, JObject b)
+        {
+            var cs = s.Contracts;
+            var c = cs.Contracts.FirstOrDefault(x => x.Id == cs.ActiveContractId);
+            var bots = new List<object>();
+            if (c == null || c.ObjectiveRoles.Count == 0 || !string.Equals(c.Map, (string)b["location"], StringComparison.OrdinalIgnoreCase))
+                return new { bots };
+            for (int i = 0; i < Math.Max(1, c.ObjectiveCount); i++)
+            {
+                string role = c.ObjectiveRoles[i % c.ObjectiveRoles.Count];
+                s.PmcConversionPercent.TryGetValue(role, out int chance);
+                string made = _random.Next(100) < chance ? (_random.Next(2) == 0 ? "pmcUSEC" : "pmcBEAR") : role;
+                bots.Add(new { role, profileRole = made, x = c.Spawn.X, y = c.Spawn.Y, z = c.Spawn.Z });
+            }
+            return new { bots };
         }
 
         private static object Donate(ServerState s, JObject b)

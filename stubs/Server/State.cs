@@ -18,6 +18,8 @@ namespace WeekendDrops.Server
         public RecordsState Records { get; set; } = new RecordsState();
         public List<Friend> Friends { get; set; } = new List<Friend>();
         public ClientFlags ClientFlags { get; set; } = new ClientFlags();
+        // Server-only, as SPT's bot settings: the percent of a role's generated bots made as PMCs instead.
+        public Dictionary<string, int> PmcConversionPercent { get; set; } = new Dictionary<string, int>();
 
         // Replacement material for rerolls, so a reroll hands out a different challenge or card.
         public List<Challenge> ChallengePool { get; set; } = new List<Challenge>();
@@ -175,6 +177,8 @@ namespace WeekendDrops.Server
         public float AirdropY { get; set; }
         public float AirdropZ { get; set; }
         public List<Post> HideoutPosts { get; set; } = new List<Post>();
+        // Server-only: where the contract's bots spawn on its map.
+        public Post Spawn { get; set; } = new Post();
         public bool Active { get; set; }
         // Sealed = done for this board: paid out, cannot be taken again until the board resets.
         public bool Sealed { get; set; }

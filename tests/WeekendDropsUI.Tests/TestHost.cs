@@ -35,6 +35,8 @@ namespace WeekendDropsUI.Tests
         {
             new Harmony("tests").UnpatchAll();
             EngineDriver.Reset();
+            // A raid an earlier test left running is over for this game.
+            WeekendDropsUI.Patches.RaidStatus.OnRaidEnded();
             Chainloader.PluginInfos.Clear();
             Root = Path.Combine(Path.GetTempPath(), "wd-tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Root);
