@@ -29,6 +29,7 @@ namespace WeekendDrops.Host
             {
                 switch (arg.Split('=')[0])
                 {
+                    case "--bigbrain": LoadPlugin(Path.Combine(AppContext.BaseDirectory, "BigBrain.dll")); break;
                     case "--configmanager": LoadPlugin(Path.Combine(AppContext.BaseDirectory, "ConfigurationManager.dll")); break;
                     case "--lootnet": LoadPlugin(Path.Combine(AppContext.BaseDirectory, "LootNet.dll")); break;
                     case "--fika":
@@ -42,7 +43,7 @@ namespace WeekendDrops.Host
                 }
             }
             LoadPlugin(Path.Combine(AppContext.BaseDirectory, "WeekendDropsUI.dll"));
-            Console.WriteLine("[host] Game running. Commands: wait S, screen, click TEXT, key KEY, drag X1 Y1 X2 Y2, menu, inventory, tab TEXT, stash [TEMPLATE COUNT [fir]], raid MAP [scav], kill ROLE [options], loot TEMPLATE, extract, die, set SECTION KEY VALUE, configmanager open|close, quit");
+            Console.WriteLine("[host] Game running. Commands: wait S, screen, click TEXT, key KEY, drag X1 Y1 X2 Y2, menu, inventory, tab TEXT, stash [TEMPLATE COUNT [fir]], raid MAP [scav], kill ROLE [options], bot ROLE [move X Z], loot TEMPLATE, extract, die, set SECTION KEY VALUE, configmanager open|close, quit");
 
             new Thread(() =>
             {
@@ -176,6 +177,18 @@ namespace WeekendDrops.Host
                 case "configmanager":
                     if (!Chainloader.PluginInfos.TryGetValue("com.bepis.bepinex.configurationmanager", out var cm)) Console.WriteLine("[host] start with --configmanager");
                     else ((ConfigurationManager.ConfigurationManager)cm.Instance).DisplayingWindow = rest.ToLowerInvariant() == "open";
+                    return FrameSeconds * 2;
+                case "bot":
+                    // bot ROLE: the raid's living bots of the role, where they are and what leads their brain;
+                    // bot ROLE move X Z first puts one of them at that point.
+                    if (words.Length == 0) { Console.WriteLine("[host] bot ROLE [move X Z]"); return 0; }
+                    if (words.Length == 4 && words[1] == "move")
+                    {
+                        var at = words.Skip(2).Select(w => float.Parse(w, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+                        if (!GameDriver.MoveBot(words[0], at[0], at[1])) Console.WriteLine("[host] no living " + words[0] + " in the raid");
+                    }
+                    foreach (var b in GameDriver.Bots(words[0]))
+                        Console.WriteLine($"  {b.GetPlayer.Nickname} at {b.Position}, brain: {b.Brain?.Current?.Name ?? "-"}");
                     return FrameSeconds * 2;
                 case "extract":
                     if (!GameDriver.EndRaid(ExitStatus.Survived)) Console.WriteLine("[host] no raid is running");

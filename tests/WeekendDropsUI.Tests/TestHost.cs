@@ -36,8 +36,6 @@ namespace WeekendDropsUI.Tests
         {
             new Harmony("tests").UnpatchAll();
             EngineDriver.Reset();
-            // The raid state is static: a test that stopped mid-raid must not leave the next one in a raid.
-            WeekendDropsUI.Patches.RaidStatus.OnRaidEnded();
             Chainloader.PluginInfos.Clear();
             // A fresh game: out of any raid, and the plug-in looks for the optional plug-ins again.
             foreach (var type in new[] { typeof(LootNetInterop), typeof(Integration.LootNetBridge), typeof(Plugin).Assembly.GetType("WeekendDropsUI.Services.FikaCompat") })
