@@ -44,12 +44,12 @@ namespace WeekendDropsUI.Tests
         public void EscapeClosesTheDepositAndGiftScreensBeforeThePanel()
         {
             using var host = Panel();
-            host.Click("DEPOSIT GP");
+            host.Click("DEPOSIT");
             Assert.True(host.Shows("IN YOUR STASH"));
             EngineDriver.QueueKey(KeyCode.Escape);
             Assert.True(host.RunUntil(() => !host.Shows("IN YOUR STASH") && Live("WEEKLY")));
 
-            host.Click("DEPOSIT GP");
+            host.Click("DEPOSIT");
             host.Click("SEND TO A FRIEND");
             Assert.True(host.Shows("RECIPIENT"));
             EngineDriver.QueueKey(KeyCode.Escape);
@@ -191,7 +191,7 @@ namespace WeekendDropsUI.Tests
         public void GiftScreenListsFriendsAndSendsGp()
         {
             using var host = Panel();
-            host.Click("DEPOSIT GP");
+            host.Click("DEPOSIT");
             host.Click("SEND TO A FRIEND");
             host.Click("►");
             Assert.True(host.RunUntil(() => host.Shows("Sasha") && host.Shows("2 / 2")));
@@ -208,7 +208,7 @@ namespace WeekendDropsUI.Tests
         public void GiftScreenShowsTheReasonOfARefusal()
         {
             using var host = Panel();
-            host.Click("DEPOSIT GP");
+            host.Click("DEPOSIT");
             host.Click("SEND TO A FRIEND");
             Assert.True(host.RunUntil(() => host.Shows("1 / 2") && host.Shows("SEND 4,950 GP")));
             // Nikita left the server after the list was fetched.

@@ -42,6 +42,10 @@ namespace WeekendDropsUI.Tests
                 foreach (var field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Where(f => !f.IsLiteral && !f.IsInitOnly))
                     field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
             Patches.RaidStatus.OnRaidEnded();
+            // Plug-ins of earlier tests stay subscribed to the static events; this game starts without them.
+            foreach (var type in new[] { typeof(Services.InRaidProgressTracker), typeof(UI.LoadingScreenPanel) })
+                foreach (var ev in type.GetEvents(BindingFlags.Static | BindingFlags.Public))
+                    type.GetField(ev.Name, BindingFlags.Static | BindingFlags.NonPublic)?.SetValue(null, null);
             Root = Path.Combine(Path.GetTempPath(), "wd-tests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Root);
             Paths.BepInExRootPath = Path.Combine(Root, "BepInEx");
