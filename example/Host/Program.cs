@@ -43,7 +43,7 @@ namespace WeekendDrops.Host
                 }
             }
             LoadPlugin(Path.Combine(AppContext.BaseDirectory, "WeekendDropsUI.dll"));
-            Console.WriteLine("[host] Game running. Commands: wait S, screen, click TEXT, key KEY, drag X1 Y1 X2 Y2, menu, inventory, tab TEXT, stash [TEMPLATE COUNT [fir]], raid MAP [scav], kill ROLE [options], bot ROLE [move X Z], loot TEMPLATE, extract, die, set SECTION KEY VALUE, configmanager open|close, quit");
+            Console.WriteLine("[host] Game running. Commands: wait S, screen, click TEXT, key KEY, drag X1 Y1 X2 Y2, menu, inventory, tab TEXT, stash [TEMPLATE COUNT [fir]], raid MAP [scav], kill ROLE [options], bot ROLE [move X Z], loot TEMPLATE, airdrop [X Z], extract, die, set SECTION KEY VALUE, configmanager open|close, quit");
 
             new Thread(() =>
             {
@@ -189,6 +189,11 @@ namespace WeekendDrops.Host
                     }
                     foreach (var b in GameDriver.Bots(words[0]))
                         Console.WriteLine($"  {b.GetPlayer.Nickname} at {b.Position}, brain: {b.Brain?.Current?.Name ?? "-"}");
+                    return FrameSeconds * 2;
+                case "airdrop":
+                    // airdrop [X Z]: the game's own airdrop, at that point of the map or at one of the map's drop points.
+                    var xz = words.Select(w => float.Parse(w, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+                    if (!GameDriver.Airdrop(xz.Length == 2 ? new Vector3(xz[0], 0f, xz[1]) : default)) Console.WriteLine("[host] airdrop [X Z] needs a running raid");
                     return FrameSeconds * 2;
                 case "extract":
                     if (!GameDriver.EndRaid(ExitStatus.Survived)) Console.WriteLine("[host] no raid is running");

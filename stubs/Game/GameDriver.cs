@@ -110,6 +110,16 @@ namespace EFT
             return true;
         }
 
+        /// <summary>The game's own airdrop in the running raid, at a point of the map or at one the game picks; false
+        /// when no raid is running.</summary>
+        public static bool Airdrop(Vector3 at = default)
+        {
+            var world = Singleton<GameWorld>.Instance;
+            if (world == null || LocalGame.Current?.State != LocalGame.Phase.Running) return false;
+            world.InitAirdrop(position: at);
+            return true;
+        }
+
         /// <summary>The living bots of the role that the running raid brought in.</summary>
         public static List<BotOwner> Bots(string role) =>
             LocalGame.Current?.Bots.Where(b => b.GetPlayer.IsAlive && string.Equals(b.GetPlayer.Role, role, System.StringComparison.OrdinalIgnoreCase)).ToList()

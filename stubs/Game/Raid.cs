@@ -1,6 +1,6 @@
 // Stand-in for the game's raid (Assembly-CSharp): the application that starts a raid, the raid's game with
 // its loading, deploy countdown, start and end, the game world with its players and bots (brains that walk
-// them, and the bots the backend adds to a map), and damage.
+// them, and the bots the backend adds to a map), damage, the map (box colliders and walkable ground) and its airdrops.
 // Every method a plug-in may hook is a plain method that this flow calls at its moment.
 using System;
 using System.Collections.Generic;
@@ -196,12 +196,38 @@ namespace EFT
             return owner;
         }
 
+        /// <summary>Where the map's own airdrops come down; one is on the building's roof.</summary>
+        public static readonly Vector3[] AirdropPoints = { new Vector3(0f, 0f, 100f), new Vector3(-40f, 0f, 40f), new Vector3(150f, 0f, -60f) };
+
         /// <summary>Starts an airdrop: a crate falls towards the point (or a point the game picks).</summary>
         public void InitAirdrop(string lootTemplateId = null, bool takeNearbyPoint = false, Vector3 position = default)
         {
             var go = new GameObject("Airdrop");
+            go.transform.SetParent(transform, false);
             var box = go.AddComponent<Airdrop.AirdropBox>();
-            box.Drop(position == default ? new Vector3(UnityEngine.Random.Range(-200f, 200f), 0f, UnityEngine.Random.Range(-200f, 200f)) : position);
+            box.Drop(position, takeNearbyPoint);
+        }
+
+        // The map, the same on every location: flat ground (top at 0) that is walkable, and a building over
+        // x -50..-30, z 30..50 with four 6 m walls and a roof on them; its floor is walkable, its roof is not.
+        internal void BuildMap()
+        {
+            UnityEngine.AI.NavMesh.ClearWalkableSurfaces();
+            UnityEngine.AI.NavMesh.AddWalkableSurface(new Rect(-500f, -500f, 1000f, 1000f), 0f);
+            AddBox("Ground", LayersMaskController.TerrainLayer, new Vector3(0f, -5f, 0f), new Vector3(1000f, 10f, 1000f));
+            AddBox("Wall N", LayersMaskController.HighPolyLayer, new Vector3(-40f, 3f, 49.75f), new Vector3(20f, 6f, 0.5f));
+            AddBox("Wall S", LayersMaskController.HighPolyLayer, new Vector3(-40f, 3f, 30.25f), new Vector3(20f, 6f, 0.5f));
+            AddBox("Wall E", LayersMaskController.HighPolyLayer, new Vector3(-30.25f, 3f, 40f), new Vector3(0.5f, 6f, 19f));
+            AddBox("Wall W", LayersMaskController.HighPolyLayer, new Vector3(-49.75f, 3f, 40f), new Vector3(0.5f, 6f, 19f));
+            AddBox("Roof", LayersMaskController.HighPolyLayer, new Vector3(-40f, 6.25f, 40f), new Vector3(20f, 0.5f, 20f));
+        }
+
+        private void AddBox(string name, int layer, Vector3 center, Vector3 size)
+        {
+            var go = new GameObject(name) { layer = layer };
+            go.transform.SetParent(transform, false);
+            go.transform.position = center;
+            go.AddComponent<BoxCollider>().size = size;
         }
     }
 
@@ -322,6 +348,7 @@ namespace EFT
             var go = new GameObject("GameWorld");
             World = go.AddComponent<GameWorld>();
             World.LocationId = Location;
+            World.BuildMap();
             Singleton<GameWorld>.Instance = World;
             var me = go.AddComponent<Player>();
             me.IsYourPlayer = true;
@@ -383,26 +410,41 @@ namespace EFT
 
 namespace EFT.Airdrop
 {
-    /// <summary>A supply crate: it picks its landing point, falls and comes to rest on what is below it.</summary>
+    /// <summary>A supply crate: it picks its landing point, falls and comes to rest on what is below it. Its
+    /// position is the middle of its base; its box collider stands on that.</summary>
     public class AirdropBox : MonoBehaviour
     {
         public const float StartHeight = 200f;
         public const float FallSpeed = 25f;
+        public static readonly Vector3 Size = new Vector3(1.8f, 1.5f, 1.8f);
+
+        private BoxCollider _box;
 
         public Vector3 Target { get; private set; }
         public bool Landed { get; private set; }
         public float RestHeight { get; private set; }
 
-        internal void Drop(Vector3 requested)
+        internal void Drop(Vector3 requested, bool takeNearbyPoint)
         {
-            Target = ChooseDropPoint(requested);
+            gameObject.layer = LayersMaskController.HighPolyLayer;
+            _box = gameObject.AddComponent<BoxCollider>();
+            _box.center = new Vector3(0f, Size.y / 2f, 0f);
+            _box.size = Size;
+            Target = ChooseDropPoint(requested, takeNearbyPoint);
             transform.position = new Vector3(Target.x, Target.y + StartHeight, Target.z);
-            RestHeight = SurfaceBelow(transform.position);
+            RestHeight = SurfaceBelow();
+            Debug.Log($"[game] Airdrop coming down at {Target}");
         }
 
-        /// <summary>Where the crate will come down.</summary>
+        /// <summary>Where the crate will come down: the asked point, or the map's drop point nearest it when the
+        /// game may take a nearby one; one of the map's drop points when none was asked.</summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public Vector3 ChooseDropPoint(Vector3 requested) => requested;
+        public Vector3 ChooseDropPoint(Vector3 requested, bool takeNearbyPoint)
+        {
+            var points = GameWorld.AirdropPoints;
+            if (requested == default) return points[UnityEngine.Random.Range(0, points.Length)];
+            return takeNearbyPoint ? points.OrderBy(p => Vector3.Distance(p, requested)).First() : requested;
+        }
 
         /// <summary>The crate has come to rest.</summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -414,14 +456,23 @@ namespace EFT.Airdrop
             var p = transform.position;
             p.y = Mathf.Max(RestHeight, p.y - FallSpeed * Time.deltaTime);
             transform.position = p;
-            if (p.y <= RestHeight) OnLanded();
+            if (p.y > RestHeight) return;
+            OnLanded();
+            Debug.Log($"[game] Airdrop at rest at {transform.position}");
         }
 
-        // The top of the first collider under the crate, else the ground at height 0.
-        private static float SurfaceBelow(Vector3 from)
+        // The highest surface under the crate's centre or any corner of its footprint, so an edge under one
+        // corner holds it up though its centre is over lower ground; the ground at height 0 when nothing is below.
+        private float SurfaceBelow()
         {
-            var hits = Physics.RaycastAll(from, Vector3.down, 1000f, LayersMaskController.HighPolyWithTerrainMask);
-            return hits.Length == 0 ? 0f : hits.OrderBy(h => h.distance).First().point.y;
+            float rest = float.MinValue;
+            foreach (var (dx, dz) in new[] { (0f, 0f), (-1f, -1f), (-1f, 1f), (1f, -1f), (1f, 1f) })
+            {
+                var from = transform.position + new Vector3(dx * Size.x / 2f, 0f, dz * Size.z / 2f);
+                foreach (var hit in Physics.RaycastAll(from, Vector3.down, 1000f, LayersMaskController.HighPolyWithTerrainMask))
+                    if (hit.collider != _box) rest = Mathf.Max(rest, hit.point.y);
+            }
+            return rest == float.MinValue ? 0f : rest;
         }
     }
 }
