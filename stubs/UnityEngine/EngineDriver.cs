@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 
 namespace UnityEngine
 {
@@ -48,6 +49,7 @@ namespace UnityEngine
             PendingKeys.Clear();
             lock (ErrorLog) ErrorLog.Clear();
             LastFrame = new List<DrawRecord>();
+            FrameSynchronizationContext.Instance.Clear();
             Time.timeScale = 1f;
         }
 
@@ -103,10 +105,12 @@ namespace UnityEngine
             do Frame(frameSeconds); while (Time.unscaledTime < end - 1e-4f);
         }
 
-        /// <summary>One frame: Update on every enabled behaviour, then the coroutines, then LateUpdate, then
-        /// OnGUI once for each queued input event and once to repaint.</summary>
+        /// <summary>One frame: Update on every enabled behaviour, then the coroutines, then the work posted to
+        /// the frame thread's synchronization context, then LateUpdate, then OnGUI once for each queued input
+        /// event and once to repaint.</summary>
         public static void Frame(float seconds = 1f / 30f)
         {
+            FrameSynchronizationContext.Install();
             Time.frameCount++;
             Time.unscaledDeltaTime = seconds;
             Time.deltaTime = seconds * Time.timeScale;
@@ -129,6 +133,7 @@ namespace UnityEngine
             foreach (var b in GameObjects.ToList().Where(g => g.activeInHierarchy).SelectMany(g => g.Components.OfType<MonoBehaviour>().ToList()))
                 foreach (var co in b.Coroutines.ToList())
                     if (co.Ready) co.Step();
+            FrameSynchronizationContext.Instance.RunPosted();
             foreach (var b in Behaviours()) b.Invoke("LateUpdate");
 
             foreach (var e in events) Gui(e);
@@ -153,6 +158,48 @@ namespace UnityEngine
                 b.Invoke("OnGUI");
             }
             Event.current = new Event { type = EventType.Layout, ScreenMouse = MousePosition };
+        }
+    }
+
+    /// <summary>As in Unity, the thread that runs frames and scripts has a synchronization context: code after an
+    /// await that began there resumes there, in the next frame.</summary>
+    internal sealed class FrameSynchronizationContext : SynchronizationContext
+    {
+        internal static readonly FrameSynchronizationContext Instance = new FrameSynchronizationContext();
+
+        private readonly Queue<(SendOrPostCallback Work, object State)> _posted = new Queue<(SendOrPostCallback, object)>();
+
+        internal static void Install()
+        {
+            if (Current != Instance) SetSynchronizationContext(Instance);
+        }
+
+        public override void Post(SendOrPostCallback d, object state)
+        {
+            lock (_posted) _posted.Enqueue((d, state));
+        }
+
+        public override SynchronizationContext CreateCopy() => this;
+
+        /// <summary>Runs what was posted before this frame's turn; what that posts waits for the next frame.</summary>
+        internal void RunPosted()
+        {
+            (SendOrPostCallback Work, object State)[] due;
+            lock (_posted)
+            {
+                due = _posted.ToArray();
+                _posted.Clear();
+            }
+            foreach (var p in due)
+            {
+                try { p.Work(p.State); }
+                catch (Exception ex) { Debug.LogException(ex); }
+            }
+        }
+
+        internal void Clear()
+        {
+            lock (_posted) _posted.Clear();
         }
     }
 }

@@ -211,6 +211,7 @@ namespace UnityEngine
                 Messages[key] = mi;
             }
             if (mi == null) return false;
+            FrameSynchronizationContext.Install();
             try { mi.Invoke(this, null); }
             catch (TargetInvocationException ex) { Debug.LogException(ex.InnerException ?? ex); }
             return true;
