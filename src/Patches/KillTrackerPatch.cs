@@ -49,11 +49,12 @@ namespace WeekendDropsUI.Patches
             }
 
             string r = role.ToLowerInvariant();
-            bool isPmc = __instance.Side != EPlayerSide.Savage;
             bool isBoss = r.StartsWith("boss");
             bool isCultist = r.StartsWith("sectant");
             bool isRaider = r == "pmcbot";
             bool isRogue = r == "exusec";
+            // A crew bot the backend made as a PMC keeps its side under the contract's label; the label decides.
+            bool isPmc = __instance.Side != EPlayerSide.Savage && !isBoss && !isCultist && !isRaider && !isRogue;
             // Boss guards and cultists count as Scavs; raiders and rogues have kill totals of their own.
             bool isScav = !isPmc && !isBoss && !isRaider && !isRogue;
             var weapon = damageInfo.Weapon;

@@ -202,9 +202,9 @@ namespace WeekendDropsUI.UI
                 if (acc > 0f && acc + b.w > rowW) { rows++; acc = 0f; }
                 acc += b.w + 8f;
             }
-            // The block grows upward by 32 per extra row so the bottom row stays at the footer's
-            // y.
-            float top = y - (rows - 1) * 32f;
+            // The block grows upward by 32 per row so the bottom row sits just above the footer's
+            // buttons, which are drawn first and would take its clicks.
+            float top = y - rows * 32f;
             FillRect(x - 8f, top - 2f, rowW + SetPadX, rows * 32f + 4f,
                 new Color(0.04f, 0.04f, 0.05f, 0.88f));
             float cx = x;

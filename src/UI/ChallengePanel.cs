@@ -420,6 +420,8 @@ namespace WeekendDropsUI.UI
         public void SetDailyState(DailyStateDto state)
         {
             this._dailyState = state;
+            // The local claimed flag holds only until the server reports the claim itself.
+            if (state?.DailyBonusClaimed ?? false) this._dailyBonusClaimed = false;
             if (state?.Challenges != null && state.Challenges.Count > 0)
             {
                 this._dailyByCat = ByCategory<DailyChallengeDto>(state.Challenges, out this._dailyCatCount);

@@ -95,6 +95,22 @@ namespace WeekendDropsUI.Tests
             Assert.True(host.Logged("crew down 5/5 (pmcBot, not your kill)"));
         }
 
+        [Fact]
+        public void ACrewBotMadeAsAPmcCountsAsItsLabelAndAPlainPmcAsAPmc()
+        {
+            using var host = new TestHost(Active("ct-crew", pmcPercent: 100));
+            OpenBoard(host);
+            Raid(host, "rezervbase");
+
+            GameDriver.Kill("pmcBot", Shot);
+            GameDriver.Kill("pmcBot", Shot);
+            GameDriver.Kill("pmcBEAR", Shot);
+            GameDriver.EndRaid(ExitStatus.Survived);
+
+            Assert.True(host.RunUntil(() => host.Logged("Reporting raid result")));
+            Assert.True(host.Logged("scav=0 pmc=1 boss=0 cult=0 priest=0 raider=2 "));
+        }
+
         [Theory]
         [InlineData("rezervbase", true)]
         [InlineData("woods", false)]

@@ -85,6 +85,25 @@ namespace WeekendDropsUI.Tests
         }
 
         [Fact]
+        public void TheCompleteAllBonusIsClaimableAgainOnceTheDailiesResetAndAreDoneAgain()
+        {
+            using var host = Panel(s => s.Daily.Challenges.ForEach(c => { c.Completed = true; c.Current = c.Target; }));
+            host.Click("DAILY");
+            host.Click("CLAIM +500 GP");
+            // The fetch after the claim has landed once the header shows the new balance.
+            Assert.True(host.RunUntil(() => host.Shows("5,450") && host.Shows("Bonus collected")));
+
+            host.Click("DEBUG");
+            host.Click("Day: Reset");
+            Assert.True(host.RunUntil(() => !host.Server.Read(s => s.Daily.DailyBonusClaimed) && !host.Shows("Bonus collected")));
+            host.Click("Day: Cmplt All");
+            host.Click("CLAIM +500 GP");
+
+            Assert.True(host.RunUntil(() => host.Server.Read(s => s.Daily.DailyBonusClaimed) && host.Shows("Bonus collected")));
+            Assert.Equal(4950 + 500 + 500, host.Server.Read(s => s.Weekly.GpCoins));
+        }
+
+        [Fact]
         public void RerollsAWeeklyAndADailyChallengeUntilNoneAreLeft()
         {
             using var host = Panel();
@@ -247,7 +266,7 @@ namespace WeekendDropsUI.Tests
 
             GameDriver.ShowMainMenu();
 
-            Assert.True(host.RunUntil(() => host.Shows("1 daily and 1 weekly rewards to claim") && host.Shows("Headhunter Weekend")));
+            Assert.True(host.RunUntil(() => host.Shows("Rewards to claim: 1 daily, 1 weekly") && host.Shows("Headhunter Weekend")));
         }
 
         [Fact]

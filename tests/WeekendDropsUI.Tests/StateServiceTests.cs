@@ -71,10 +71,10 @@ namespace WeekendDropsUI.Tests
         public static TheoryData<string, Action<ServerState>> Claimable => new TheoryData<string, Action<ServerState>>
         {
             // The seed: a completed, unclaimed daily; completed difficulty 3 reaches the first tier.
-            { "1 daily and 1 weekly rewards to claim", s => { } },
+            { "Rewards to claim: 1 daily, 1 weekly", s => { } },
             // Every daily done: three rewards and the complete-all bonus.
-            { "4 daily and 1 weekly rewards to claim", s => s.Daily.Challenges.ForEach(Done) },
-            { "3 daily and 1 weekly rewards to claim", s => { s.Daily.Challenges.ForEach(Done); s.Daily.DailyBonusClaimed = true; } },
+            { "Rewards to claim: 4 daily, 1 weekly", s => s.Daily.Challenges.ForEach(Done) },
+            { "Rewards to claim: 3 daily, 1 weekly", s => { s.Daily.Challenges.ForEach(Done); s.Daily.DailyBonusClaimed = true; } },
             // Claimed ones do not count; difficulties 1 + 3 + 2 reach the second tier.
             { "1 weekly reward to claim", s => { s.Daily.Challenges[0].RewardClaimed = true; s.Weekly.ClaimedTiers.Add(3); Done(s.Weekly.Challenges[0]); Done(s.Weekly.Challenges[3]); } },
             // No weekly rewards outside a live weekend.
