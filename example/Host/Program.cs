@@ -21,6 +21,9 @@ namespace WeekendDrops.Host
 
         private static readonly BlockingCollection<string> Commands = new BlockingCollection<string>();
 
+        // Under --fika=host or --fika=client a raid is a co-op raid.
+        private static bool _coop;
+
         public static int Main(string[] args)
         {
             GameDriver.Boot();
@@ -37,6 +40,7 @@ namespace WeekendDrops.Host
                         var side = arg.Contains('=') ? arg.Substring(arg.IndexOf('=') + 1) : "host";
                         Fika.Core.Main.Utils.FikaBackendUtils.IsHeadless = side == "headless";
                         Fika.Core.Main.Utils.FikaBackendUtils.IsServer = side != "client";
+                        _coop = side == "host" || side == "client";
                         LoadPlugin(Path.Combine(AppContext.BaseDirectory, "Fika.Core.dll"));
                         break;
                     default: Console.WriteLine("[host] unknown start option '" + arg + "'"); break;
@@ -153,7 +157,7 @@ namespace WeekendDrops.Host
                         Console.WriteLine("[host] the stash is full");
                     return 0;
                 case "raid":
-                    GameDriver.StartRaid(words.FirstOrDefault() ?? "bigmap", words.Skip(1).Contains("scav"));
+                    GameDriver.StartRaid(words.FirstOrDefault() ?? "bigmap", words.Skip(1).Contains("scav"), _coop);
                     return 0;
                 case "kill":
                     if (words.Length == 0 || !GameDriver.Kill(words[0], ParseShot(words.Skip(1)), words.Contains("bybot")))

@@ -1,5 +1,6 @@
 // Stand-in for the server-side Weekend Drops mod: the raid-end report. Adds the raid's counts to the
-// weekly and daily challenges of the matching types and keeps the personal records.
+// weekly and daily challenges of the matching types, pays the weekend's per-kill modifier and keeps the
+// personal records.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -31,7 +32,23 @@ namespace WeekendDrops.Server
             int gp = 0;
             foreach (var d in s.Daily.Challenges)
                 if (Advance(d, r)) gp += d.GpReward;
+            var mod = s.Weekly.Modifier;
+            if (mod != null) Earn(s, Math.Min(ModifierKills(mod, r), mod.MaxKillsPerRaid) * mod.GpPerKill);
             return new { gpEarned = gp, records = BeatRecords(s, r) };
+        }
+
+        // The raid's kills that a per-kill modifier pays for; the report carries no count for LongRangeKill.
+        private static int ModifierKills(Modifier m, RaidReport r)
+        {
+            switch (m.Kind)
+            {
+                case "WeaponClass": return r.ModifierKills;
+                case "HeadshotKill": return r.Headshots;
+                case "MeleeKill": return r.MeleeKills;
+                case "GrenadeKill": return r.GrenadeKills;
+                case "SuppressedKill": return r.SuppressedKills;
+                default: return 0;
+            }
         }
 
         // True when this raid completed the challenge. Progress stops at the target.

@@ -315,6 +315,8 @@ namespace WeekendDrops.Server
         public int OpticKills { get; set; }
         public int IronSightKills { get; set; }
         public Dictionary<string, int> WeaponClassKills { get; set; } = new Dictionary<string, int>();
+        // Kills with the weekend modifier's weapon class.
+        public int ModifierKills { get; set; }
         public int LootValue { get; set; }
         public bool Survived { get; set; }
         public List<int> KillDistances { get; set; } = new List<int>();
