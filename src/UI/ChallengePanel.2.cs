@@ -415,6 +415,9 @@ namespace WeekendDropsUI.UI
             // to a lower index slides it in from -28 px. Both settle at 0.
             float tabOffset = Mathf.Lerp(_tab >= _tabAnimFrom ? 28f : -28f, 0f, EaseOut(tabAnimP));
             float bx = cx + tabOffset;
+            // The body's buttons under the open DEBUG palette, drawn before it, would take its clicks.
+            bool underPalette = _debugOpen && _rDebugRows.Contains(Event.current.mousePosition);
+            if (underPalette) GUI.enabled = false;
             switch (_tab)
             {
                 case 0: DrawWeeklyContent(bx, y, maxCw, bodyH); break;
@@ -424,6 +427,7 @@ namespace WeekendDropsUI.UI
                 case 4: DrawCollectionContent(bx, y, maxCw, bodyH); break;
                 case 5: DrawStatsContent(bx, y, maxCw, bodyH); break;
             }
+            if (underPalette) GUI.enabled = prevEnabled && !modal;
 
             DrawFooter(cx, footerY, maxCw);
             GUI.enabled = prevEnabled;

@@ -207,6 +207,7 @@ namespace WeekendDropsUI.UI
             float top = y - rows * 32f;
             FillRect(x - 8f, top - 2f, rowW + SetPadX, rows * 32f + 4f,
                 new Color(0.04f, 0.04f, 0.05f, 0.88f));
+            _rDebugRows = new Rect(x - 8f, top - 2f, rowW + SetPadX, rows * 32f + 4f);
             float cx = x;
             float cy = top;
             foreach (var b in DebugButtons)

@@ -98,6 +98,8 @@ namespace WeekendDropsUI.UI
         private bool _modifierTutorialWanted;   // a new modifier card is pending a tour, not opened yet
         // Spotlight targets — refreshed each frame.
         private Rect _rTabBar, _rGpChip, _rBody, _rDeposit, _rTrack, _rModifier;
+        // Where the open DEBUG palette lay on the last frame, over the body's bottom edge.
+        private Rect _rDebugRows;
 
         // Tour styles (lazy).
         private GUIStyle _sTutTitle, _sTutBody, _sTutStep, _sTutBtn, _sTutSkip;

@@ -97,6 +97,8 @@ namespace WeekendDropsUI.Tests
             host.Click("Day: Reset");
             Assert.True(host.RunUntil(() => !host.Server.Read(s => s.Daily.DailyBonusClaimed) && !host.Shows("Bonus collected")));
             host.Click("Day: Cmplt All");
+            // The open palette lies over the claim button.
+            host.Click("DEBUG");
             host.Click("CLAIM +500 GP");
 
             Assert.True(host.RunUntil(() => host.Server.Read(s => s.Daily.DailyBonusClaimed) && host.Shows("Bonus collected")));
