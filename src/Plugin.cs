@@ -482,8 +482,9 @@ namespace WeekendDropsUI
                 ContractIntel.Clear();
             }
 
-            // No poll starts during the startup grace, since the menu may not render yet.
-            if (!inRaid && _pollCoroutine == null && IsMenuReady())
+            // No poll starts during the startup grace, since the menu may not render yet, nor
+            // while loading into a raid, where the loading-screen branch below stops it.
+            if (!inRaid && !loading && _pollCoroutine == null && IsMenuReady())
             {
                 _pollCoroutine = StartCoroutine(PollLoop());
             }

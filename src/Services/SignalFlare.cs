@@ -85,6 +85,12 @@ namespace WeekendDropsUI.Services
             Plugin.Log?.LogInfo($"[WeekendDrops] Supply Run: signal flare launched at ({from.x:F0}, {from.z:F0})");
         }
 
+        // The material made in Build is not freed with the flare's GameObject.
+        private void OnDestroy()
+        {
+            if (_rend != null) Destroy(_rend.material);
+        }
+
         private void Update()
         {
             float t = Time.time - _born;

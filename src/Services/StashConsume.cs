@@ -63,6 +63,8 @@ namespace WeekendDropsUI.Services
                 // A refused remove leaves the stack in untouched and the amount owed unchanged.
                 if (task == null) continue; // refused or failed
                 while (!task.IsCompleted) yield return null;
+                // So does a transaction that finishes with a failed result.
+                if (!task.Result.Succeed) continue;
                 untouched.Remove(stack);
                 left -= stackCount;
                 took += stackCount;
@@ -157,11 +159,11 @@ namespace WeekendDropsUI.Services
                 yield break;
             }
             Task<IResult> remove = RunRemove(ic, fresh);
-            // If removing the new stack is refused, the split stays in the stash and 0 is
+            // If removing the new stack is refused or fails, the split stays in the stash and 0 is
             // reported.
             if (remove == null) yield break;
             while (!remove.IsCompleted) yield return null;
-            removed?.Invoke(count);
+            if (remove.Result.Succeed) removed?.Invoke(count);
         }
 
         private static IEnumerable<Item> AllItems(InventoryController ic)

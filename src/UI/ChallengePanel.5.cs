@@ -192,9 +192,8 @@ namespace WeekendDropsUI.UI
         // before matching; an unknown one is shown with its first letter capitalised.
         private static string MapLabel(string map)
         {
-            // Matching uses the trimmed, lowercased slug, but the fallback below capitalises the
-            // raw input. " foo" therefore keeps its leading space, and the first character changed
-            // is that space.
+            // Matching uses the trimmed, lowercased slug; the fallback below capitalises the
+            // trimmed slug.
             switch ((map ?? "").Trim().ToLowerInvariant())
             {
                 case "bigmap": case "customs": return Loc.T("ui.map.customs");
@@ -208,9 +207,8 @@ namespace WeekendDropsUI.UI
                 case "lab": case "laboratory": return Loc.T("ui.map.lab");
                 case "sandbox_high": case "sandbox": case "groundzero": return Loc.T("ui.map.groundzero");
                 default:
-                    string fb = map ?? "";
-                    // A null or empty slug shows the "any map" label. A slug made only of
-                    // whitespace does not reach this branch.
+                    string fb = (map ?? "").Trim();
+                    // A null, empty or blank slug shows the "any map" label.
                     if (fb.Length == 0) return Loc.T("ui.map.any");
                     return char.ToUpperInvariant(fb[0]) + fb.Substring(1);
             }

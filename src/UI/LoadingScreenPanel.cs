@@ -390,10 +390,10 @@ namespace WeekendDropsUI.UI
         {
             Draw(x, y, w, h, ColBarBg, _texBarBg, a);
             float len = w * 0.26f;
-            // The comet loops every CometSeconds; head runs from -len to w so the streak enters
-            // and leaves fully, and the group clips it to the track.
+            // The comet loops every CometSeconds; head runs from 0 to w + len so the streak behind
+            // it enters and leaves fully, and the group clips it to the track.
             float p = (Time.unscaledTime / CometSeconds) % 1f;
-            float head = Mathf.Lerp(-len, w, p);
+            float head = Mathf.Lerp(0f, w + len, p);
             GUI.BeginGroup(new Rect(x, y, w, h));
             GUI.color = new Color(1f, 1f, 1f, a);
             GUI.DrawTexture(new Rect(head - len, 0f, len, h), _texComet);

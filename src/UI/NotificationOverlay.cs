@@ -414,7 +414,7 @@ public class NotificationOverlay
             // left of slideTarget before settling; the slide-out uses EaseIn so it accelerates
             // away.
             if (age < SlideInTime)
-                x = Mathf.Lerp(offScreenX, slideTarget, EaseOutBack(age / SlideInTime));
+                x = Mathf.LerpUnclamped(offScreenX, slideTarget, EaseOutBack(age / SlideInTime));
             else if (age < SlideInTime + hold)
                 x = slideTarget;
             else
