@@ -105,7 +105,8 @@ namespace WeekendDropsUI.Tests
             GameDriver.Kill("bossKilla", new GameDriver.Shot());
 
             GameDriver.EndRaid(ExitStatus.Survived);
-            Assert.True(host.RunUntil(() => host.Logged("Challenge complete: Kill Killa")), "the server did not confirm it");
+            // Frames that take no game time, so the live toast is still on screen when the confirmation lands.
+            Assert.True(host.RunUntil(() => host.Logged("Challenge complete: Kill Killa"), frame: 0f), "the server did not confirm it");
             EngineDriver.Frame();
             Assert.Equal(1, Toasts("Challenge complete"));
         }

@@ -80,14 +80,14 @@ namespace WeekendDropsUI.Tests
             lock (Log) return Log.Exists(e => e.Data?.ToString().Contains(text) == true);
         }
 
-        /// <summary>Runs frames in step with real time (replies arrive in real time) until the condition
+        /// <summary>Runs frames, each taking the given game time, in step with real time (replies arrive in real time) until the condition
         /// holds; false when it never did.</summary>
-        public bool RunUntil(Func<bool> condition, float seconds = 10f)
+        public bool RunUntil(Func<bool> condition, float seconds = 10f, float frame = 1f / 30f)
         {
             var end = DateTime.UtcNow.AddSeconds(seconds);
             while (DateTime.UtcNow < end)
             {
-                EngineDriver.Frame();
+                EngineDriver.Frame(frame);
                 if (condition()) return true;
                 Thread.Sleep(5);
             }
