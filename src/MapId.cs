@@ -4,8 +4,8 @@ namespace WeekendDropsUI
 {
     /// <summary>
     /// Canonical map ids. The wire uses several spellings for the same map
-    /// ("bigmap"/"Customs", "rezervbase"/"reserve") and string equality missed
-    /// the overlap. Extend Canon rather than comparing at call sites.
+    /// ("bigmap"/"Customs", "rezervbase"/"reserve"), so plain string equality
+    /// would miss the overlap. Extend Canon rather than comparing at call sites.
     /// </summary>
     public static class MapId
     {

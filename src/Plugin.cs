@@ -37,7 +37,7 @@ namespace WeekendDropsUI
         private TrophyCeremony _ceremony;
         // Tags a setting so Configuration Manager does not list it.
         private static object[] Hidden => new object[] { new ConfigurationManagerAttributes { Browsable = false } };
-        private ConfigEntry<KeyCode> _toggleKey;
+        private ConfigEntry<KeyCode> _widgetKey;
         private ConfigEntry<float> _refreshInterval;
         private ConfigEntry<bool> _autoShowWidget;
         private ConfigEntry<float> _uiScale;
@@ -71,7 +71,7 @@ namespace WeekendDropsUI
         private float _nextMenuVisCheck;
         private int _contractKills;                   // your own contract kills this raid
         private int _crewDown;                        // contract targets down this raid, by you or not
-        private string _contractKillId;               // set once the contract is done this raid, awaiting extract
+        private string _completedContractId;               // set once the contract is done this raid, awaiting extract
 
         // Configuration Manager, when installed: while its window is open our UI is not drawn.
         private BepInEx.BaseUnityPlugin _configManager;
@@ -114,7 +114,7 @@ namespace WeekendDropsUI
 
             SoundUtil.Init(Logger);
 
-            _toggleKey = Config.Bind("UI", "Widget Key", KeyCode.F7,
+            _widgetKey = Config.Bind("UI", "Widget Key", KeyCode.F7,
                 "In-raid: briefly show the Weekend Drops progress widget, and re-show the contract's " +
                 "\"spotted near ...\" intel toast when you're on an active contract's map. " +
                 "The main menu panel opens from the Inventory tab, not this key.");
@@ -147,13 +147,13 @@ namespace WeekendDropsUI
             _showLoadingPanel = Config.Bind("UI", "Show challenges on loading screen", true,
                 "Show the Weekend Drops hero panel (weekly/daily challenges + tips) over the raid loading screen. " +
                 "Turn off to keep the loading screen clean; the in-raid widget and menu panel are unaffected.");
-            _loadingPanelX = Config.Bind("UI", "Loading panel X", 0.66f,
+            _loadingPanelX = Config.Bind("UI", "Loading panel X", LoadingScreenPanel.DefaultAnchorCX,
                 new ConfigDescription(
                     "Where the loading-screen panel sits horizontally, as a fraction of the screen (0 = left " +
                     "edge, 1 = right edge). The default overlaps the vanilla tip text on some resolutions. " +
                     "You can also just drag the panel on the loading screen when the cursor is up; that writes " +
                     "the new position back here.", new AcceptableValueRange<float>(0f, 1f)));
-            _loadingPanelY = Config.Bind("UI", "Loading panel Y", 0.60f,
+            _loadingPanelY = Config.Bind("UI", "Loading panel Y", LoadingScreenPanel.DefaultAnchorCY,
                 new ConfigDescription(
                     "Where the loading-screen panel sits vertically, as a fraction of the screen (0 = top, 1 = " +
                     "bottom).", new AcceptableValueRange<float>(0f, 1f)));
@@ -240,8 +240,8 @@ namespace WeekendDropsUI
                 _notifs.PushGiftReceived(gift.FromNickname, gift.Amount);
                 Log.LogInfo($"[WeekendDrops] GP gift received: +{gift.Amount} from {gift.FromNickname}");
             };
-            _panel.OnClaimTier += required =>
-                StartCoroutine(ClaimTierCoroutine(required));
+            _panel.OnClaimTier += threshold =>
+                StartCoroutine(ClaimTierCoroutine(threshold));
             _panel.OnClaimDailyReward += id =>
                 StartCoroutine(ClaimDailyCoroutine(id));
             _panel.OnClaimDailyBonus += () =>
@@ -439,7 +439,7 @@ namespace WeekendDropsUI
             // Contract intel: show the toast for the active contract when on its map.
             if (inRaid) ContractIntel.TryFire(_notifs, InRaidProgressTracker.Location);
 
-            if (inRaid && Input.GetKeyDown(_toggleKey.Value))
+            if (inRaid && Input.GetKeyDown(_widgetKey.Value))
             {
                 _widget.ShowAuto();
                 // Re-show the intel toast on demand.
@@ -523,7 +523,7 @@ namespace WeekendDropsUI
                 _panel.Hide();
                 // The panel is hidden on the same frame, so the raycasters it disabled are
                 // restored here rather than waiting for the visibility check below.
-                RestoreEftCanvases();
+                RestoreEftRaycasters();
                 _loading.SetState(_stateService.State);
                 _loading.SetDailyState(_stateService.DailyState);
                 _loading.Show();
@@ -539,7 +539,7 @@ namespace WeekendDropsUI
                 // complete so they do not notify again.
                 _liveCompleted.Clear();
                 // The contract tally resets here, before any kill of the new raid can be counted.
-                _contractKills = 0; _crewDown = 0; _contractKillId = null; // fresh contract tally for this raid
+                _contractKills = 0; _crewDown = 0; _completedContractId = null; // fresh contract tally for this raid
                 // Challenges already complete at raid start must not notify again.
                 SeedCompleted(_stateService.State?.Challenges);
                 SeedCompleted(_stateService.DailyState?.Challenges);
@@ -579,12 +579,12 @@ namespace WeekendDropsUI
             {
                 if (panelVisible)
                 {
-                    HideEftCanvases();
+                    DisableEftRaycasters();
                     StartCoroutine(FetchCoroutine());
                 }
                 else
                 {
-                    RestoreEftCanvases();
+                    RestoreEftRaycasters();
                 }
                 _panelWasVisible = panelVisible;
             }
@@ -630,7 +630,7 @@ namespace WeekendDropsUI
             // records are fetched again so the panel shows the seeded best.
             if (legacyShot > 0)
             {
-                var seedTask = _stateService.SeedRecordAsync("longestKill", legacyShot);
+                var seedTask = _stateService.SeedRecordAsync(RecordIds.LongestKill, legacyShot);
                 while (!seedTask.IsCompleted) yield return null;
                 var reTask = _stateService.FetchRecordsAsync();
                 while (!reTask.IsCompleted) yield return null;
@@ -768,15 +768,13 @@ namespace WeekendDropsUI
             int gpTaken = 0;
             if (gpAmount > 0)
             {
-                var want = gpAmount;
-                yield return StartCoroutine(ConsumeCoins(GpDeposit.CountCoins, GpDeposit.DepositCoins(want), want, n => gpTaken = n));
+                yield return StartCoroutine(ConsumeCoins(GpDeposit.CountCoins, GpDeposit.DepositCoins(gpAmount), gpAmount, n => gpTaken = n));
             }
 
             int tarTaken = 0;
             if (tarAmount > 0)
             {
-                var want = tarAmount;
-                yield return StartCoroutine(ConsumeCoins(GpDeposit.CountTarcoins, GpDeposit.DepositTarcoins(want), want, n => tarTaken = n));
+                yield return StartCoroutine(ConsumeCoins(GpDeposit.CountTarcoins, GpDeposit.DepositTarcoins(tarAmount), tarAmount, n => tarTaken = n));
             }
 
             var rate = _stateService.State?.TarcoinRate ?? 0;
@@ -1089,22 +1087,22 @@ namespace WeekendDropsUI
 
             // A contract completed in-raid is reported only here, after extract, together with
             // whether the player survived.
-            if (!string.IsNullOrEmpty(_contractKillId))
+            if (!string.IsNullOrEmpty(_completedContractId))
             {
                 var contractResult = new ContractResultDto
                 {
-                    ContractId = _contractKillId,
+                    ContractId = _completedContractId,
                     Location = InRaidProgressTracker.Location,
                     Survived = survived
                 };
                 var contractTask = _stateService.ReportContractResultAsync(contractResult);
                 while (!contractTask.IsCompleted) yield return null;
                 if (contractTask.Result == "ok")
-                    Log.LogInfo($"[WeekendDrops] Contract '{_contractKillId}' completed and paid");
+                    Log.LogInfo($"[WeekendDrops] Contract '{_completedContractId}' completed and paid");
                 else
-                    Log.LogWarning($"[WeekendDrops] Contract '{_contractKillId}' not paid: {contractTask.Result ?? "no response"}");
+                    Log.LogWarning($"[WeekendDrops] Contract '{_completedContractId}' not paid: {contractTask.Result ?? "no response"}");
                 // Cleared whatever the server answered, so one contract is reported at most once.
-                _contractKillId = null;
+                _completedContractId = null;
             }
 
             yield return StartCoroutine(FetchCoroutine());
@@ -1115,9 +1113,9 @@ namespace WeekendDropsUI
         private void OnContractKillRole(string role)
         {
             if (!IsInRaid() || string.IsNullOrEmpty(role)) return;
-            // A non-null _contractKillId means the contract already completed this raid; later
+            // A non-null _completedContractId means the contract already completed this raid; later
             // kills must not complete it again or re-summon the airdrop.
-            if (_contractKillId != null) return; // already done this raid, awaiting extract
+            if (_completedContractId != null) return; // already done this raid, awaiting extract
 
             var cs = _stateService.ContractsState;
             if (cs == null || string.IsNullOrEmpty(cs.ActiveContractId)) return;
@@ -1139,7 +1137,7 @@ namespace WeekendDropsUI
         private void OnContractCrewDeathOther(string role)
         {
             if (!IsInRaid() || string.IsNullOrEmpty(role)) return;
-            if (_contractKillId != null) return; // already done this raid
+            if (_completedContractId != null) return; // already done this raid
 
             var cs = _stateService.ContractsState;
             if (cs == null || string.IsNullOrEmpty(cs.ActiveContractId)) return;
@@ -1169,7 +1167,7 @@ namespace WeekendDropsUI
             if (!reached) return;
             // Set before any notification or airdrop, so both role handlers return early on every
             // later kill this raid.
-            _contractKillId = active.Id; // report on extract
+            _completedContractId = active.Id; // report on extract
 
             if (RaidAirdrop.Active && RaidAirdrop.MapMatches(InRaidProgressTracker.Location))
             {
@@ -1211,7 +1209,7 @@ namespace WeekendDropsUI
             foreach (var record in beats)
             {
                 // A longest-kill beat that paid nothing is already shown by the in-raid toast.
-                if (record.Id == "longestKill" && record.GpEarned <= 0) continue;
+                if (record.Id == RecordIds.LongestKill && record.GpEarned <= 0) continue;
                 _notifs?.PushRecordBeaten(record);
             }
         }
@@ -1378,15 +1376,15 @@ namespace WeekendDropsUI
             yield return StartCoroutine(FetchCoroutine());
         }
 
-        private IEnumerator ClaimTierCoroutine(int requiredChallenges)
+        private IEnumerator ClaimTierCoroutine(int threshold)
         {
-            var task = _stateService.ClaimTierAsync(requiredChallenges);
+            var task = _stateService.ClaimTierAsync(threshold);
             while (!task.IsCompleted) yield return null;
 
             if (task.Result)
-                Log.LogInfo($"[WeekendDrops] Claimed tier requiring {requiredChallenges} challenges");
+                Log.LogInfo($"[WeekendDrops] Claimed tier requiring {threshold} challenges");
             else
-                Log.LogWarning($"[WeekendDrops] Tier claim ({requiredChallenges}) was rejected by the server");
+                Log.LogWarning($"[WeekendDrops] Tier claim ({threshold}) was rejected by the server");
 
             yield return StartCoroutine(FetchCoroutine());
         }
@@ -1533,9 +1531,9 @@ namespace WeekendDropsUI
         }
 
         // Disables the game's UI raycasters while our panel is open, so clicks don't reach the menu behind it.
-        private void HideEftCanvases()
+        private void DisableEftRaycasters()
         {
-            // Only raycasters this call switched off are recorded, so RestoreEftCanvases does not
+            // Only raycasters this call switched off are recorded, so RestoreEftRaycasters does not
             // enable ones that were off before.
             _hiddenRaycasters.Clear();
             foreach (var rc in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.GraphicRaycaster>())
@@ -1548,7 +1546,7 @@ namespace WeekendDropsUI
             }
         }
 
-        private void RestoreEftCanvases()
+        private void RestoreEftRaycasters()
         {
             // Returning on an empty list leaves _panelWasVisible as it is.
             if (_hiddenRaycasters.Count == 0) return;

@@ -3,10 +3,9 @@ using System;
 namespace WeekendDropsUI.Services
 {
     /// <summary>
-    /// The control vocabulary of Supply Run candidate selection: the handful of challenge KINDS
-    /// the ruleset's eligibility is written in. Classified by how the type's id spells out, so
-    /// the kind is the activity a player sees on the challenge. Ids outside these kinds stay
-    /// out of candidacy.
+    /// The handful of challenge kinds whose progress bars take their own accent colour.
+    /// Classified by how the type's id spells out, so the kind is the activity a player sees on
+    /// the challenge. Ids outside these kinds are Other.
     /// </summary>
     public static class ChallengeKinds
     {

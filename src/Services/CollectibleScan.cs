@@ -66,7 +66,7 @@ namespace WeekendDropsUI.Services
         /// <summary>
         /// Which of the wanted template ids the live inventory can donate RIGHT NOW (addressable, and FiR when
         /// requireFir). Returns null when no controller exists - the caller then keeps the last known
-        /// wallet instead of zeroing it.
+        /// set instead of zeroing it.
         /// </summary>
         public static HashSet<string> Available(ICollection<string> templateIds, bool requireFir)
         {

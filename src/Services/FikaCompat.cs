@@ -32,14 +32,14 @@ namespace WeekendDropsUI.Services
         /// <summary>
         /// The single gate for in-raid world mutation (summoning the pickable quest item and the
         /// "Ready for Pickup" spawn markers). These are server-authored - a plain joined client must not run its own
-        /// pickable-objective magic and diverge. True when Fika is absent (plain SPT: behavior unchanged) or when
+        /// pickable-objective magic and diverge. True when Fika is absent (plain SPT) or when
         /// this client is the Fika host. False on a plain Fika joiner ⇒ deny.
         /// </summary>
         public static bool CanMutateRaidWorld
         {
             get
             {
-                if (!IsFikaLoaded) return true;       // plain SPT solo/host - unchanged behavior
+                if (!IsFikaLoaded) return true;       // plain SPT solo/host
                 return IsRaidHost;                    // Fika: only the host mutates the shared world
             }
         }

@@ -169,18 +169,16 @@ namespace WeekendDropsUI.Services
 
             // If both sources are unavailable, return false so the caller can substitute the cached count.
             if (SafeRealItems(inv) == null && SafeStashItems(inv) == null) return false;
-            Dictionary<string, Item> cs;
             string diag;
-            cs = CollectCoins(ic, tpl, out diag);
-            count = cs.Values.Sum(i => i.StackObjectsCount);
+            count = CollectCoins(ic, tpl, out diag).Values.Sum(i => i.StackObjectsCount);
             return true;
         }
 
         /// <summary>Unique coin ITEMS (deduplicated by item id).</summary>
         private static List<Item> Stacks(InventoryController ic, string tpl)
         {
-            string _diag;
-            return CollectCoins(ic, tpl, out _diag).Values.ToList();
+            string diag;
+            return CollectCoins(ic, tpl, out diag).Values.ToList();
         }
 
         /// <summary>Submit `target` coins to the hub game. This removes the native item it submits.</summary>

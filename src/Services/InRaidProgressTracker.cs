@@ -76,7 +76,7 @@ namespace WeekendDropsUI.Services
         /// <summary>
         /// Truncates toward zero, e.g. 152.9 becomes 152.
         /// </summary>
-        public static int PersonalBestMeters => (int)PersonalBest("longestKill");
+        public static int PersonalBestMeters => (int)PersonalBest(RecordIds.LongestKill);
 
         /// <summary>
         /// Seed the personal bests from the server's records state so the first new-record check
@@ -108,7 +108,7 @@ namespace WeekendDropsUI.Services
             // The key is already gone at this point, so a legacy value that does not beat the best
             // is discarded for good.
             if (legacy <= PersonalBestMeters) return 0;
-            Records["longestKill"] = legacy;
+            Records[RecordIds.LongestKill] = legacy;
             return legacy;
         }
 
@@ -284,7 +284,7 @@ namespace WeekendDropsUI.Services
             // Both the floor and a strict beat are required, e.g. with a best of 150, a 150 m kill
             // does nothing, 151 m sets the record, and 90 m never does.
             if (meters < LongestShotFloor || meters <= prev) return;
-            Records["longestKill"] = meters;
+            Records[RecordIds.LongestKill] = meters;
             OnLongestShot?.Invoke(meters, prev);
         }
 

@@ -10,7 +10,7 @@ using EFT.InventoryLogic;
 namespace WeekendDropsUI.Services
 {
     /// <summary>
-    /// Take a set number of a template from the given stacks (F-Tokens for the deploy pad).
+    /// Take a set number of a template from the given stacks.
     /// Stacks are removed whole while they fit the count; when the remaining stacks are all
     /// bigger than what is still owed, the smallest of them is split into a fresh stack in a
     /// free stash cell and that exact remainder removed.
@@ -92,13 +92,13 @@ namespace WeekendDropsUI.Services
         {
             try
             {
-                OperationResult<RemoveResult> removed = ItemManipulator.Remove(item, ic, true);
-                if (!removed.Succeeded)
+                OperationResult<RemoveResult> removeOp = ItemManipulator.Remove(item, ic, true);
+                if (!removeOp.Succeeded)
                 {
-                    Plugin.Log?.LogWarning($"[WeekendDrops] consume: remove refused ({removed.Error})");
+                    Plugin.Log?.LogWarning($"[WeekendDrops] consume: remove refused ({removeOp.Error})");
                     return null;
                 }
-                return ic.TryRunNetworkTransaction(removed);
+                return ic.TryRunNetworkTransaction(removeOp);
             }
             catch (Exception ex)
             {

@@ -21,7 +21,7 @@ namespace WeekendDropsUI.Services
     {
         private const string WeeklyEndpoint = "/weekenddrops/state";
         private const string DailyEndpoint = "/weekenddrops/dailystate";
-        private const string ClaimEndpoint = "/weekenddrops/claimdaily";
+        private const string ClaimDailyEndpoint = "/weekenddrops/claimdaily";
         private const string ClaimBonusEndpoint = "/weekenddrops/claimdailybonus";
         private const string BuyEndpoint = "/weekenddrops/buyitem";
         private const string TradeInEndpoint = "/weekenddrops/tradein";
@@ -383,7 +383,7 @@ namespace WeekendDropsUI.Services
             try
             {
                 var body = JsonConvert.SerializeObject(new { id = challengeId });
-                using var req = RequestHandler.HttpClient.CreateNewHttpRequest(HttpMethod.Post, ClaimEndpoint);
+                using var req = RequestHandler.HttpClient.CreateNewHttpRequest(HttpMethod.Post, ClaimDailyEndpoint);
                 req.Content = ZlibJsonContent(body);
                 using var resp = await RequestHandler.HttpClient.HttpClient.SendAsync(req);
                 // Success here is the HTTP status alone. The response body is not read.
@@ -419,14 +419,14 @@ namespace WeekendDropsUI.Services
             }
         }
 
-        public async Task<bool> ClaimTierAsync(int requiredChallenges)
+        public async Task<bool> ClaimTierAsync(int threshold)
         {
             try
             {
-                // The tier is identified by its required-challenge count, sent as a string id. The
+                // The tier is identified by its difficulty threshold, sent as a string id. The
                 // method succeeds only when the server's result is true; a missing or unparseable
                 // body gives false.
-                var body = JsonConvert.SerializeObject(new { id = requiredChallenges.ToString() });
+                var body = JsonConvert.SerializeObject(new { id = threshold.ToString() });
                 using var req = RequestHandler.HttpClient.CreateNewHttpRequest(HttpMethod.Post, ClaimTierEndpoint);
                 req.Content = ZlibJsonContent(body);
                 using var resp = await RequestHandler.HttpClient.HttpClient.SendAsync(req);
@@ -540,8 +540,7 @@ namespace WeekendDropsUI.Services
                 var bytes = await resp.Content.ReadAsByteArrayAsync();
                 // A null result means the request failed. A non-null result is the server's
                 // message text, passed through unchanged.
-                var result = ParseResponse<StringResult>(bytes);
-                return result?.Result;
+                return ParseResponse<StringResult>(bytes)?.Result;
             }
             catch (Exception ex)
             {
