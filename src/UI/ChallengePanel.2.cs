@@ -11,7 +11,7 @@ namespace WeekendDropsUI.UI
     {
         private void DrawMarketCard(Rect slot, NightMarketCardDto card, int balance, float now)
         {
-            NativeAudio.HoverKit(slot, card); // soft glow swell + hover/click game-sounds; the card's own scale-up lives in cardRect below (#266)
+            NativeAudio.HoverKit(slot, card); // soft glow swell + hover/click game-sounds; the card's own scale-up lives in cardRect below
             // deal-in: fades in slightly early, rises, and settles with a small overshoot via the
             // same back-ease the panel uses - only once per open, not every frame a card is idle.
             float dealT = _marketOpenTime < 0 ? 1f : Mathf.Clamp01((now - (_marketOpenTime + 0.1f + card.Index * DealDelay)) / DealDur);
@@ -39,7 +39,7 @@ namespace WeekendDropsUI.UI
             visualScale *= Mathf.Lerp(0.86f, 1f, dealEase); // combine the two without re-squishing between the flip and bounce
             // The card shrinks around its horizontal center, so the x offset is half of the lost
             // width.
-            Rect fliped = new Rect(cardRect.x + cardRect.width * (1f - visualScale) * 0.5f, cardRect.y, cardRect.width * visualScale, cardRect.height);
+            Rect flipped = new Rect(cardRect.x + cardRect.width * (1f - visualScale) * 0.5f, cardRect.y, cardRect.width * visualScale, cardRect.height);
 
             Color tierColor = TierColor(card.Tier);
             // The burst is timed from the flip midpoint, not from the click, so the ring fires
@@ -49,62 +49,62 @@ namespace WeekendDropsUI.UI
             float buyAge = _cardBuy.TryGetValue(card.Index, out float buyStart) ? (now - buyStart) / CardBurstDur : -1f;
             if (burstAge >= 0f && burstAge <= 1f)
             {
-                DrawExpandingRing(fliped.center.x, fliped.center.y, fliped.width * 0.55f, burstAge, tierColor);
-                DrawGlow(fliped.center.x, fliped.center.y, fliped.width * (1.1f + burstAge), tierColor, FlipDur * (1f - burstAge));
+                DrawExpandingRing(flipped.center.x, flipped.center.y, flipped.width * 0.55f, burstAge, tierColor);
+                DrawGlow(flipped.center.x, flipped.center.y, flipped.width * (1.1f + burstAge), tierColor, 0.35f * (1f - burstAge));
             }
             if (buyAge >= 0f && buyAge <= 1f)
             {
-                DrawExpandingRing(fliped.center.x, fliped.center.y, fliped.width * 0.5f, buyAge, ColGreen);
+                DrawExpandingRing(flipped.center.x, flipped.center.y, flipped.width * 0.5f, buyAge, ColGreen);
                 GUI.contentColor = new Color(ColGreen.r, ColGreen.g, ColGreen.b, 1f - buyAge);
                 // The "spent" label rises 40 px and fades out as buyAge goes from 0 to 1.
-                TextLayout.Label(new Rect(fliped.x, fliped.y + fliped.height * 0.34f - 40f * buyAge, fliped.width, 26),
+                TextLayout.Label(new Rect(flipped.x, flipped.y + flipped.height * 0.34f - 40f * buyAge, flipped.width, 26),
                     Loc.T("ui.market.spent", ((card.Cost ?? 0)).ToString("N0")), _sCount);
                 GUI.contentColor = Color.white;
             }
 
-            if (hovered) DrawSoftGlow(fliped, tierColor, 0.16f, 30f);
-            GUI.DrawTexture(fliped, _texItemArt);
-            GUI.DrawTexture(new Rect(fliped.x, fliped.y, fliped.width, 3), showFace ? _texTopNight : _texTopGrey);
+            if (hovered) DrawSoftGlow(flipped, tierColor, 0.16f, 30f);
+            GUI.DrawTexture(flipped, _texItemArt);
+            GUI.DrawTexture(new Rect(flipped.x, flipped.y, flipped.width, 3), showFace ? _texTopNight : _texTopGrey);
             // Border alpha: bought cards are solid, revealed epic cards pulse between 0.5 and 1,
             // and the card index offsets the phase so epics don't pulse in sync.
             float border = card.Bought ? 1f : (showFace && card.Tier == "epic") ? 0.75f + 0.25f * Mathf.Sin(now * 2.6f + card.Index) : (hovered ? 1f : 0.85f);
             GUI.color = card.Bought ? new Color(0.3f, 0.3f, 0.32f, 1f)
                 : showFace ? new Color(tierColor.r, tierColor.g, tierColor.b, border)
                 : new Color(ColNight.r, ColNight.g, ColNight.b, hovered ? 0.75f : 0.45f);
-            DrawRectOutline(fliped.x, fliped.y, fliped.width, fliped.height, (showFace || hovered) ? 2f : 1f);
+            DrawRectOutline(flipped.x, flipped.y, flipped.width, flipped.height, (showFace || hovered) ? 2f : 1f);
             GUI.color = Color.white;
 
             // mid-flip: while the card is squished narrow only the frame above is drawn,
             // the face/text/buttons below are skipped.
-            if (visualScale < FlipDur) return;
+            if (visualScale < 0.35f) return;
 
             if (!showFace)
             {
-                DrawShine(fliped, card.Index, now, ColNight);
+                DrawShine(flipped, card.Index, now, ColNight);
                 float floatY = Mathf.Sin(now * 1.6f + card.Index * 0.9f) * 3f;
                 float bigSize = 76f + (hovered ? 6f : 0f);
-                float cardCy = fliped.center.y - 14f + floatY;
-                DrawSoftGlow(new Rect(fliped.center.x - bigSize * 0.5f, cardCy - bigSize * 0.5f, bigSize, bigSize), ColNight, hovered ? 0.2f : 0.11f, 22f);
-                DrawCurrencyIcon(new Rect(fliped.center.x - bigSize * 0.5f, cardCy - bigSize * 0.5f, bigSize, bigSize), "69dd0de23dfe95d9e70b5ebb", new Color(1f, 1f, 1f, hovered ? 0.9f : 0.6f));
+                float cardCy = flipped.center.y - 14f + floatY;
+                DrawSoftGlow(new Rect(flipped.center.x - bigSize * 0.5f, cardCy - bigSize * 0.5f, bigSize, bigSize), ColNight, hovered ? 0.2f : 0.11f, 22f);
+                DrawCurrencyIcon(new Rect(flipped.center.x - bigSize * 0.5f, cardCy - bigSize * 0.5f, bigSize, bigSize), GpDeposit.TarcoinTpl, new Color(1f, 1f, 1f, hovered ? 0.9f : 0.6f));
                 GUI.contentColor = hovered ? ColNight : ColGrey;
-                TextLayout.Label(new Rect(fliped.x, cardCy + bigSize * 0.5f + 14f, fliped.width, 20), Loc.T("ui.market.hidden"), _sCardBack);
+                TextLayout.Label(new Rect(flipped.x, cardCy + bigSize * 0.5f + 14f, flipped.width, 20), Loc.T("ui.market.hidden"), _sCardBack);
                 GUI.contentColor = Color.white;
                 // Revealing sets _marketBusy, which blocks further reveals and buys until it is
                 // cleared elsewhere. The flip start is stored before OnRevealCard so the animation
                 // begins on this frame.
-                if (!_marketBusy && GUI.Button(fliped, "", GUIStyle.none))
+                if (!_marketBusy && GUI.Button(flipped, "", GUIStyle.none))
                 { _cardFlip[card.Index] = now; _marketBusy = true; SoundUtil.Play("ButtonClick", "TabButton"); OnRevealCard?.Invoke(card.Index); }
                 return;
             }
 
             // thin inset frame behind the item icon, so the art area doesn't read as empty/broken.
-            Rect frame = new Rect(fliped.x + 10f, fliped.y + 12f, fliped.width - 20f, 108f);
+            Rect frame = new Rect(flipped.x + 10f, flipped.y + 12f, flipped.width - 20f, 108f);
             FillRect(frame.x, frame.y, frame.width, frame.height, new Color(0.078f, 0.078f, 0.086f, 1f));
             GUI.color = new Color(tierColor.r, tierColor.g, tierColor.b, 0.22f);
             DrawRectOutline(frame.x, frame.y, frame.width, frame.height, 1f);
             GUI.color = Color.white;
-            // Now that the source item is known by template id, show its actual icon if
-            // the icon cache has one. Mystery cards without a template id get the ? placeholder.
+            // A card with a template id shows that item's icon when the icon cache has
+            // one. Mystery cards without a template id get the ? placeholder.
             if (!string.IsNullOrEmpty(card.TemplateId))
             {
                 WdItemIconCache.Request(card.TemplateId);
@@ -119,7 +119,7 @@ namespace WeekendDropsUI.UI
             }
 
             int extraCount = card.Extras?.Count ?? 0;
-            // #281 - a mystery card not yet bought gets counted as 0 here, so its face
+            // A mystery card not yet bought gets counted as 0 here, so its face
             // can't reveal its own contents before purchase.
             if (card.Mystery && !card.Bought) extraCount = 0;
             if (extraCount > 0)
@@ -135,11 +135,11 @@ namespace WeekendDropsUI.UI
                 GUI.contentColor = Color.white;
             }
 
-            // mystery reveal (#281) - a 'you got' header once bought.
+            // Mystery reveal: a 'you got' header once bought.
             if (card.Mystery && card.Bought)
             {
                 GUI.contentColor = tierColor;
-                TextLayout.Label(new Rect(fliped.x + 12f, fliped.y + 122f, fliped.width - 24f, 14f), Loc.T("ui.market.youGot"), _sSectionTint);
+                TextLayout.Label(new Rect(flipped.x + 12f, flipped.y + 122f, flipped.width - 24f, 14f), Loc.T("ui.market.youGot"), _sSectionTint);
                 GUI.contentColor = Color.white;
             }
 
@@ -149,13 +149,13 @@ namespace WeekendDropsUI.UI
             string localizedDesc = card.EntryId is null ? card.Description : Loc.Or("market." + card.EntryId + ".desc", card.Description);
             // Text block: name on top, description below it with its own room so the two can't collide.
             GUI.contentColor = card.Bought ? ColGrey : ColText;
-            TextLayout.Label(new Rect(fliped.x + 12f, fliped.y + 134f, fliped.width - 24f, 36f), localizedName ?? "", _sItemLabel);
+            TextLayout.Label(new Rect(flipped.x + 12f, flipped.y + 134f, flipped.width - 24f, 36f), localizedName ?? "", _sItemLabel);
             GUI.contentColor = ColGrey;
-            TextLayout.Label(new Rect(fliped.x + 12f, fliped.y + 172f, fliped.width - 24f, 36f), localizedDesc ?? "", _sItemSub);
+            TextLayout.Label(new Rect(flipped.x + 12f, flipped.y + 172f, flipped.width - 24f, 36f), localizedDesc ?? "", _sItemSub);
             GUI.contentColor = Color.white;
 
             int cost = card.Cost ?? 0;
-            Rect btn = new Rect(fliped.x + 12f, fliped.y + fliped.height - 46f, fliped.width - 24f, 34f);
+            Rect btn = new Rect(flipped.x + 12f, flipped.y + flipped.height - 46f, flipped.width - 24f, 34f);
             if (card.Bought)
             {
                 GUI.contentColor = ColGrey;
@@ -244,14 +244,14 @@ namespace WeekendDropsUI.UI
             TextLayout.Label(new Rect(mx, cy + 98f, w, 16), Loc.T("ui.deposit.stashHeader"), _sSection);
             GUI.contentColor = Color.white;
             float rowY = cy + 118f;
-            // GP-only display when the Tarcoin rate is off, side-by-side tiles with it on (#266).
+            // GP-only display when the Tarcoin rate is off, side-by-side tiles with it on.
             float halfW = tarOn ? (w - 12f) * 0.5f : w;
             if (DrawCoinTile(new Rect(mx, rowY, halfW, 72f), Loc.T("ui.deposit.gpCoins"), stashCoins, _depositAmount, !_tarSelected, null))
             { _tarSelected = false; SoundUtil.Play("ButtonClick", "TabButton"); }
-            if (tarOn && DrawCoinTile(new Rect(mx + halfW + 12f, rowY, halfW, 72f), Loc.T("ui.deposit.tarcoins"), stashTar, _tarAmount, _tarSelected, "69dd0de23dfe95d9e70b5ebb"))
+            if (tarOn && DrawCoinTile(new Rect(mx + halfW + 12f, rowY, halfW, 72f), Loc.T("ui.deposit.tarcoins"), stashTar, _tarAmount, _tarSelected, GpDeposit.TarcoinTpl))
             { _tarSelected = true; SoundUtil.Play("ButtonClick", "TabButton"); }
 
-            // stepper + none/half/all over whichever pool is currently selected (#266, deposit-only).
+            // stepper + none/half/all over whichever pool is currently selected (deposit only).
             int sel = _tarSelected ? _tarAmount : _depositAmount;
             int avail = _tarSelected ? stashTar : stashCoins;
             bool canAdjust = avail > 0;
@@ -259,7 +259,7 @@ namespace WeekendDropsUI.UI
             GUI.contentColor = ColGrey;
             TextLayout.Label(new Rect(mx, selY, 200f, 16), Loc.T("ui.deposit.amount"), _sSection);
             GUI.contentColor = Color.white;
-            GUI.contentColor = sel > 0 ? ColPurple : ColGrey;
+            GUI.contentColor = sel > 0 ? ColGold : ColGrey;
             TextLayout.Label(new Rect(mx + w - 220f, selY - 4f, 160f, 26f), $"{sel:N0}", _sGpValue);
             GUI.contentColor = ColGrey;
             TextLayout.Label(new Rect(mx + w - 56f, selY + 1f, 56f, 18f), $"/ {avail:N0}", _sItemSub);
@@ -294,7 +294,7 @@ namespace WeekendDropsUI.UI
             TextLayout.Label(new Rect(mx, divY, 160f, 16), Loc.T("ui.balance"), _sSection);
             GUI.contentColor = Color.white;
             DrawBalanceRow(mx, divY + 20f, w, balance, amtGp, null);
-            if (tarOn) DrawBalanceRow(mx, divY + 50f, w, tarcoins, amtTar, "69dd0de23dfe95d9e70b5ebb");
+            if (tarOn) DrawBalanceRow(mx, divY + 50f, w, tarcoins, amtTar, GpDeposit.TarcoinTpl);
             // When nothing is selected, the hint replaces the meaning of the zero row. The confirm
             // button is also disabled below.
             if (amtTotal == 0)
@@ -305,15 +305,15 @@ namespace WeekendDropsUI.UI
             }
 
             // footer buttons at the card's bottom edge.
-            float btnH = cy + 520f - 58f, btnW = (w - 14f) * 0.5f;
-            if (GUI.Button(new Rect(mx, btnH, btnW, 38), Loc.T("ui.cancel"), _sCloseBtn)) CloseDepositScreen();
+            float btnY = cy + 520f - 58f, btnW = (w - 14f) * 0.5f;
+            if (GUI.Button(new Rect(mx, btnY, btnW, 38), Loc.T("ui.cancel"), _sCloseBtn)) CloseDepositScreen();
             bool enabled = amtTotal > 0 && !_depositBusy;
             string depLabel = _depositBusy ? Loc.T("ui.deposit.depositing")
                 : amtGp > 0 && amtTar > 0 ? Loc.T("ui.deposit.confirmBoth")
                 : amtGp > 0 ? Loc.T("ui.deposit.confirm", amtGp.ToString("N0"))
                 : amtTar > 0 ? Loc.T("ui.deposit.confirmTar", amtTar.ToString("N0"))
                 : Loc.T("ui.chooseAmount");
-            Rect depRect = new Rect(mx + btnW + 14f, btnH, btnW, 38);
+            Rect depRect = new Rect(mx + btnW + 14f, btnY, btnW, 38);
             if (enabled) DrawOutlineGlow(depRect.x, depRect.y, depRect.width, depRect.height, ColGreen, 0.45f);
             // The same pattern as the market buy button: enabled is checked again so that clicks
             // on the off-style button are ignored. _depositBusy stays set until it is cleared
@@ -349,26 +349,26 @@ namespace WeekendDropsUI.UI
             // back-ease, so the badge overshoots slightly before settling.
             float pop = EaseOutBack(Mathf.Clamp01((now - (_depositResultUntil - 1.7f)) / 0.5f));
             float cx = cardX + cardW * 0.5f, cy = cardY + cardH * 0.4f;
-            float parSize = 96f * Mathf.Lerp(0.55f, 1f, pop);
-            DrawGlow(cx, cy, parSize * 2f, ColGreen, 0.5f);
+            float badgeSize = 96f * Mathf.Lerp(0.55f, 1f, pop);
+            DrawGlow(cx, cy, badgeSize * 2f, ColGreen, 0.5f);
             GUI.color = ColGreen;
-            GUI.DrawTexture(new Rect(cx - parSize * 0.5f, cy - parSize * 0.5f, parSize, parSize), _texRing);
+            GUI.DrawTexture(new Rect(cx - badgeSize * 0.5f, cy - badgeSize * 0.5f, badgeSize, badgeSize), _texRing);
             GUI.color = new Color(0.11f, 0.14f, 0.07f, 1f);
-            GUI.DrawTexture(new Rect(cx - parSize * 0.42f, cy - parSize * 0.42f, parSize * 0.84f, parSize * 0.84f), _texDisc);
+            GUI.DrawTexture(new Rect(cx - badgeSize * 0.42f, cy - badgeSize * 0.42f, badgeSize * 0.84f, badgeSize * 0.84f), _texDisc);
             GUI.color = Color.white;
             GUI.contentColor = ColGreen;
-            TextLayout.Label(new Rect(cx - parSize, cy - parSize * 0.5f, parSize * 2f, parSize), "✓", _sEmptyGlyph);
+            TextLayout.Label(new Rect(cx - badgeSize, cy - badgeSize * 0.5f, badgeSize * 2f, badgeSize), "✓", _sEmptyGlyph);
             GUI.contentColor = Color.white;
             GUI.contentColor = ColText;
-            TextLayout.Label(new Rect(cardX, cy + parSize * 0.5f + 18f, cardW, 26), Loc.T("ui.deposit.done"), _sEmptyTitle);
-            GUI.contentColor = ColPurple;
+            TextLayout.Label(new Rect(cardX, cy + badgeSize * 0.5f + 18f, cardW, 26), Loc.T("ui.deposit.done"), _sEmptyTitle);
+            GUI.contentColor = ColGold;
             // GP is the default line, so a result with neither amount positive still shows "+0
             // GP".
             string amtLine = _depositResultGp > 0 && _depositResultTar > 0 ? $"+{_depositResultGp:N0} GP   +{_depositResultTar:N0} TC"
                 : _depositResultTar > 0 ? $"+{_depositResultTar:N0} TC" : $"+{_depositResultGp:N0} GP";
-            TextLayout.Label(new Rect(cardX, cy + parSize * 0.5f + 46f, cardW, 32), amtLine, _sDepositAmt);
+            TextLayout.Label(new Rect(cardX, cy + badgeSize * 0.5f + 46f, cardW, 32), amtLine, _sDepositAmt);
             GUI.contentColor = Color.white;
-            TextLayout.Label(new Rect(cardX, cy + parSize * 0.5f + 86f, cardW, 18), Loc.T("ui.deposit.newBalance", "<color=#CD8532><b>" + (_state?.GpCoins ?? 0).ToString("N0") + " GP</b></color>"), _sEmptySub);
+            TextLayout.Label(new Rect(cardX, cy + badgeSize * 0.5f + 86f, cardW, 18), Loc.T("ui.deposit.newBalance", AmberBold + (_state?.GpCoins ?? 0).ToString("N0") + " GP" + BoldEnd), _sEmptySub);
             GUI.contentColor = Color.white;
         }
 
@@ -377,7 +377,7 @@ namespace WeekendDropsUI.UI
             if (!_visible) return;
             EnsureReady();
             float sw = UIScale.VW, sh = UIScale.VH;
-            // zoom-up-and-unfold (#234) progress, distinct from _depositOpenTime (deposit screen's own
+            // zoom-up-and-unfold progress, distinct from _depositOpenTime (deposit screen's own
             // tween) - the main panel slides/fades in via _openTime instead.
             float openT = _openTime >= 0f ? Mathf.Clamp01((Time.unscaledTime - _openTime) / OpenAnimDur) : 1f;
             float panelY = Mathf.Lerp(MY, 0f, EaseOut(openT));
@@ -385,7 +385,7 @@ namespace WeekendDropsUI.UI
             GUI.DrawTexture(new Rect(0, 0, sw, sh), _texBg);
             GUI.DrawTexture(new Rect(0, 0, 4, sh), _texAccent);
 
-            float maxCw = Mathf.Min(sw - 128f, MaxContentW);
+            float maxCw = Mathf.Min(sw - 2f * MX, MaxContentW);
             float cx = (sw - maxCw) * 0.5f;
             float y = MY + panelY;
             // every actionable widget under the card gets dimmed and inert once a popup grabs focus.
@@ -393,7 +393,7 @@ namespace WeekendDropsUI.UI
             bool prevEnabled = GUI.enabled;
             if (modal) GUI.enabled = false;
 
-            // Banner + tabs share one max-width content column, centered (#178).
+            // Banner + tabs share one max-width content column, centered.
             DrawHeader(cx, y, maxCw);
             y += HeaderH;
             GUI.DrawTexture(new Rect(cx, y, maxCw, 1), _texSep);
@@ -440,7 +440,7 @@ namespace WeekendDropsUI.UI
             if (_abandonConfirm) DrawAbandonConfirm(sw, sh);
             if (_donateConfirmTpl != null) DrawDonateConfirm(sw, sh);
             if (_rerollConfirmId != null) DrawRerollConfirm(sw, sh);
-            // drawn contract dialog (#273).
+            // Contract dialog.
             if (_dialogActive) DrawContractDialog(sw, sh);
             // first-visit tutorial - checked here rather than Open() so it lands after the hub's
             // own loading animation instead of under it.

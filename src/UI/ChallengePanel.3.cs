@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using BepInEx.Configuration;
-using Newtonsoft.Json;
 using ProjectBrainiac.WeekendTextLayout;
 using UnityEngine;
 using WeekendDropsUI.Models;
@@ -19,117 +17,117 @@ public partial class ChallengePanel
             // TimeRemainingSeconds is a snapshot taken at FetchedAt. The time elapsed since that
             // fetch is subtracted so the countdown keeps running between fetches. A FetchedAt of 0
             // or less means no timestamp, and the raw value is shown.
-            double num = ((_state.FetchedAt > 0f) ? ((double)(Time.unscaledTime - _state.FetchedAt)) : 0.0);
+            double elapsed = ((_state.FetchedAt > 0f) ? ((double)(Time.unscaledTime - _state.FetchedAt)) : 0.0);
             // Clamped at zero so a stale snapshot never shows a negative time.
-            string text = FormatTime(System.Math.Max(0.0, (double)_state.TimeRemainingSeconds - num));
+            string timeLeft = FormatTime(System.Math.Max(0.0, _state.TimeRemainingSeconds - elapsed));
             GUI.contentColor = ColGreen;
             TextLayout.Label(new Rect(x, y + 38f, 16f, 22f), "●", _sSub);
             GUI.contentColor = ColGrey;
             TextLayout.Label(new Rect(x + 16f, y + 39f, 110f, 20f), Loc.T("ui.activeEndsIn"), _sSub);
-            GUI.contentColor = PulseCyan();
-            TextLayout.Label(new Rect(x + 122f, y + 36f, cw * 0.5f, 24f), text, _sTimer);
+            GUI.contentColor = PulsePaleGold();
+            TextLayout.Label(new Rect(x + 122f, y + 36f, cw * 0.5f, 24f), timeLeft, _sTimer);
         }
         else
         {
             GUI.contentColor = ColDim;
             TextLayout.Label(new Rect(x, y + 38f, cw * 0.55f, 18f), Loc.T("ui.noWeekendGlyph"), _sSub);
         }
-        int num2 = _state?.GpCoins ?? 0;
+        int gp = _state?.GpCoins ?? 0;
         float unscaledTime = Time.unscaledTime;
         // Seconds since the previous header draw, used to step the counter animation. It is zero
         // on the first draw and never negative.
-        float num3 = ((_lastGpTime < 0f) ? 0f : Mathf.Max(0f, unscaledTime - _lastGpTime));
+        float dt = ((_lastGpTime < 0f) ? 0f : Mathf.Max(0f, unscaledTime - _lastGpTime));
         _lastGpTime = unscaledTime;
         // A negative _gpDisplayed means the counter has not been set up yet. It starts at the
         // current balance so it does not count up from zero on first open.
         if (_gpDisplayed < 0f)
         {
-            _gpDisplayed = num2;
-            _gpPrev = num2;
+            _gpDisplayed = gp;
+            _gpPrev = gp;
         }
-        // The purple flash only starts when the balance goes up. A drop still updates _gpPrev so a
+        // The gold flash only starts when the balance goes up. A drop still updates _gpPrev so a
         // later rise is measured from the new value.
-        if (num2 != _gpPrev)
+        if (gp != _gpPrev)
         {
-            if (num2 > _gpPrev)
+            if (gp > _gpPrev)
             {
                 _gpFlashUntil = unscaledTime + 0.7f;
             }
-            _gpPrev = num2;
+            _gpPrev = gp;
         }
         // Exponential smoothing that does not depend on frame rate: each frame closes 1 -
         // e^(-9·dt) of the gap, so at 60 fps (dt ≈ 0.0167) about 14% of the gap is closed. Once
         // within half a coin it snaps to the exact value so the rounded display settles.
-        _gpDisplayed = ((Mathf.Abs(_gpDisplayed - (float)num2) < 0.5f) ? ((float)num2) : Mathf.Lerp(_gpDisplayed, num2, 1f - Mathf.Exp((0f - num3) * 9f)));
-        int num4 = Mathf.RoundToInt(_gpDisplayed);
+        _gpDisplayed = ((Mathf.Abs(_gpDisplayed - gp) < 0.5f) ? gp : Mathf.Lerp(_gpDisplayed, gp, 1f - Mathf.Exp((0f - dt) * 9f)));
+        int shownGp = Mathf.RoundToInt(_gpDisplayed);
         // Flash strength runs from 1 down to 0 over 0.7 s. For example, 0.35 s after a gain it is
-        // 0.5, which tints the value halfway to purple and sets the glow alpha to 0.25.
-        float num5 = Mathf.Clamp01((_gpFlashUntil - unscaledTime) / 0.7f);
-        Color fg = Color.Lerp(Color.white, ColPurple, num5);
+        // 0.5, which tints the value halfway to gold and sets the glow alpha to 0.25.
+        float flash = Mathf.Clamp01((_gpFlashUntil - unscaledTime) / 0.7f);
+        Color fg = Color.Lerp(Color.white, ColGold, flash);
         // The chips are laid out right to left from the close button: 108 for the close button,
-        // 148 for the GP chip, and a 10 gap. Every chip further left is placed relative to num6.
-        float num6 = x + cw - 108f - 148f - 10f;
-        if (num5 > 0f)
+        // 148 for the GP chip, and a 10 gap. Every chip further left is placed relative to gpChipX.
+        float gpChipX = x + cw - 108f - 148f - 10f;
+        if (flash > 0f)
         {
-            DrawGlow(num6 + 50f, y + 31f, 120f * (0.7f + 0.3f * num5), ColPurple, 0.5f * num5);
+            DrawGlow(gpChipX + 50f, y + 31f, 120f * (0.7f + 0.3f * flash), ColGold, 0.5f * flash);
         }
         GUI.color = fg;
-        GUI.DrawTexture(new Rect(num6, y + 22f, 18f, 18f), _texCoin);
+        GUI.DrawTexture(new Rect(gpChipX, y + 22f, 18f, 18f), _texCoin);
         GUI.color = Color.white;
         GUI.contentColor = fg;
-        TextLayout.Label(new Rect(num6 + 24f, y + 19f, 90f, 24f), string.Format("{0:N0}", num4), _sGpValue);
+        TextLayout.Label(new Rect(gpChipX + 24f, y + 19f, 90f, 24f), string.Format("{0:N0}", shownGp), _sGpValue);
         GUI.contentColor = Color.white;
         // Stored so the tutorial can highlight the GP chip. It only holds a value after the header
         // has been drawn at least once.
-        _rGpChip = new Rect(num6 - 6f, y + 18f, 130f, 26f);
-        int num7 = _state?.TarcoinRate ?? 0;
+        _rGpChip = new Rect(gpChipX - 6f, y + 18f, 130f, 26f);
+        int tarRate = _state?.TarcoinRate ?? 0;
         // The second currency chip takes up space only when its rate is positive. Otherwise the
         // deposit button moves right into its slot.
-        float num8 = ((num7 > 0) ? 120f : 0f);
-        float num9 = num6 - 10f - num8;
-        if (num7 > 0)
+        float tarChipW = ((tarRate > 0) ? 120f : 0f);
+        float tarChipX = gpChipX - 10f - tarChipW;
+        if (tarRate > 0)
         {
-            int num10 = _state?.Tarcoins ?? 0;
-            DrawCurrencyIcon(new Rect(num9, y + 22f, 18f, 18f), "69dd0de23dfe95d9e70b5ebb", Color.white);
+            int tarcoins = _state?.Tarcoins ?? 0;
+            DrawCurrencyIcon(new Rect(tarChipX, y + 22f, 18f, 18f), GpDeposit.TarcoinTpl, Color.white);
             GUI.contentColor = ColNight;
-            TextLayout.Label(new Rect(num9 + 24f, y + 19f, 90f, 24f), string.Format("{0:N0}", num10), _sGpValue);
+            TextLayout.Label(new Rect(tarChipX + 24f, y + 19f, 90f, 24f), string.Format("{0:N0}", tarcoins), _sGpValue);
             GUI.contentColor = Color.white;
         }
-        if (num7 > 0)
+        if (tarRate > 0)
         {
             // The market button sits left of the deposit button: its 132 width, 14 and 10 gaps,
             // then its own 148 width.
-            float num11 = num9 - 14f - 132f - 10f - 148f;
-            Rect rect = new Rect(num11, y + 18f, 148f, 26f);
+            float marketX = tarChipX - 14f - 132f - 10f - 148f;
+            Rect marketRect = new Rect(marketX, y + 18f, 148f, 26f);
             // The pulse strength swings between 0.35 and 0.65 on a period of about 3.3 s, and only
             // while the market is open.
-            float num12 = ((_market?.Open ?? false) ? (0.35f + 0.3f * Mathf.PingPong(Time.unscaledTime * 0.6f, 1f)) : 0f);
+            float pulse = ((_market?.Open ?? false) ? (0.35f + 0.3f * Mathf.PingPong(Time.unscaledTime * 0.6f, 1f)) : 0f);
             if (_market?.Open ?? false)
             {
-                DrawGlow(rect.center.x, rect.center.y, rect.width * 1.15f, ColNight, 0.35f * num12);
-                DrawOutlineGlow(rect.x, rect.y, rect.width, rect.height, ColNight, num12);
+                DrawGlow(marketRect.center.x, marketRect.center.y, marketRect.width * 1.15f, ColNight, 0.35f * pulse);
+                DrawOutlineGlow(marketRect.x, marketRect.y, marketRect.width, marketRect.height, ColNight, pulse);
             }
-            string text2 = ((_market?.Open ?? false) ? Loc.T("ui.market.openNow") : Loc.T("ui.market.open"));
-            if (GUI.Button(rect, text2, _sNightBtn))
+            string marketLabel = ((_market?.Open ?? false) ? Loc.T("ui.market.openNow") : Loc.T("ui.market.open"));
+            if (GUI.Button(marketRect, marketLabel, _sNightBtn))
             {
                 OpenMarketScreen();
             }
         }
-        float num13 = num9 - 14f - 132f;
-        Rect rect2 = new Rect(num13, y + 18f, 132f, 26f);
+        float depositX = tarChipX - 14f - 132f;
+        Rect depositRect = new Rect(depositX, y + 18f, 132f, 26f);
         // Stored for the deposit steps of the tutorial highlight.
-        _rDeposit = rect2;
+        _rDeposit = depositRect;
         // Second-currency stash coins count toward the deposit total only while that currency has
         // a rate, which matches when its chip is shown.
-        int num14 = _stashCoins + ((num7 > 0) ? _stashTarcoins : 0);
-        bool num15 = num14 > 0;
-        if (num15)
+        int stashTotal = _stashCoins + ((tarRate > 0) ? _stashTarcoins : 0);
+        bool hasStash = stashTotal > 0;
+        if (hasStash)
         {
-            DrawOutlineGlow(rect2.x, rect2.y, rect2.width, rect2.height, ColPurple, 0.5f);
+            DrawOutlineGlow(depositRect.x, depositRect.y, depositRect.width, depositRect.height, ColGold, 0.5f);
         }
-        GUI.contentColor = (num15 ? Color.white : ColDim);
-        string text3 = (num15 ? Loc.T("ui.depositN", num14.ToString("N0")) : Loc.T("ui.depositGp"));
-        if (GUI.Button(rect2, text3, _sGhostAmberSm))
+        GUI.contentColor = (hasStash ? Color.white : ColDim);
+        string depositLabel = (hasStash ? Loc.T("ui.depositN", stashTotal.ToString("N0")) : Loc.T("ui.depositGp"));
+        if (GUI.Button(depositRect, depositLabel, _sGhostAmberSm))
         {
             OpenDepositScreen();
         }
@@ -166,7 +164,7 @@ public partial class ChallengePanel
 
     private void DrawTabBar(float x, float y, float cw)
     {
-        string[] array = new string[6]
+        string[] labels = new string[6]
         {
             Loc.T("ui.tab.weekly"),
             Loc.T("ui.tab.daily"),
@@ -177,41 +175,41 @@ public partial class ChallengePanel
         };
         // A negative _tabAnimStart means no switch has happened yet, so the animation counts as
         // finished. The active tab shrinks from 1.07 to 1.0 scale over 0.26 s.
-        float num = ((_tabAnimStart < 0f) ? 1f : Mathf.Clamp01((Time.unscaledTime - _tabAnimStart) / 0.26f));
-        float value = Mathf.Lerp(1.07f, 1f, EaseOut(num));
-        for (int i = 0; i < array.Length; i++)
+        float scaleT = ((_tabAnimStart < 0f) ? 1f : Mathf.Clamp01((Time.unscaledTime - _tabAnimStart) / 0.26f));
+        float scale = Mathf.Lerp(1.07f, 1f, EaseOut(scaleT));
+        for (int i = 0; i < labels.Length; i++)
         {
-            float x2 = x + (float)i * 140f;
-            bool flag = _tab == i;
-            Rect position = new Rect(x2, y, 132f, 42f);
-            bool flag2;
-            if (flag && num < 1f)
+            float tabX = x + i * 140f;
+            bool active = _tab == i;
+            Rect position = new Rect(tabX, y, 132f, TabBarH);
+            bool clicked;
+            if (active && scaleT < 1f)
             {
                 // The GUI matrix is saved and restored around the scaled button so the scale does
                 // not leak into later widgets.
                 Matrix4x4 matrix = GUI.matrix;
-                GUIUtility.ScaleAroundPivot(new Vector2(value, value), new Vector2(x2 + 66f, y + 21f));
-                flag2 = GUI.Button(position, array[i], _sTabActive);
+                GUIUtility.ScaleAroundPivot(new Vector2(scale, scale), new Vector2(tabX + 66f, y + 21f));
+                clicked = GUI.Button(position, labels[i], _sTabActive);
                 GUI.matrix = matrix;
             }
             else
             {
-                flag2 = GUI.Button(position, array[i], flag ? _sTabActive : _sTabInactive);
+                clicked = GUI.Button(position, labels[i], active ? _sTabActive : _sTabInactive);
             }
-            if (flag2)
+            if (clicked)
             {
                 SwitchTab(i);
             }
         }
         // The underline slides from the old tab to the new one over 0.22 s, a little faster than
         // the tab's scale-in. Tabs are 140 apart and 132 wide.
-        float num2 = ((_tabAnimStart < 0f) ? 1f : Mathf.Clamp01((Time.unscaledTime - _tabAnimStart) / 0.22f));
-        float num3 = Mathf.Lerp(x + (float)_tabAnimFrom * 140f, x + (float)_tab * 140f, EaseOut(num2));
-        if (num2 < 1f)
+        float slideT = ((_tabAnimStart < 0f) ? 1f : Mathf.Clamp01((Time.unscaledTime - _tabAnimStart) / TabAnimDur));
+        float underlineX = Mathf.Lerp(x + _tabAnimFrom * 140f, x + _tab * 140f, EaseOut(slideT));
+        if (slideT < 1f)
         {
-            DrawGlow(num3 + 66f, y + 42f - 1f, 112.2f, ColAmber, 0.45f * (1f - num2));
+            DrawGlow(underlineX + 66f, y + TabBarH - 1f, 112.2f, ColAmber, 0.45f * (1f - slideT));
         }
-        GUI.DrawTexture(new Rect(num3, y + 42f - 2f, 132f, 2f), _texAccent);
+        GUI.DrawTexture(new Rect(underlineX, y + TabBarH - 2f, 132f, 2f), _texAccent);
     }
 
     /// <summary>
@@ -222,10 +220,10 @@ public partial class ChallengePanel
     {
         if (!(_tabAnimStart < 0f))
         {
-            float num = Mathf.Clamp01((Time.unscaledTime - _tabAnimStart - (float)index * 0.045f) / 0.24f);
-            if (!(num >= 1f))
+            float progress = Mathf.Clamp01((Time.unscaledTime - _tabAnimStart - index * 0.045f) / 0.24f);
+            if (!(progress >= 1f))
             {
-                GUI.color = new Color(1f, 1f, 1f, 1f - num);
+                GUI.color = new Color(1f, 1f, 1f, 1f - progress);
                 GUI.DrawTexture(new Rect(x, y, w, h), _texBg);
                 GUI.color = Color.white;
             }
@@ -241,28 +239,28 @@ public partial class ChallengePanel
             return;
         }
         // Uses the row style as the base when one exists, and otherwise the skin's label style.
-        GUIStyle gUIStyle = _sRow ?? GUI.skin.label;
-        _sSquadName = new GUIStyle(gUIStyle)
+        GUIStyle baseStyle = _sRow ?? GUI.skin.label;
+        _sSquadName = new GUIStyle(baseStyle)
         {
             alignment = TextAnchor.MiddleLeft,
             fontSize = 15
         };
-        _sSquadCell = new GUIStyle(gUIStyle)
+        _sSquadCell = new GUIStyle(baseStyle)
         {
             alignment = TextAnchor.MiddleLeft,
             fontSize = 14
         };
-        _sSquadCellR = new GUIStyle(gUIStyle)
+        _sSquadCellR = new GUIStyle(baseStyle)
         {
             alignment = TextAnchor.MiddleRight,
             fontSize = 14
         };
-        _sSquadHead = new GUIStyle(gUIStyle)
+        _sSquadHead = new GUIStyle(baseStyle)
         {
             alignment = TextAnchor.MiddleLeft,
             fontSize = 12
         };
-        _sSquadHeadR = new GUIStyle(gUIStyle)
+        _sSquadHeadR = new GUIStyle(baseStyle)
         {
             alignment = TextAnchor.MiddleRight,
             fontSize = 12
@@ -283,44 +281,44 @@ public partial class ChallengePanel
         GUI.contentColor = ColGrey;
         TextLayout.Label(new Rect(x, y + 7f, cw, 16f), Loc.T("ui.squad.earned"), _sSquadHeadR);
         GUI.contentColor = Color.white;
-        float num = y + 28f;
-        List<SquadRowDto> list = _squadState?.Rows;
+        float rowsY = y + 28f;
+        List<SquadRowDto> rows = _squadState?.Rows;
         // A null row list means no reply has arrived yet (loading). An empty list means the reply
         // had no rows.
-        if (list == null || list.Count == 0)
+        if (rows == null || rows.Count == 0)
         {
             GUI.contentColor = ColGrey;
-            TextLayout.Label(new Rect(x, num, cw, 20f), Loc.T((list == null) ? "ui.squad.loading" : "ui.squad.empty"), _sSquadCell);
+            TextLayout.Label(new Rect(x, rowsY, cw, 20f), Loc.T((rows == null) ? "ui.squad.loading" : "ui.squad.empty"), _sSquadCell);
             GUI.contentColor = Color.white;
             return;
         }
         // At most three rows are shown, 22 apart, which fits the 100-high strip below its 28-high
         // header.
-        int num2 = Mathf.Min(list.Count, 3);
-        float num3 = 24f;
-        float num4 = 92f;
-        float num5 = 84f;
+        int shown = Mathf.Min(rows.Count, 3);
+        float rankW = 24f;
+        float balanceW = 92f;
+        float earnedW = 84f;
         // The name column takes whatever width is left after the rank (24), balance (92) and
         // earned (84) columns.
-        float num6 = cw - num3 - num4 - num5;
-        for (int i = 0; i < num2; i++)
+        float nameW = cw - rankW - balanceW - earnedW;
+        for (int i = 0; i < shown; i++)
         {
-            SquadRowDto squadRowDto = list[i];
-            float num7 = num + (float)i * 22f;
-            if (squadRowDto.IsYou)
+            SquadRowDto row = rows[i];
+            float rowY = rowsY + i * 22f;
+            if (row.IsYou)
             {
                 GUI.color = new Color(ColAmber.r, ColAmber.g, ColAmber.b, 0.1f);
-                GUI.DrawTexture(new Rect(x, num7, cw, 20f), _texWhite);
+                GUI.DrawTexture(new Rect(x, rowY, cw, 20f), _texWhite);
                 GUI.color = Color.white;
             }
-            GUI.contentColor = (squadRowDto.IsYou ? ColAmber : ColGrey);
-            TextLayout.Label(new Rect(x, num7, num3, 22f), (i + 1).ToString(), _sSquadCell);
-            GUI.contentColor = (squadRowDto.IsYou ? ColAmber : ColText);
-            TextLayout.Label(new Rect(x + num3, num7, num6, 22f), squadRowDto.IsYou ? Loc.T("ui.squad.you", squadRowDto.Nickname) : squadRowDto.Nickname, _sSquadCell);
+            GUI.contentColor = (row.IsYou ? ColAmber : ColGrey);
+            TextLayout.Label(new Rect(x, rowY, rankW, 22f), (i + 1).ToString(), _sSquadCell);
+            GUI.contentColor = (row.IsYou ? ColAmber : ColText);
+            TextLayout.Label(new Rect(x + rankW, rowY, nameW, 22f), row.IsYou ? Loc.T("ui.squad.you", row.Nickname) : row.Nickname, _sSquadCell);
             GUI.contentColor = ColText;
-            TextLayout.Label(new Rect(x + num3 + num6, num7, num4, 22f), squadRowDto.GpBalance.ToString("N0"), _sSquadCellR);
-            GUI.contentColor = ((squadRowDto.GpEarnedWeekend > 0) ? ColGreen : ColGrey);
-            TextLayout.Label(new Rect(x + num3 + num6 + num4, num7, num5, 22f), "+" + squadRowDto.GpEarnedWeekend.ToString("N0"), _sSquadCellR);
+            TextLayout.Label(new Rect(x + rankW + nameW, rowY, balanceW, 22f), row.GpBalance.ToString("N0"), _sSquadCellR);
+            GUI.contentColor = ((row.GpEarnedWeekend > 0) ? ColGreen : ColGrey);
+            TextLayout.Label(new Rect(x + rankW + nameW + balanceW, rowY, earnedW, 22f), "+" + row.GpEarnedWeekend.ToString("N0"), _sSquadCellR);
         }
         GUI.contentColor = Color.white;
     }
@@ -341,17 +339,17 @@ public partial class ChallengePanel
         GUI.color = Color.white;
         // Uses the localized name and description when present, and falls back to the server text
         // otherwise.
-        string text = Loc.Or("modifier." + modifier.Id + ".name", modifier.Name);
-        string text2 = Loc.Or("modifier." + modifier.Id + ".desc", modifier.Description);
+        string name = Loc.Or("modifier." + modifier.Id + ".name", modifier.Name);
+        string desc = Loc.Or("modifier." + modifier.Id + ".desc", modifier.Description);
         GUI.contentColor = Color.white;
-        TextLayout.Label(new Rect(x + 16f, y + 9f, cw * 0.34f, 20f), text, _sModName);
-        string text3 = (modifier.IsPerKill ? Loc.T("ui.modifier.rate", modifier.GpPerKill.ToString("N0"), modifier.MaxKillsPerRaid.ToString("N0")) : Loc.T("ui.modifier.mult", modifier.Multiplier.ToString("0.##")));
-        float num = x + 16f + cw * 0.34f;
+        TextLayout.Label(new Rect(x + 16f, y + 9f, cw * 0.34f, 20f), name, _sModName);
+        string rate = (modifier.IsPerKill ? Loc.T("ui.modifier.rate", modifier.GpPerKill.ToString("N0"), modifier.MaxKillsPerRaid.ToString("N0")) : Loc.T("ui.modifier.mult", modifier.Multiplier.ToString("0.##")));
+        float descX = x + 16f + cw * 0.34f;
         // The description fills the gap between the name column and the 260-wide rate column at
         // the right. It is clamped to zero on narrow panels.
-        float width = Mathf.Max(0f, x + cw - 260f - 16f - num - 12f);
-        TextLayout.Label(new Rect(num, y + 11f, width, 18f), text2, _sModDesc);
-        TextLayout.Label(new Rect(x + cw - 260f - 16f, y + 9f, 260f, 20f), text3, _sModRate);
+        float width = Mathf.Max(0f, x + cw - 260f - 16f - descX - 12f);
+        TextLayout.Label(new Rect(descX, y + 11f, width, 18f), desc, _sModDesc);
+        TextLayout.Label(new Rect(x + cw - 260f - 16f, y + 9f, 260f, 20f), rate, _sModRate);
         _rModifier = new Rect(x, y, cw, 36f);
         // Returns the banner's 36 height plus a 10 gap, for the caller's layout.
         return 46f;
@@ -361,38 +359,38 @@ public partial class ChallengePanel
     {
         if (!(_state?.IsWeekendActive ?? false))
         {
-            string text = (string.IsNullOrEmpty(_state?.ScheduleText) ? Loc.T("ui.defaultSchedule") : _state.ScheduleText);
-            DrawEmptyState(x, y, cw, h, "moon", Loc.T("ui.noWeekend"), Loc.T("ui.noWeekendSub", text));
+            string schedule = (string.IsNullOrEmpty(_state?.ScheduleText) ? Loc.T("ui.defaultSchedule") : _state.ScheduleText);
+            DrawEmptyState(x, y, cw, h, "moon", Loc.T("ui.noWeekend"), Loc.T("ui.noWeekendSub", schedule));
             return;
         }
-        float num = 0f;
+        float squadReserve = 0f;
         // When Fika is loaded, 110 at the bottom is kept for the squad strip. Squad data is
         // requested at most once every 8 s while this tab is drawn.
         if (FikaCompat.IsFikaLoaded)
         {
-            num = 110f;
+            squadReserve = 110f;
             if (Time.unscaledTime - _lastSquadReq > 8f)
             {
                 _lastSquadReq = Time.unscaledTime;
                 this.OnRequestSquad?.Invoke();
             }
         }
-        float num2 = DrawModifierBanner(x, y, cw);
-        float num3 = y + num2;
-        DrawWeeklyHeroBand(x, num3, cw, 150f);
-        _rTrack = new Rect(x, num3, cw, 150f);
-        float num4 = num3 + 168f;
-        DrawChallengesHeader(x, num4, cw);
-        float num5 = num4 + 22f;
-        GUI.DrawTexture(new Rect(x, num5, cw, 1f), _texSep);
-        float y2 = num5 + 13f;
+        float bannerH = DrawModifierBanner(x, y, cw);
+        float heroY = y + bannerH;
+        DrawWeeklyHeroBand(x, heroY, cw, HeroBandH);
+        _rTrack = new Rect(x, heroY, cw, HeroBandH);
+        float headerY = heroY + 168f;
+        DrawChallengesHeader(x, headerY, cw);
+        float sepY = headerY + 22f;
+        GUI.DrawTexture(new Rect(x, sepY, cw, 1f), _texSep);
+        float listY = sepY + 13f;
         // The challenge list gets the remaining height after the banner, hero band, header and
         // separator, minus the squad space.
-        float h2 = h - num - (y2 - y);
-        DrawWeeklyChallenges(x, y2, cw, h2);
+        float listH = h - squadReserve - (listY - y);
+        DrawWeeklyChallenges(x, listY, cw, listH);
         if (FikaCompat.IsFikaLoaded)
         {
-            DrawSquadStrip(x, y + h - 100f, cw, 100f);
+            DrawSquadStrip(x, y + h - SquadStripH, cw, SquadStripH);
         }
     }
 
@@ -405,30 +403,30 @@ public partial class ChallengePanel
         GUI.color = Color.white;
         // The reward block takes 46% of the width, capped at 560. The tier track is drawn only
         // when more than 240 is left for it.
-        float num = Mathf.Min(cw * 0.46f, 560f);
-        float num2 = x + num + 24f;
-        float num3 = cw - num - 40f;
-        DrawNextRewardBlock(x + 22f, y, num - 32f, h);
-        GUI.DrawTexture(new Rect(x + num + 4f, y + 18f, 1f, h - 36f), _texSep);
-        if (num3 > 240f)
+        float rewardW = Mathf.Min(cw * 0.46f, 560f);
+        float trackX = x + rewardW + 24f;
+        float trackW = cw - rewardW - 40f;
+        DrawNextRewardBlock(x + 22f, y, rewardW - 32f, h);
+        GUI.DrawTexture(new Rect(x + rewardW + 4f, y + 18f, 1f, h - 36f), _texSep);
+        if (trackW > 240f)
         {
-            DrawTierTrack(num2, y + 6f, num3);
+            DrawTierTrack(trackX, y + 6f, trackW);
         }
     }
 
     private void DrawNextRewardBlock(float x, float y, float w, float h)
     {
-        int num = CountDone();
-        int num2 = _state?.TierThresholds?.Count ?? 0;
-        int num3 = -1;
+        int done = CountDone();
+        int tierCount = _state?.TierThresholds?.Count ?? 0;
+        int nextIdx = -1;
         // The next reward is the first threshold, in list order, that is not among the claimed
         // tiers. A null claimed list counts as none claimed.
-        for (int i = 0; i < num2; i++)
+        for (int i = 0; i < tierCount; i++)
         {
-            int item = _state.TierThresholds[i];
-            if (!(_state.ClaimedTiers?.Contains(item) ?? false))
+            int t = _state.TierThresholds[i];
+            if (!(_state.ClaimedTiers?.Contains(t) ?? false))
             {
-                num3 = i;
+                nextIdx = i;
                 break;
             }
         }
@@ -437,7 +435,7 @@ public partial class ChallengePanel
         GUI.contentColor = Color.white;
         // No unclaimed threshold, which includes an empty or missing threshold list, shows the
         // all-claimed message.
-        if (num3 < 0)
+        if (nextIdx < 0)
         {
             GUI.contentColor = ColGreen;
             TextLayout.Label(new Rect(x, y + 44f, w, 24f), Loc.T("ui.allTiersClaimed"), _sItemLabel);
@@ -446,34 +444,34 @@ public partial class ChallengePanel
             GUI.contentColor = Color.white;
             return;
         }
-        int num4 = _state.TierThresholds[num3];
-        bool flag = num >= num4 || _debugForceReady;
-        long num5 = TierGpTemplate(num3);
-        int num6 = Mathf.Max(0, num4 - num);
+        int threshold = _state.TierThresholds[nextIdx];
+        bool ready = done >= threshold || _debugForceReady;
+        long rewardGp = TierGpTemplate(nextIdx);
+        int remaining = Mathf.Max(0, threshold - done);
         // Progress ratio toward the threshold. For example, 3 done of 8 gives 0.375. A threshold
         // of 0 or less gives 0, so the division by zero is avoided.
-        float num7 = ((num4 > 0) ? Mathf.Clamp01((float)num / (float)num4) : 0f);
+        float progress = ((threshold > 0) ? Mathf.Clamp01((float)done / threshold) : 0f);
         // Leaves 160 free for the claim button when the tier is ready.
-        float num8 = w - 36f - (flag ? 160f : 0f);
+        float amountW = w - 36f - (ready ? 160f : 0f);
         GUI.DrawTexture(new Rect(x, y + 40f, 28f, 28f), _texCoin);
-        GUI.contentColor = (flag ? ColPurple : ColText);
-        TextLayout.Label(new Rect(x + 36f, y + 36f, Mathf.Max(60f, num8), 28f), string.Format("{0:N0} GP", num5), _sGpValue);
+        GUI.contentColor = (ready ? ColGold : ColText);
+        TextLayout.Label(new Rect(x + 36f, y + 36f, Mathf.Max(60f, amountW), 28f), string.Format("{0:N0} GP", rewardGp), _sGpValue);
         GUI.contentColor = ColGrey;
-        TextLayout.Label(new Rect(x, y + 72f, w, 18f), Loc.T("ui.tierDropReward", num3 + 1), _sItemSub);
+        TextLayout.Label(new Rect(x, y + 72f, w, 18f), Loc.T("ui.tierDropReward", nextIdx + 1), _sItemSub);
         GUI.contentColor = Color.white;
-        float num9 = y + h - 44f;
-        GUI.DrawTexture(new Rect(x, num9, w, 8f), _texBarBg);
-        if (num7 > 0f)
+        float barY = y + h - 44f;
+        GUI.DrawTexture(new Rect(x, barY, w, 8f), _texBarBg);
+        if (progress > 0f)
         {
-            GUI.DrawTexture(new Rect(x, num9, w * num7, 8f), flag ? _texTopPurple : _texBarFill);
+            GUI.DrawTexture(new Rect(x, barY, w * progress, 8f), ready ? _texTopGold : _texBarFill);
         }
-        GUI.contentColor = (flag ? ColPurple : ColGrey);
-        TextLayout.Label(new Rect(x, num9 + 12f, w, 18f), flag ? Loc.T("ui.readyToClaim") : Loc.T("ui.heroPointsToGo", num, num4, num6), _sItemSub);
+        GUI.contentColor = (ready ? ColGold : ColGrey);
+        TextLayout.Label(new Rect(x, barY + 12f, w, 18f), ready ? Loc.T("ui.readyToClaim") : Loc.T("ui.heroPointsToGo", done, threshold, remaining), _sItemSub);
         GUI.contentColor = Color.white;
-        if (flag && GUI.Button(new Rect(x + w - 150f, y + 34f, 150f, 32f), Loc.T("ui.claimTier", num3 + 1), _sCollectBtn))
+        if (ready && GUI.Button(new Rect(x + w - 150f, y + 34f, 150f, 32f), Loc.T("ui.claimTier", nextIdx + 1), _sCollectBtn))
         {
             // The claim passes the threshold value, not the tier index.
-            this.OnClaimTier?.Invoke(num4);
+            this.OnClaimTier?.Invoke(threshold);
         }
     }
 
@@ -481,18 +479,18 @@ public partial class ChallengePanel
     {
         GUI.contentColor = ColGrey;
         TextLayout.Label(new Rect(x, y, 220f, 18f), Loc.T("ui.challenges"), _sSection);
-        int num = _state?.Challenges?.Count ?? 0;
-        if (num > 0)
+        int total = _state?.Challenges?.Count ?? 0;
+        if (total > 0)
         {
-            int num2 = CountCompleted();
-            string text = Loc.T("ui.doneOf", num2, num);
+            int completed = CountCompleted();
+            string summary = Loc.T("ui.doneOf", completed, total);
             if (_state != null && _state.RerollEnabled)
             {
                 // A RerollsMax of 0 or less is shown as unlimited rerolls.
-                text += ((_state.RerollsMax > 0) ? ("   ·   " + Loc.T("ui.rerollsUsed", _state.RerollsUsed, _state.RerollsMax)) : ("   ·   " + Loc.T("ui.rerollsUsedUnlimited", _state.RerollsUsed)));
+                summary += ((_state.RerollsMax > 0) ? ("   ·   " + Loc.T("ui.rerollsUsed", _state.RerollsUsed, _state.RerollsMax)) : ("   ·   " + Loc.T("ui.rerollsUsedUnlimited", _state.RerollsUsed)));
             }
-            GUI.contentColor = ((num2 >= num) ? ColGreen : ColGrey);
-            TextLayout.Label(new Rect(x + cw - 460f, y, 460f, 18f), text, _sCount);
+            GUI.contentColor = ((completed >= total) ? ColGreen : ColGrey);
+            TextLayout.Label(new Rect(x + cw - 460f, y, 460f, 18f), summary, _sCount);
         }
         GUI.contentColor = Color.white;
     }
@@ -501,7 +499,7 @@ public partial class ChallengePanel
     /// The modifier tutorial has 3 steps and the main tutorial has 13. GoToTutorialStep clamps to
     /// this range.
     /// </summary>
-    private int TutorialStepCount => _tutorialIsModifier ? 3 : 13;
+    private int TutorialStepCount => _tutorialIsModifier ? ModifierTutorialStepCount : MainTutorialStepCount;
 
     public void StartTutorial()
     {
@@ -532,7 +530,7 @@ public partial class ChallengePanel
         {
             // Must run before _tutorialIsModifier is cleared below, because the flag chooses which
             // seen key is written.
-            PlayerPrefs.SetInt(_tutorialIsModifier ? "WeekendDrops_ModifierTutorialSeen_v1" : "WeekendDrops_TutorialSeen_v3", 1);
+            PlayerPrefs.SetInt(_tutorialIsModifier ? ModifierTutorialPrefKey : TutorialPrefKey, 1);
             PlayerPrefs.Save();
         }
         _tutorialIsModifier = false;
@@ -545,16 +543,16 @@ public partial class ChallengePanel
         _tutorialStepTime = Time.unscaledTime;
         // The modifier tutorial always stays on tab 0. Main tutorial steps with no mapped tab (-1)
         // keep the current tab.
-        int num = (_tutorialIsModifier ? 0 : TutorialTab(_tutorialStep));
+        int tab = (_tutorialIsModifier ? 0 : TutorialTab(_tutorialStep));
         // Switching here sets _tab directly instead of calling SwitchTab, so no tab animation or
         // tab sound plays.
-        if (num >= 0 && num != _tab)
+        if (tab >= 0 && tab != _tab)
         {
-            _tab = num;
+            _tab = tab;
             _challengeScroll = Vector2.zero;
             _dailyScroll = Vector2.zero;
             _collectionScroll = Vector2.zero;
-            if (num == 4)
+            if (tab == 4)
             {
                 this.OnRequestCollection?.Invoke();
             }

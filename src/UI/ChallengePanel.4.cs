@@ -33,8 +33,8 @@ namespace WeekendDropsUI.UI
                 // pointing the eye to the new target.
                 if (prog < 1f)
                 {
-                    float inflate = 18f * easeOut; float rA = (1f - prog) * 0.6f;
-                    GUI.color = new Color(ColAmber.r, ColAmber.g, ColAmber.b, rA);
+                    float inflate = 18f * easeOut; float ringAlpha = (1f - prog) * 0.6f;
+                    GUI.color = new Color(ColAmber.r, ColAmber.g, ColAmber.b, ringAlpha);
                     DrawRectOutline(tFocus.x - inflate, tFocus.y - inflate, tFocus.width + inflate * 2, tFocus.height + inflate * 2, 2f);
                     GUI.color = Color.white;
                 }
@@ -105,13 +105,12 @@ namespace WeekendDropsUI.UI
             // Frame-rate independent easing: the share of the gap closed per frame is 1 -
             // e^(-7*dt), about 11% at 60 fps.
             _animFill = Mathf.Lerp(_animFill, target, 1f - Mathf.Exp(-dt * springK));
-            float ty = nodeY;
-            GUI.DrawTexture(new Rect(trackX + pad, ty - 2.5f, lineW, 5f), _texTrack);
+            GUI.DrawTexture(new Rect(trackX + pad, nodeY - 2.5f, lineW, 5f), _texTrack);
             if (_animFill > 0.001f)
             {
-                GUI.DrawTexture(new Rect(trackX + pad, ty - 2.5f, lineW * _animFill, 5f), _texTrackFill);
+                GUI.DrawTexture(new Rect(trackX + pad, nodeY - 2.5f, lineW * _animFill, 5f), _texTrackFill);
                 var headX = trackX + pad + lineW * _animFill;
-                DrawGlow(headX, ty, 26f, ColAmber, 0.5f);
+                DrawGlow(headX, nodeY, 26f, ColAmber, 0.5f);
             }
             const float nodeSize = 34f;
             for (int i = 0; i < count; i++)
@@ -169,7 +168,7 @@ namespace WeekendDropsUI.UI
 
         void DrawTierNode(int i, float nx, float ny, float nodeSize, int req, bool claimed, bool ready, int done)
         {
-            Color c = claimed ? ColGreen : ready ? ColPurple : ColGrey;
+            Color c = claimed ? ColGreen : ready ? ColGold : ColGrey;
             float scale = 1f; float flash = 0f;
             // Burst entries are keyed by threshold like ClaimedTiers; a negative elapsed time
             // means a staggered burst that has not started yet, so the node draws normally.
@@ -184,8 +183,8 @@ namespace WeekendDropsUI.UI
                     // The second ring trails the first by 0.22 of the burst; DrawExpandingRing
                     // ignores it while p is below that.
                     DrawExpandingRing(nx, ny, nodeSize, p - 0.22f, c);
-                    // Pop-in uses overshoot easing over the first 0.4 s, from 55% to full size.
-                    scale = el < 0.4f ? Mathf.Lerp(0.55f, 1f, EaseOutBack(el / 0.4f)) : 1f;
+                    // Pop-in uses overshoot easing over the first PopDur, from 55% to full size.
+                    scale = el < PopDur ? Mathf.Lerp(0.55f, 1f, EaseOutBack(el / PopDur)) : 1f;
                     // The white flash fades out over the first 45% of the burst, peaking at 0.8
                     // alpha.
                     flash = Mathf.Clamp01(1f - el / (BurstDur * 0.45f)) * 0.8f;
@@ -194,8 +193,7 @@ namespace WeekendDropsUI.UI
             }
             if (ready)
             {
-                const float rdyGlowA = 0.6f;
-                DrawGlow(nx, ny, nodeSize * 2f, ColPurple, rdyGlowA);
+                DrawGlow(nx, ny, nodeSize * 2f, ColGold, 0.6f);
             }
             else if (claimed)
                 DrawGlow(nx, ny, nodeSize * 1.7f, ColGreen, 0.28f);
@@ -326,7 +324,7 @@ namespace WeekendDropsUI.UI
             TextLayout.Label(new Rect(x, ry + 4, 160, 16), QuestCategoryLabel(cat), _sSection);
             GUI.contentColor = Color.white;
             FillRect(x, ry + 18f, w, 1f, ColSep);
-            ry += 22f;
+            ry += CatHeaderH;
         }
 
         void DrawWeeklyChallenges(float x, float y, float w, float h)
@@ -339,7 +337,7 @@ namespace WeekendDropsUI.UI
             float listH = count > 0 ? count * 56 - 6 : 50;
             // Each category adds a 22px header; catCount and the ordered list are cached
             // elsewhere, so they must match _state.Challenges or the scroll height goes wrong.
-            float total = catCount * 22f + listH;
+            float total = catCount * CatHeaderH + listH;
             bool needsScroll = total > h; const float scrollBarW = 16f;
             // The scrollbar width is taken from the content only when scrolling is needed, so the
             // rows fill the full width otherwise.
@@ -371,12 +369,12 @@ namespace WeekendDropsUI.UI
                 int cat = QuestCategory(c.Type);
                 if (cat != lastCat) { DrawCategoryHeader(0, ref ry, innerW, cat); lastCat = cat; }
                 float pct = c.Target > 0 ? Mathf.Clamp01((float)c.Current / c.Target) : 0;
-                string desc2 = StripTestPrefix(c.Description);
+                string desc = StripTestPrefix(c.Description);
                 Texture2D accent = ChallengeAccent(c.Type, c.Completed);
                 GUI.DrawTexture(new Rect(0, ry, innerW, 50), _texItemBg);
                 GUI.DrawTexture(new Rect(0, ry, 4, 50), accent);
                 const float descTopOff = 8f, descH = 18f;
-                GUI.contentColor = c.Completed ? new Color(0.5f, 0.5f, 0.53f, 1f) : ColText; TextLayout.Label(new Rect(textX, ry + descTopOff, textW, descH), desc2, _sRow);
+                GUI.contentColor = c.Completed ? new Color(0.5f, 0.5f, 0.53f, 1f) : ColText; TextLayout.Label(new Rect(textX, ry + descTopOff, textW, descH), desc, _sRow);
                 // A difficulty of zero or less is shown as 1.
                 int diff = c.Difficulty > 0 ? c.Difficulty : 1;
                 GUI.contentColor = c.Completed ? new Color(0.5f, 0.5f, 0.53f, 1f) : DifficultyColor(diff);
@@ -387,9 +385,9 @@ namespace WeekendDropsUI.UI
                 TextLayout.Label(new Rect(pillX, ry + 16f, pillW, 18f), c.Completed ? Loc.T("ui.doneCheck") : $"{Mathf.Min(c.Current, c.Target)} / {c.Target}", _sCount);
                 GUI.contentColor = Color.white;
                 if (_state.RerollEnabled && !c.Completed) DrawRerollButton(rbX, ry + 13, rbW, 24f, c, canReroll, cost);
-                float barX2 = textX, barW = textW, barY = ry + 50 - 5 - 8;
-                GUI.DrawTexture(new Rect(barX2, barY, barW, 5), _texBarBg);
-                if (pct > 0) GUI.DrawTexture(new Rect(barX2, barY, barW * pct, 5), c.Completed ? _texBarDone : accent);
+                float barX = textX, barW = textW, barY = ry + 50 - 5 - 8;
+                GUI.DrawTexture(new Rect(barX, barY, barW, 5), _texBarBg);
+                if (pct > 0) GUI.DrawTexture(new Rect(barX, barY, barW * pct, 5), c.Completed ? _texBarDone : accent);
                 ry += 56;
             }
             GUI.EndScrollView();
@@ -402,11 +400,11 @@ namespace WeekendDropsUI.UI
             bool can = canReroll && affordable;
             // The previous GUI.enabled is saved and put back so a disabled parent area stays
             // disabled; && can also guards the click.
-            bool p = GUI.enabled; GUI.enabled = p && can;
+            bool prevEnabled = GUI.enabled; GUI.enabled = prevEnabled && can;
             GUI.contentColor = can ? ColAmber : ColDim;
             if (GUI.Button(new Rect(bx, by, bw, bh), Loc.T("ui.reroll", cost), _sRerollBtn) && can)
             { _rerollConfirmId = c.Id; _rerollConfirmDesc = StripTestPrefix(c.Description); _rerollConfirmCost = cost; _rerollBusy = false; SoundUtil.Play("ButtonClick"); }
-            GUI.contentColor = Color.white; GUI.enabled = p;
+            GUI.contentColor = Color.white; GUI.enabled = prevEnabled;
         }
 
         public void CloseRerollConfirm()

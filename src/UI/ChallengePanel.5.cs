@@ -232,7 +232,7 @@ namespace WeekendDropsUI.UI
             {
                 // Category 3 (trade-in) is never returned by ShopCategory; it only gets a label
                 // here.
-                case 3: key = "ui.shop.filterTradeIn"; break;
+                case CatTradeIn: key = "ui.shop.filterTradeIn"; break;
                 case 2: key = "ui.shop.filterBarter"; break;
                 case 1: key = "ui.shop.filterArena"; break;
                 default: key = "ui.shop.filterStorage"; break;
@@ -254,11 +254,11 @@ namespace WeekendDropsUI.UI
             {
                 // Elapsed time counts from when the state was fetched. FetchedAt of 0 or less
                 // means no elapsed time is subtracted, and the remainder is floored at 0.
-                double stel = _dailyState.FetchedAt > 0 ? Time.unscaledTime - _dailyState.FetchedAt : 0;
-                string rt = FormatTime(Math.Max(0, _dailyState.GlobalRestockSeconds - stel));
+                double elapsed = _dailyState.FetchedAt > 0 ? Time.unscaledTime - _dailyState.FetchedAt : 0;
+                string rt = FormatTime(Math.Max(0, _dailyState.GlobalRestockSeconds - elapsed));
                 GUI.contentColor = ColGrey;
                 TextLayout.Label(new Rect(x + cw - 270f, y, 110f, 18f), Loc.T("ui.stockRefreshIn"), _sSub);
-                GUI.contentColor = PulseCyan();
+                GUI.contentColor = PulsePaleGold();
                 TextLayout.Label(new Rect(x + cw - 160f, y - 1f, 160f, 20f), rt, _sTimerSm);
             }
             GUI.contentColor = Color.white;
@@ -273,21 +273,21 @@ namespace WeekendDropsUI.UI
             // Category strip: one pill per filter; the active one is highlighted.
             float cx = x;
             foreach (var ch in _shopChips)
-                cx += DrawShopChip(cx, y, 22f, ch.Item2, ch.Item3, _shopFilter == ch.Item1, ch.Item1);
+                cx += DrawShopChip(cx, y, 22f, ch.label, ch.w, _shopFilter == ch.cat, ch.cat);
             y += 36f; h -= 36f;
 
-            int g = _state?.GpCoins ?? 0;
+            int gp = _state?.GpCoins ?? 0;
             // A filter of -1 means all categories. Any other value indexes _shopCatCounts
             // directly, so it has to be a valid category index.
             int visCount = _shopFilter == -1 ? _shopTotalCount : _shopCatCounts[_shopFilter];
 
             // Card grid: size it for the full width, check overflow, then reflow
             // when the scrollbar takes its gutter.
-            int fc = cw >= 980f ? 4 : 3;
+            int fullCols = cw >= 980f ? 4 : 3;
             // Ceiling division: 10 items in 4 columns give 3 rows. Each row is a 200 px card plus
             // a 12 px gap, and the last row has no trailing gap.
-            int fr = (visCount + fc - 1) / fc;
-            bool over = (fr > 0 ? fr * 212f - 12f : 0f) > h;
+            int fullRows = (visCount + fullCols - 1) / fullCols;
+            bool over = (fullRows > 0 ? fullRows * 212f - 12f : 0f) > h;
 
             float innerW = over ? cw - 16f : cw;
             int col = innerW >= 980f ? 4 : 3;
@@ -303,11 +303,11 @@ namespace WeekendDropsUI.UI
                 var row = _shopRows[i];
                 if (_shopFilter != -1 && row.Cat != _shopFilter) continue;
                 int c = si % col, r = si / col; si++;
-                float cx2 = c * (cardW + 12f), cy = r * 212f;
+                float cardX = c * (cardW + 12f), cardY = r * 212f;
                 // Cards fully outside the visible scroll window are skipped. The slot index si
                 // still advances, so the grid positions stay the same.
-                if (cy + 200f < viewTop || cy > viewBot) continue;
-                DrawShopCard(cx2, cy, cardW, 200f, row, g, si - 1);
+                if (cardY + 200f < viewTop || cardY > viewBot) continue;
+                DrawShopCard(cardX, cardY, cardW, 200f, row, gp, si - 1);
             }
             // The preview is drawn after every card so it stays on top. _hoverBundle is cleared
             // each frame before the loop, so the preview only shows while a bundle card is
@@ -365,12 +365,12 @@ namespace WeekendDropsUI.UI
                 if (pr.Contains(Event.current.mousePosition)) { _hoverBundle = item; _hoverBundleCard = pr; }
             }
 
-            // STATUS PILL top-right — bordered, colour-keyed: teal = takes it, muted = restocking (regular stock only).
+            // STATUS PILL top-right — bordered, colour-keyed: pale gold = takes it, muted = restocking (regular stock only).
             string pill;
             Color pillCol;
             if (isTradeIn)
             {
-                pill = Loc.T("ui.pill.tradeIn"); pillCol = ColCyan;
+                pill = Loc.T("ui.pill.tradeIn"); pillCol = ColPaleGold;
             }
             else
             {

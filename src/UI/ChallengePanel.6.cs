@@ -35,7 +35,7 @@ namespace WeekendDropsUI.UI
                 WdItemIconCache.Request(bc.TemplateId);
                 Sprite bcIcon = WdItemIconCache.Get(bc.TemplateId);
                 WdItemIconCache.Draw(slot, bcIcon, Color.white);
-                // thin hairline outline (reference shows plain outline, not 2px bracket)
+                // thin hairline outline
                 GUI.color = ok
                     ? new Color(ColGreen.r, ColGreen.g,
                         ColGreen.b, 0.55f)
@@ -114,7 +114,7 @@ namespace WeekendDropsUI.UI
             float rx, float ry, float rh, string text,
             float w, bool active, int cat)
         {
-            // B8 Redesign chip: active = gold stroke/text + gold-tint fill;
+            // Active = gold stroke/text + gold-tint fill;
             // inactive = muted outline + muted text on earth panel fill.
             Color fill = active
                 ? new Color(0.102f, 0.078f, 0.031f, 1f)
@@ -253,7 +253,7 @@ namespace WeekendDropsUI.UI
             }
         }
 
-        // Redesign: replaces standalone counter row labels (UI_SPEC: header counters)
+        // Completed challenges weighted by difficulty (at least 1 each); compared against the tier thresholds.
         private int CountDone()
         {
             int done = 0;
@@ -268,15 +268,14 @@ namespace WeekendDropsUI.UI
         /// </summary>
         private int CountCompleted()
         {
-            int c0 = 0;
+            int count = 0;
             if (_state?.Challenges != null)
                 foreach (var c in _state.Challenges)
-                    if (c.Completed) c0++;
-            return c0;
+                    if (c.Completed) count++;
+            return count;
         }
 
-        // Difficulty label + redesign stat tone
-        // (internal teal/gold/crimson → UI_SPEC green/amber/red)
+        // Difficulty label and colour: easy green, medium amber, hard red.
         private static string DifficultyName(int pts)
         {
             return Loc.T(pts >= 3
@@ -339,7 +338,7 @@ namespace WeekendDropsUI.UI
             }
         }
 
-        // --- Redesign motion (ease-out curves; claim pulse colour) ---
+        // --- Motion (ease-out curves; claim pulse colour) ---
         private static float EaseOut(float t)
         {
             float x = Mathf.Clamp01(t);
@@ -359,10 +358,10 @@ namespace WeekendDropsUI.UI
             return 1f + 2.70158f * Mathf.Pow(x - 1f, 3f) + c1 * Mathf.Pow(x - 1f, 2f);
         }
 
-        private static Color PulseCyan()
+        private static Color PulsePaleGold()
         {
-            // ColCyan ×0.92 — no new "green" introduced
-            return new Color(ColCyan.r * 0.92f, ColCyan.g * 0.92f, ColCyan.b * 0.92f, 1f);
+            // ColPaleGold ×0.92
+            return new Color(ColPaleGold.r * 0.92f, ColPaleGold.g * 0.92f, ColPaleGold.b * 0.92f, 1f);
         }
 
         private static string FormatTime(double secs)

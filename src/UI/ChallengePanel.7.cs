@@ -59,7 +59,7 @@ namespace WeekendDropsUI.UI
                 _texTopGreen   = MakeTex(ColGreen);
                 _texTopNight   = MakeTex(ColNight);
                 _texTopGrey    = MakeTex(ColNodeOff);
-                _texTopPurple  = MakeTex(ColPurple);
+                _texTopGold  = MakeTex(ColGold);
                 // These colours are fixed here rather than taken from named constants, so a
                 // palette change has to edit them in place.
                 _texBarKill    = MakeTex(new Color(0.72f, 0.28f, 0.18f, 1f));
@@ -97,17 +97,17 @@ namespace WeekendDropsUI.UI
                 _sTimer       = new GUIStyle(Loc.SkinLabel()) { fontSize = 18, fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleLeft, normal = { textColor = Color.white } };
                 _sTimerSm     = new GUIStyle(Loc.SkinLabel()) { fontSize = 14, fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleRight, normal = { textColor = Color.white } };
                 _sSection     = new GUIStyle(Loc.SkinLabel()) { fontSize = 10, fontStyle = FontStyle.Bold, normal = { textColor = ColGrey } };
-                _sRow         = new GUIStyle(Loc.SkinLabel()) { fontSize = MainTutorialStepCount, alignment = TextAnchor.MiddleLeft, clipping = TextClipping.Clip, normal = { textColor = ColText } };
+                _sRow         = new GUIStyle(Loc.SkinLabel()) { fontSize = 13, alignment = TextAnchor.MiddleLeft, clipping = TextClipping.Clip, normal = { textColor = ColText } };
                 _sCount       = new GUIStyle(Loc.SkinLabel()) { fontSize = 12, alignment = TextAnchor.MiddleRight, wordWrap = false, clipping = TextClipping.Overflow, normal = { textColor = ColGrey } };
                 // Tier labels
                 _sTierLabel   = new GUIStyle(Loc.SkinLabel()) { fontSize = 12, fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleCenter };
                 _sTierSub     = new GUIStyle(Loc.SkinLabel()) { fontSize = 11, alignment = TextAnchor.MiddleCenter };
                 _sTierIcon    = new GUIStyle(Loc.SkinLabel()) { fontSize = 15, fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleCenter };
                 // Item list styles
-                _sItemLabel   = new GUIStyle(Loc.SkinLabel()) { fontSize = MainTutorialStepCount, fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleLeft, normal = { textColor = ColText } };
+                _sItemLabel   = new GUIStyle(Loc.SkinLabel()) { fontSize = 13, fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleLeft, normal = { textColor = ColText } };
                 _sItemSub     = new GUIStyle(Loc.SkinLabel()) { fontSize = 12, alignment = TextAnchor.MiddleLeft, normal = { textColor = ColGrey } };
                 // Column-row styles — single non-wrapping line, clipped.
-                _sColName     = new GUIStyle(Loc.SkinLabel()) { fontSize = MainTutorialStepCount, fontStyle = FontStyle.Bold,
+                _sColName     = new GUIStyle(Loc.SkinLabel()) { fontSize = 13, fontStyle = FontStyle.Bold,
                                     alignment = TextAnchor.MiddleLeft, wordWrap = false, clipping = TextClipping.Clip,
                                     normal = { textColor = ColText } };
                 _sBadgeWide   = new GUIStyle(Loc.SkinLabel()) { fontSize = 11, fontStyle = FontStyle.Bold,
@@ -117,13 +117,13 @@ namespace WeekendDropsUI.UI
                                     wordWrap = false, clipping = TextClipping.Clip,
                                     normal = { textColor = ColGrey } };
                 _sDlgTitle   = new GUIStyle(Loc.SkinLabel()) { fontSize = 20, fontStyle = FontStyle.Bold, alignment = TextAnchor.UpperCenter, wordWrap = true, normal = { textColor = Color.white } };
-                _sDlgItem    = new GUIStyle(Loc.SkinLabel()) { fontSize = MainTutorialStepCount, fontStyle = FontStyle.Bold, alignment = TextAnchor.UpperCenter, wordWrap = true, normal = { textColor = Color.white } };
+                _sDlgItem    = new GUIStyle(Loc.SkinLabel()) { fontSize = 13, fontStyle = FontStyle.Bold, alignment = TextAnchor.UpperCenter, wordWrap = true, normal = { textColor = Color.white } };
                 _sDlgBody    = new GUIStyle(Loc.SkinLabel()) { fontSize = 12, alignment = TextAnchor.UpperCenter, wordWrap = true, normal = { textColor = Color.white } };
-                _sModName    = new GUIStyle(Loc.SkinLabel()) { fontSize = MainTutorialStepCount, fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleLeft, normal = { textColor = ColAmber } };
+                _sModName    = new GUIStyle(Loc.SkinLabel()) { fontSize = 13, fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleLeft, normal = { textColor = ColAmber } };
                 _sModDesc    = new GUIStyle(Loc.SkinLabel()) { fontSize = 12, alignment = TextAnchor.MiddleLeft,
                                     wordWrap = false, clipping = TextClipping.Clip, normal = { textColor = ColText } };
                 _sModRate    = new GUIStyle(Loc.SkinLabel()) { fontSize = 12, fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleRight,
-                                    wordWrap = false, clipping = TextClipping.Overflow, normal = { textColor = ColPurple } };
+                                    wordWrap = false, clipping = TextClipping.Overflow, normal = { textColor = ColGold } };
                 _sRecipient   = new GUIStyle(Loc.SkinLabel()) { fontSize = 16, fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleCenter, normal = { textColor = ColText } };
                 _sPageDots    = new GUIStyle(Loc.SkinLabel()) { fontSize = 10, alignment = TextAnchor.MiddleCenter, normal = { textColor = ColGrey } };
                 _sPrice       = new GUIStyle(Loc.SkinLabel()) { fontSize = 12, fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleLeft, normal = { textColor = ColAmber } };
@@ -133,11 +133,11 @@ namespace WeekendDropsUI.UI
                 _sEmptyGlyph  = new GUIStyle(Loc.SkinLabel()) { fontSize = 26, fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleCenter, normal = { textColor = Color.white } };
                 _sEmptyTitle  = new GUIStyle(Loc.SkinLabel()) { fontSize = 15, fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleCenter, normal = { textColor = new Color(0.66f, 0.66f, 0.7f, 1f) } };
                 _sEmptySub    = new GUIStyle(Loc.SkinLabel()) { fontSize = 12, alignment = TextAnchor.MiddleCenter, richText = true, normal = { textColor = ColText } };
-                _sCloseBtn    = new GUIStyle(Loc.SkinButton()) { fontSize = 11, fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleCenter, normal = { textColor = ColGrey, background = MakeTex(new Color(0.118f, 0.118f, 0.124f, 1f)) }, hover = { textColor = Color.white, background = MakeTex(new Color(0.45f, 0.18f, 0.12f, 1f)) }, active = { textColor = Color.white, background = MakeTex(new Color(0.55f, TabAnimDur, 0.14f, 1f)) } };
+                _sCloseBtn    = new GUIStyle(Loc.SkinButton()) { fontSize = 11, fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleCenter, normal = { textColor = ColGrey, background = MakeTex(new Color(0.118f, 0.118f, 0.124f, 1f)) }, hover = { textColor = Color.white, background = MakeTex(new Color(0.45f, 0.18f, 0.12f, 1f)) }, active = { textColor = Color.white, background = MakeTex(new Color(0.55f, 0.22f, 0.14f, 1f)) } };
                 // Test button — muted grey, amber hover
-                _sTestBtn     = new GUIStyle(Loc.SkinButton()) { fontSize = 11, fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleCenter, normal = { textColor = ColGrey, background = MakeTex(new Color(0.118f, 0.118f, 0.124f, 1f)) }, hover = { textColor = ColAmber, background = MakeTex(new Color(OpenAnimDur, 0.15f, DealDelay, 1f)) }, active = { textColor = Color.white, background = MakeTex(new Color(0.24f, 0.18f, DealDelay, 1f)) } };
+                _sTestBtn     = new GUIStyle(Loc.SkinButton()) { fontSize = 11, fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleCenter, normal = { textColor = ColGrey, background = MakeTex(new Color(0.118f, 0.118f, 0.124f, 1f)) }, hover = { textColor = ColAmber, background = MakeTex(new Color(0.20f, 0.15f, 0.06f, 1f)) }, active = { textColor = Color.white, background = MakeTex(new Color(0.24f, 0.18f, 0.06f, 1f)) } };
                 _sGpBadge     = new GUIStyle(Loc.SkinLabel()) { fontSize = 11, fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleLeft, normal = { textColor = ColAmber } };
-                _sBadge       = new GUIStyle(Loc.SkinLabel()) { fontSize = 8, fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleCenter, normal = { textColor = new Color(0.08f, DealDelay, 0.02f, 1f) } };
+                _sBadge       = new GUIStyle(Loc.SkinLabel()) { fontSize = 8, fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleCenter, normal = { textColor = new Color(0.08f, 0.06f, 0.02f, 1f) } };
                 _sRerollBtn   = new GUIStyle(Loc.SkinButton()) { fontSize = 10, fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleCenter, normal = { textColor = ColAmber, background = MakeTex(new Color(0.145f, 0.125f, 0.085f, 1f)) }, hover = { textColor = Color.white, background = MakeTex(new Color(0.26f, 0.19f, 0.07f, 1f)) }, active = { textColor = Color.white, background = MakeTex(new Color(0.32f, 0.23f, 0.08f, 1f)) } };
                 _sGpValue     = new GUIStyle(Loc.SkinLabel()) { fontSize = 18, fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleLeft, normal = { textColor = Color.white } };
                 _sDepositAmt  = new GUIStyle(Loc.SkinLabel()) { fontSize = 24, fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleCenter, normal = { textColor = Color.white } };
@@ -153,13 +153,13 @@ namespace WeekendDropsUI.UI
                                     active   = { textColor = ColText, background = _texTabHoverBg } };
                 // Normal, hover and active each get their own background texture, so pressing and
                 // hovering change the fill and not only the text colour.
-                _sClaimBtn    = new GUIStyle(Loc.SkinButton()) { fontSize = 9, fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleCenter, normal = { textColor = Color.black, background = MakeTex(ColPurple) }, hover = { textColor = Color.black, background = MakeTex(new Color(1f, 0.78f, 0.32f, 1f)) }, active = { textColor = Color.black, background = MakeTex(new Color(0.66f, 0.46f, 0.16f, 1f)) } };
-                _sCollectBtn  = new GUIStyle(Loc.SkinButton()) { fontSize = 9, fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleCenter, normal = { textColor = new Color(0.1f, 0.09f, 0.07f, 1f), background = MakeTex(new Color(0.85f, 0.6f, TabAnimDur, 1f)) }, hover = { textColor = new Color(0.1f, 0.09f, 0.07f, 1f), background = MakeTex(new Color(0.95f, 0.7f, DealDur, 1f)) }, active = { textColor = new Color(0.1f, 0.09f, 0.07f, 1f), background = MakeTex(new Color(0.68f, 0.46f, 0.17f, 1f)) } };
+                _sClaimBtn    = new GUIStyle(Loc.SkinButton()) { fontSize = 9, fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleCenter, normal = { textColor = Color.black, background = MakeTex(ColGold) }, hover = { textColor = Color.black, background = MakeTex(new Color(1f, 0.78f, 0.32f, 1f)) }, active = { textColor = Color.black, background = MakeTex(new Color(0.66f, 0.46f, 0.16f, 1f)) } };
+                _sCollectBtn  = new GUIStyle(Loc.SkinButton()) { fontSize = 9, fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleCenter, normal = { textColor = new Color(0.1f, 0.09f, 0.07f, 1f), background = MakeTex(new Color(0.85f, 0.6f, 0.22f, 1f)) }, hover = { textColor = new Color(0.1f, 0.09f, 0.07f, 1f), background = MakeTex(new Color(0.95f, 0.7f, 0.30f, 1f)) }, active = { textColor = new Color(0.1f, 0.09f, 0.07f, 1f), background = MakeTex(new Color(0.68f, 0.46f, 0.17f, 1f)) } };
                 // The 2px border keeps the 6x6 texture's 1px frame out of the stretched middle, so
                 // the frame stays one texel wide at any button size.
-                _sBuyBtn      = new GUIStyle(Loc.SkinButton()) { fontSize = 11, fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleCenter, border = new RectOffset(2, 2, 2, 2), normal = { textColor = ColAmber, background = MakeBorderTex(new Color(0.12f, 0.104f, 0.072f, 1f), new Color(ColAmber.r, ColAmber.g, ColAmber.b, 0.8f)) }, hover = { textColor = new Color(0.12f, 0.09f, 0.05f, 1f), background = MakeTex(new Color(0.85f, 0.6f, TabAnimDur, 1f)) }, active = { textColor = new Color(0.12f, 0.09f, 0.05f, 1f), background = MakeTex(new Color(0.68f, 0.46f, 0.17f, 1f)) } };
-                _sGhostAmberSm = new GUIStyle(Loc.SkinButton()) { fontSize = 10, fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleCenter, border = new RectOffset(2, 2, 2, 2), normal = { textColor = ColAmber, background = MakeBorderTex(new Color(0.12f, 0.104f, 0.072f, 1f), new Color(ColAmber.r, ColAmber.g, ColAmber.b, 0.8f)) }, hover = { textColor = new Color(0.12f, 0.09f, 0.05f, 1f), background = MakeTex(new Color(0.85f, 0.6f, TabAnimDur, 1f)) }, active = { textColor = new Color(0.12f, 0.09f, 0.05f, 1f), background = MakeTex(new Color(0.68f, 0.46f, 0.17f, 1f)) } };
-                _sNightBtn    = new GUIStyle(Loc.SkinButton()) { fontSize = 10, fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleCenter, border = new RectOffset(2, 2, 2, 2), normal = { textColor = ColNight, background = MakeBorderTex(ColNightBg, new Color(ColNight.r, ColNight.g, ColNight.b, 0.85f)) }, hover = { textColor = new Color(0.08f, DealDelay, 0.12f, 1f), background = MakeTex(ColNight) }, active = { textColor = new Color(0.08f, DealDelay, 0.12f, 1f), background = MakeTex(ColNightDim) } };
+                _sBuyBtn      = new GUIStyle(Loc.SkinButton()) { fontSize = 11, fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleCenter, border = new RectOffset(2, 2, 2, 2), normal = { textColor = ColAmber, background = MakeBorderTex(new Color(0.12f, 0.104f, 0.072f, 1f), new Color(ColAmber.r, ColAmber.g, ColAmber.b, 0.8f)) }, hover = { textColor = new Color(0.12f, 0.09f, 0.05f, 1f), background = MakeTex(new Color(0.85f, 0.6f, 0.22f, 1f)) }, active = { textColor = new Color(0.12f, 0.09f, 0.05f, 1f), background = MakeTex(new Color(0.68f, 0.46f, 0.17f, 1f)) } };
+                _sGhostAmberSm = new GUIStyle(Loc.SkinButton()) { fontSize = 10, fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleCenter, border = new RectOffset(2, 2, 2, 2), normal = { textColor = ColAmber, background = MakeBorderTex(new Color(0.12f, 0.104f, 0.072f, 1f), new Color(ColAmber.r, ColAmber.g, ColAmber.b, 0.8f)) }, hover = { textColor = new Color(0.12f, 0.09f, 0.05f, 1f), background = MakeTex(new Color(0.85f, 0.6f, 0.22f, 1f)) }, active = { textColor = new Color(0.12f, 0.09f, 0.05f, 1f), background = MakeTex(new Color(0.68f, 0.46f, 0.17f, 1f)) } };
+                _sNightBtn    = new GUIStyle(Loc.SkinButton()) { fontSize = 10, fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleCenter, border = new RectOffset(2, 2, 2, 2), normal = { textColor = ColNight, background = MakeBorderTex(ColNightBg, new Color(ColNight.r, ColNight.g, ColNight.b, 0.85f)) }, hover = { textColor = new Color(0.08f, 0.06f, 0.12f, 1f), background = MakeTex(ColNight) }, active = { textColor = new Color(0.08f, 0.06f, 0.12f, 1f), background = MakeTex(ColNightDim) } };
                 // All three states look the same, so the disabled button gives no hover or press
                 // feedback.
                 _sBuyBtnOff   = new GUIStyle(Loc.SkinButton()) { fontSize = 11, fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleCenter, normal = { textColor = new Color(0.78f, 0.75f, 0.64f, 1f), background = MakeTex(new Color(0.118f, 0.118f, 0.124f, 1f)) }, hover = { textColor = new Color(0.78f, 0.75f, 0.64f, 1f), background = MakeTex(new Color(0.118f, 0.118f, 0.124f, 1f)) }, active = { textColor = new Color(0.78f, 0.75f, 0.64f, 1f), background = MakeTex(new Color(0.118f, 0.118f, 0.124f, 1f)) } };
@@ -169,12 +169,12 @@ namespace WeekendDropsUI.UI
                 _sContractName    = new GUIStyle(Loc.SkinLabel()) { fontSize = 15, fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleCenter, wordWrap = true, clipping = TextClipping.Clip, normal = { textColor = ColText } };
                 _sContractFlavor  = new GUIStyle(Loc.SkinLabel()) { fontSize = 11, fontStyle = FontStyle.Italic, alignment = TextAnchor.UpperCenter, wordWrap = true, clipping = TextClipping.Clip, normal = { textColor = ColGrey } };
                 _sContractGp      = new GUIStyle(Loc.SkinLabel()) { fontSize = 20, fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleLeft, normal = { textColor = ColBounty } };
-                _sAcceptBtn       = new GUIStyle(Loc.SkinButton()) { fontSize = 12, fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleCenter, normal = { textColor = new Color(0.10f, 0.07f, DealDelay, 1f), background = MakeTex(new Color(0.62f, 0.25f, OpenAnimDur, 1f)) }, hover = { textColor = Color.white, background = MakeTex(new Color(0.80f, 0.32f, 0.26f, 1f)) }, active = { textColor = Color.white, background = MakeTex(new Color(0.50f, OpenAnimDur, 0.16f, 1f)) } };
+                _sAcceptBtn       = new GUIStyle(Loc.SkinButton()) { fontSize = 12, fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleCenter, normal = { textColor = new Color(0.10f, 0.07f, 0.06f, 1f), background = MakeTex(new Color(0.62f, 0.25f, 0.20f, 1f)) }, hover = { textColor = Color.white, background = MakeTex(new Color(0.80f, 0.32f, 0.26f, 1f)) }, active = { textColor = Color.white, background = MakeTex(new Color(0.50f, 0.20f, 0.16f, 1f)) } };
                 // Tutorial dialog styles
                 _sTutStep  = new GUIStyle(Loc.SkinLabel()) { fontSize = 10, fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleLeft, normal = { textColor = ColAmber } };
                 _sTutTitle = new GUIStyle(Loc.SkinLabel()) { fontSize = 18, fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleLeft, normal = { textColor = ColText } };
-                _sTutBody  = new GUIStyle(Loc.SkinLabel()) { fontSize = MainTutorialStepCount, alignment = TextAnchor.UpperLeft, wordWrap = true, richText = true, normal = { textColor = ColText } };
-                _sTutBtn   = new GUIStyle(Loc.SkinButton()) { fontSize = 12, fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleCenter, normal = { textColor = ColText, background = MakeTex(new Color(0.16f, 0.16f, 0.17f, 1f)) }, hover = { textColor = Color.white, background = MakeTex(new Color(TabAnimDur, TabAnimDur, 0.23f, 1f)) }, active = { textColor = Color.white, background = MakeTex(new Color(0.14f, 0.14f, 0.15f, 1f)) } };
+                _sTutBody  = new GUIStyle(Loc.SkinLabel()) { fontSize = 13, alignment = TextAnchor.UpperLeft, wordWrap = true, richText = true, normal = { textColor = ColText } };
+                _sTutBtn   = new GUIStyle(Loc.SkinButton()) { fontSize = 12, fontStyle = FontStyle.Bold, alignment = TextAnchor.MiddleCenter, normal = { textColor = ColText, background = MakeTex(new Color(0.16f, 0.16f, 0.17f, 1f)) }, hover = { textColor = Color.white, background = MakeTex(new Color(0.22f, 0.22f, 0.23f, 1f)) }, active = { textColor = Color.white, background = MakeTex(new Color(0.14f, 0.14f, 0.15f, 1f)) } };
                 _sTutSkip  = new GUIStyle(Loc.SkinButton()) { fontSize = 11, alignment = TextAnchor.MiddleCenter, normal = { textColor = ColGrey, background = MakeTex(new Color(0.13f, 0.13f, 0.14f, 1f)) }, hover = { textColor = ColText, background = MakeTex(new Color(0.18f, 0.18f, 0.19f, 1f)) }, active = { textColor = ColText, background = MakeTex(new Color(0.12f, 0.12f, 0.13f, 1f)) } };
                 _stylesReady = true;
             }
@@ -276,9 +276,9 @@ namespace WeekendDropsUI.UI
             // outer pixel edge.
             float cx = 7.5f, cy = 7.5f, r = 7.5f;
 
-            Color face = new Color(0.97f, 0.78f, TabAnimDur, 1f);   // gold face
+            Color face = new Color(0.97f, 0.78f, 0.22f, 1f);   // gold face
             Color rim  = new Color(0.85f, 0.63f, 0.10f, 1f);   // amber rim
-            Color edge = new Color(0.60f, 0.44f, DealDelay, 1f);   // darker outer ring
+            Color edge = new Color(0.60f, 0.44f, 0.06f, 1f);   // darker outer ring
             Color shine= new Color(1.00f, 0.95f, 0.60f, 1f);   // specular
 
             for (int y = 0; y < 16; y++)

@@ -162,9 +162,9 @@ namespace WeekendDropsUI.UI
 
         private static readonly Color ColBg = new Color(0.066f, 0.066f, 0.068f, 1f);
         private static readonly Color ColAmber = new Color(0.804f, 0.522f, 0.196f, 1f);
-        private static readonly Color ColPurple = new Color(0.87f, 0.62f, 0.255f, 1f);
+        private static readonly Color ColGold = new Color(0.87f, 0.62f, 0.255f, 1f);
         private static readonly Color ColGreen = new Color(0.42f, 0.64f, 0.38f, 1f);
-        private static readonly Color ColCyan = new Color(0.85f, 0.69f, 0.36f, 1f);
+        private static readonly Color ColPaleGold = new Color(0.85f, 0.69f, 0.36f, 1f);
         private static readonly Color ColGrey = new Color(0.640f, 0.640f, 0.655f, 1f);
         private static readonly Color ColDim = new Color(0.48f, 0.48f, 0.495f, 1f);
         private static readonly Color ColText = new Color(0.865f, 0.865f, 0.875f, 1f);

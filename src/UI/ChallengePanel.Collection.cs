@@ -66,7 +66,7 @@ namespace WeekendDropsUI.UI
             GUI.contentColor = ColGrey;
             TextLayout.Label(new Rect(x, y, HeroBandH, CardGap), Loc.T("ui.collection.title"), _sSection);
             if (total > 0)
-                TextLayout.Label(new Rect(x + HeroBandH, y, 300f, CardGap), Loc.T("ui.collection.summary", A + donated + E, total), _sSub);
+                TextLayout.Label(new Rect(x + HeroBandH, y, 300f, CardGap), Loc.T("ui.collection.summary", AmberBold + donated + BoldEnd, total), _sSub);
             // The result of a donation takes the right-hand slot for a moment, then the FiR rule returns.
             if (_donateMsg != null && Time.unscaledTime < _donateMsgUntil)
             {
@@ -82,7 +82,7 @@ namespace WeekendDropsUI.UI
             {
                 DrawEmptyState(x, y, cw, h, "◇",
                     Loc.T(_collection != null && !_collection.Enabled ? "ui.collection.disabled" : "ui.collection.empty"),
-                    Loc.T("ui.collection.emptySub", A + "GP" + E));
+                    Loc.T("ui.collection.emptySub", AmberBold + "GP" + BoldEnd));
                 return;
             }
 
@@ -240,7 +240,7 @@ namespace WeekendDropsUI.UI
                 bool next = !m.Reached && !nextSeen;
                 if (next) nextSeen = true;
                 Color col = m.Reached ? ColGreen : next ? ColAmber : ColGrey;
-                GUI.color = new Color(col.r, col.g, col.b, TabAnimDur);
+                GUI.color = new Color(col.r, col.g, col.b, 0.22f);
                 GUI.DrawTexture(new Rect(lx, my + 2f, CardGap, CardGap), _texDisc);
                 GUI.color = col;
                 GUI.DrawTexture(new Rect(lx, my + 2f, CardGap, CardGap), _texRing);
@@ -270,7 +270,7 @@ namespace WeekendDropsUI.UI
             TextLayout.Label(new Rect(x, y, HeroBandH, CardGap), Loc.T("ui.record.title"), _sSection);
             if (recs != null && recs.Count > 0)
                 TextLayout.Label(new Rect(x + cw - 500f, y, 500f, CardGap),
-                    Loc.T("ui.record.totals", G + _records.TotalBeats.ToString("N0") + E, A + _records.TotalGpEarned.ToString("N0") + " GP" + E), _sCount);
+                    Loc.T("ui.record.totals", GreenBold + _records.TotalBeats.ToString("N0") + BoldEnd, AmberBold + _records.TotalGpEarned.ToString("N0") + " GP" + BoldEnd), _sCount);
             GUI.contentColor = Color.white;
             y += 26f; h -= 26f;
 
@@ -301,13 +301,13 @@ namespace WeekendDropsUI.UI
         // A record: glyph, label and value; the previous best, where and when it was set; beats and GP.
         private void DrawRecordCard(float px, float py, float w, RecordDto r, int index)
         {
-            bool set = r.Value > 0;
-            Color col = set ? ColAmber : ColGrey;
+            bool hasValue = r.Value > 0;
+            Color col = hasValue ? ColAmber : ColGrey;
             GUI.DrawTexture(new Rect(px, py, w, RecordCardH), _texItemBg);
-            GUI.DrawTexture(new Rect(px, py, w, 3f), set ? _texTopAmber : _texTopGrey);
+            GUI.DrawTexture(new Rect(px, py, w, 3f), hasValue ? _texTopAmber : _texTopGrey);
             GUI.color = new Color(0.225f, 0.215f, 0.205f, 1f);
             DrawRectOutline(px, py, w, RecordCardH, 1f);
-            GUI.color = new Color(col.r, col.g, col.b, TabAnimDur);
+            GUI.color = new Color(col.r, col.g, col.b, 0.22f);
             GUI.DrawTexture(new Rect(px + SetPadX, py + SetPadX, FooterH, FooterH), _texDisc);
             GUI.color = Color.white;
             GUI.contentColor = col;
@@ -317,11 +317,11 @@ namespace WeekendDropsUI.UI
             GUI.contentColor = ColText;
             TextLayout.Label(new Rect(tx, py + 14f, tw, SetZoneGap), RecordIds.Label(r.Id), _sColName);
             GUI.contentColor = col;
-            TextLayout.Label(new Rect(tx, py + 34f, tw, 26f), set ? RecordIds.Format(r.Unit, r.Value) : Loc.T("ui.record.none"), _sGpValue);
+            TextLayout.Label(new Rect(tx, py + 34f, tw, 26f), hasValue ? RecordIds.Format(r.Unit, r.Value) : Loc.T("ui.record.none"), _sGpValue);
 
             float lx = px + SetPadX, lw = w - 2f * SetPadX;
             GUI.contentColor = ColGrey;
-            if (set)
+            if (hasValue)
             {
                 TextLayout.Label(new Rect(lx, py + 70f, lw, CardGap),
                     r.Previous > 0 ? Loc.T("ui.record.previous", RecordIds.Format(r.Unit, r.Previous)) : Loc.T("ui.record.first"), _sColLine);

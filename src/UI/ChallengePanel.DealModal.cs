@@ -32,7 +32,7 @@ public partial class ChallengePanel
         float cx = (sw - cw) * 0.5f;
         // The box starts CatHeaderH lower and slides up to centre as the open value reaches 1.
         float cy = (sh - ch) * 0.5f + Mathf.Lerp(CatHeaderH, 0f, open);
-        DrawOutlineGlow(cx, cy, cw, ch, ColAmber, DealDur);
+        DrawOutlineGlow(cx, cy, cw, ch, ColAmber, 0.30f);
         GUI.DrawTexture(new Rect(cx, cy, cw, ch), _texItemBg);
         GUI.DrawTexture(new Rect(cx, cy, cw, 4f), _texTopAmber);
         GUI.color = new Color(ColAmber.r, ColAmber.g, ColAmber.b, 0.8f);
@@ -68,8 +68,8 @@ public partial class ChallengePanel
         GUI.contentColor = Color.white;
         float recY = cy + 118f;
         GUI.DrawTexture(new Rect(lx, recY, w, 60f), _texItemArt);
-        GUI.DrawTexture(new Rect(lx, recY, w, 3f), any ? _texTopPurple : _texTopGrey);
-        GUI.color = any ? new Color(ColPurple.r, ColPurple.g, ColPurple.b, 0.9f) : new Color(0.26f, 0.26f, 0.28f, 1f);
+        GUI.DrawTexture(new Rect(lx, recY, w, 3f), any ? _texTopGold : _texTopGrey);
+        GUI.color = any ? new Color(ColGold.r, ColGold.g, ColGold.b, 0.9f) : new Color(0.26f, 0.26f, 0.28f, 1f);
         DrawRectOutline(lx, recY, w, 60f, 1f);
         GUI.color = Color.white;
         // The arrows only matter with two or more friends; with one friend or none they are
@@ -107,7 +107,7 @@ public partial class ChallengePanel
         float y = recY + 60f + CardGap;
         GUI.contentColor = ColGrey;
         TextLayout.Label(new Rect(lx, y, 200f, SetPadX), Loc.T("ui.gift.amount"), _sSection);
-        GUI.contentColor = amount > 0 ? ColPurple : ColGrey;
+        GUI.contentColor = amount > 0 ? ColGold : ColGrey;
         TextLayout.Label(new Rect(lx + w - 220f, y - 4f, 160f, 26f), $"{amount:N0}", _sGpValue);
         GUI.contentColor = ColGrey;
         TextLayout.Label(new Rect(lx + w - 56f, y + 1f, 56f, CardGap), $"/ {coins:N0}", _sItemSub);
@@ -182,7 +182,7 @@ public partial class ChallengePanel
 
         // Sending needs a positive amount, a recipient, coins and no request already running.
         bool doable = amount > 0 && any && canSend && !_giftBusy;
-        string lbl = _giftBusy ? Loc.T("ui.gift.sending") : amount > 0 ? Loc.T("ui.gift.send", (object)amount.ToString("N0")) : Loc.T("ui.chooseAmount");
+        string lbl = _giftBusy ? Loc.T("ui.gift.sending") : amount > 0 ? Loc.T("ui.gift.send", amount.ToString("N0")) : Loc.T("ui.chooseAmount");
         Rect sendR = new Rect(lx + half + 14f, by, half, 38f);
         if (doable)
         {
@@ -232,11 +232,11 @@ public partial class ChallengePanel
         GUI.contentColor = Color.white;
         GUI.contentColor = ColText;
         TextLayout.Label(new Rect(cardX, cy + r * 0.5f + CardGap, cardW, 26f), Loc.T("ui.gift.sent"), _sEmptyTitle);
-        GUI.contentColor = ColPurple;
+        GUI.contentColor = ColGold;
         TextLayout.Label(new Rect(cardX, cy + r * 0.5f + PodSlot, cardW, 32f), $"{_giftResultAmt:N0} GP", _sDepositAmt);
         GUI.contentColor = ColGrey;
         TextLayout.Label(new Rect(cardX, cy + r * 0.5f + 86f, cardW, CardGap),
-            string.IsNullOrEmpty(_giftResultNick) ? Loc.T("ui.gift.delivered") : Loc.T("ui.gift.deliveredTo", (object)_giftResultNick), _sEmptySub);
+            string.IsNullOrEmpty(_giftResultNick) ? Loc.T("ui.gift.delivered") : Loc.T("ui.gift.deliveredTo", _giftResultNick), _sEmptySub);
         GUI.contentColor = Color.white;
     }
 
@@ -271,12 +271,12 @@ public partial class ChallengePanel
         TextLayout.Label(new Rect(x + 26f, y, 120f, 24f), $"{current:N0}", _sGpValue);
         GUI.contentColor = ColGrey;
         TextLayout.Label(new Rect(x + 146f, y, 28f, 24f), "→", _sGpValue);
-        GUI.contentColor = gain > 0 ? ColPurple : ColText;
+        GUI.contentColor = gain > 0 ? ColGold : ColText;
         TextLayout.Label(new Rect(x + 182f, y, 160f, 24f), $"{current + gain:N0}", _sGpValue);
         if (gain > 0)
         {
-            GUI.contentColor = ColPurple;
-            TextLayout.Label(new Rect(x + w - 170f, y + 2f, 170f, CardGap), Loc.T("ui.gpPlus", (object)gain.ToString("N0")), _sCount);
+            GUI.contentColor = ColGold;
+            TextLayout.Label(new Rect(x + w - 170f, y + 2f, 170f, CardGap), Loc.T("ui.gpPlus", gain.ToString("N0")), _sCount);
         }
 
         GUI.contentColor = Color.white;
@@ -289,8 +289,8 @@ public partial class ChallengePanel
         // or a deposit is running.
         bool avail = count > 0;
         GUI.DrawTexture(r, _texItemArt);
-        GUI.DrawTexture(new Rect(r.x, r.y, r.width, 3f), avail ? _texTopPurple : _texTopGrey);
-        GUI.color = selected && avail ? ColPurple : avail ? new Color(ColPurple.r, ColPurple.g, ColPurple.b, 0.45f) : new Color(0.26f, 0.26f, 0.28f, 1f);
+        GUI.DrawTexture(new Rect(r.x, r.y, r.width, 3f), avail ? _texTopGold : _texTopGrey);
+        GUI.color = selected && avail ? ColGold : avail ? new Color(ColGold.r, ColGold.g, ColGold.b, 0.45f) : new Color(0.26f, 0.26f, 0.28f, 1f);
         DrawRectOutline(r.x, r.y, r.width, r.height, selected ? 2f : 1f);
         GUI.color = Color.white;
         Rect icon = new Rect(r.x + SetPadX, r.y + (r.height - 44f) * 0.5f, 44f, 44f);
@@ -300,9 +300,9 @@ public partial class ChallengePanel
         float tw = r.xMax - tx - 12f;
         GUI.contentColor = avail ? ColText : ColGrey;
         TextLayout.Label(new Rect(tx, r.y + 14f, tw, CatHeaderH), label, _sItemLabel);
-        GUI.contentColor = amount > 0 ? ColPurple : ColGrey;
+        GUI.contentColor = amount > 0 ? ColGold : ColGrey;
         TextLayout.Label(new Rect(tx, r.y + 40f, tw, CardGap),
-            amount > 0 ? Loc.T("ui.deposit.selected", (object)amount.ToString("N0")) : avail ? Loc.T("ui.deposit.available", (object)count.ToString("N0")) : Loc.T("ui.deposit.noneInStash"), _sItemSub);
+            amount > 0 ? Loc.T("ui.deposit.selected", amount.ToString("N0")) : avail ? Loc.T("ui.deposit.available", count.ToString("N0")) : Loc.T("ui.deposit.noneInStash"), _sItemSub);
         GUI.contentColor = Color.white;
         // A selected tile or a running deposit gives no button, so reselecting the same tile or
         // changing mid-deposit is not possible.
@@ -401,8 +401,8 @@ public partial class ChallengePanel
         float ch = gridH + 236f;
         float cx = (sw - cw) * 0.5f;
         float cy = (sh - ch) * 0.5f + Mathf.Lerp(CatHeaderH, 0f, open);
-        // The glow's strength breathes 0.1 around DealDur, so the night frame pulses slowly.
-        DrawOutlineGlow(cx, cy, cw, ch, ColNight, DealDur + 0.1f * Mathf.Sin(now * 1.1f));
+        // The glow's strength breathes 0.1 around 0.3, so the night frame pulses slowly.
+        DrawOutlineGlow(cx, cy, cw, ch, ColNight, 0.30f + 0.1f * Mathf.Sin(now * 1.1f));
         GUI.DrawTexture(new Rect(cx, cy, cw, ch), _texItemBg);
         GUI.DrawTexture(new Rect(cx, cy, cw, 4f), _texTopNight);
         GUI.color = new Color(ColNight.r, ColNight.g, ColNight.b, 0.8f);
@@ -423,7 +423,7 @@ public partial class ChallengePanel
             _tcLabel = tcNow.ToString("N0");
         }
 
-        DrawCurrencyIcon(new Rect(cx + cw - 200f, cy + 32f, SetZoneGap, SetZoneGap), "69dd0de23dfe95d9e70b5ebb", Color.white);
+        DrawCurrencyIcon(new Rect(cx + cw - 200f, cy + 32f, SetZoneGap, SetZoneGap), GpDeposit.TarcoinTpl, Color.white);
         GUI.contentColor = ColNight;
         TextLayout.Label(new Rect(cx + cw - 174f, cy + 29f, 140f, 26f), _tcLabel, _sGpValue);
         GUI.contentColor = Color.white;
@@ -471,9 +471,7 @@ public partial class ChallengePanel
                 int rowCount = Mathf.Min(cols, cards.Count - r * cols);
                 float rowW = rowCount * CardW + (rowCount - 1) * CardGap;
                 float rowX = lx + (w - rowW) * 0.5f;
-                // Cards are spaced by 18 px here while the row width uses CardGap, so centring is
-                // exact only when CardGap is 18.
-                Rect cr = new Rect(rowX + c * (CardW + 18f), gy + r * (CardH + 18f), CardW, CardH);
+                Rect cr = new Rect(rowX + c * (CardW + CardGap), gy + r * (CardH + CardGap), CardW, CardH);
                 DrawMarketCard(cr, cards[i], tcNow, now);
             }
         }

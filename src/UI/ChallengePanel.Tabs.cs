@@ -15,7 +15,7 @@ namespace WeekendDropsUI.UI
         {
             // Cap the content width so the list and summary panels stay a comfortable 
             // reading width on ultrawide displays, centering the block instead of stretching to the far edge. 
-            // On narrower screens cw is already below the cap, so behavior is unchanged.
+            // On narrower screens cw is already below the cap.
             float maxCw = Mathf.Min(cw, 1060f);
             // The block is capped at 1060 px and centred in the width. For example, cw 1400 shifts
             // x right by (1400 - 1060) / 2 = 170 and narrows cw to 1060. At or below 1060, the
@@ -31,18 +31,18 @@ namespace WeekendDropsUI.UI
             int total = _dailyState?.Challenges?.Count ?? 0;
             int done = 0;
             if (_dailyState?.Challenges != null)
-                foreach (var ch0 in _dailyState.Challenges) if (ch0.Completed) done++;
+                foreach (var ch in _dailyState.Challenges) if (ch.Completed) done++;
 
             if (_dailyState != null)
             {
                 // NextResetSeconds is relative to the fetch moment, so the unscaled time elapsed
                 // since the fetch is subtracted. A FetchedAt of 0 means no fetch time is known,
                 // and the server value is shown as is.
-                double daOff = _dailyState.FetchedAt > 0 ? Time.unscaledTime - _dailyState.FetchedAt : 0;
+                double sinceFetch = _dailyState.FetchedAt > 0 ? Time.unscaledTime - _dailyState.FetchedAt : 0;
                 // Clamped at 0 so a stale state never shows a negative countdown. For example, a
                 // reset of 3600 s fetched 100 s ago shows 3500 s, and one fetched 4000 s ago shows
                 // 0.
-                string timer = FormatTime(Math.Max(0, _dailyState.NextResetSeconds - daOff));
+                string timer = FormatTime(Math.Max(0, _dailyState.NextResetSeconds - sinceFetch));
 
                 if (total > 0)
                 {
@@ -60,7 +60,7 @@ namespace WeekendDropsUI.UI
                 }
                 GUI.contentColor = ColGrey;
                 TextLayout.Label(new Rect(x + cw - 240f, y, 80f, CardGap), Loc.T("ui.resetsIn"), _sSub);
-                GUI.contentColor = PulseCyan();
+                GUI.contentColor = PulsePaleGold();
                 TextLayout.Label(new Rect(x + cw - 160f, y - 1f, 160f, SetZoneGap), timer, _sTimerSm);
             }
             GUI.contentColor = Color.white;
@@ -112,7 +112,7 @@ namespace WeekendDropsUI.UI
             float rwX = w - rwW;
             float divX = rwX - 12f;          // hairline separator
 
-            int dui = 0;
+            int drawIndex = 0;
             int lastCat = -1;
 
             // Each row advances sy by HeaderH, matching the n * HeaderH used for contentH above.
@@ -122,7 +122,7 @@ namespace WeekendDropsUI.UI
                 int cat = QuestCategory(c.Type);
                 if (cat != lastCat) { DrawCategoryHeader(0f, ref sy, w, cat); lastCat = cat; }
 
-                var ry = new Rect(0f, sy, w, rowH);
+                var rowRect = new Rect(0f, sy, w, rowH);
 
                 // A zero or negative Target yields 0 instead of dividing by zero. For example,
                 // Current 3 / Target 4 gives 0.75, and Current 6 / Target 4 clamps to 1.
@@ -135,25 +135,25 @@ namespace WeekendDropsUI.UI
                 // a finished state.
                 if (c.Completed && !c.RewardClaimed)
                     DrawOutlineGlow(0f, sy, w, rowH, ColAmber, 0.58f);
-                GUI.DrawTexture(ry, _texItemBg);
+                GUI.DrawTexture(rowRect, _texItemBg);
                 if (c.Completed) FillRect(0f, sy, w, rowH, new Color(ColGreen.r, ColGreen.g, ColGreen.b, 0.05f));
                 GUI.DrawTexture(new Rect(0f, sy, accentW, rowH), tone);
 
                 // ── quiet status disc (✓ when done) ──
-                float cyc = sy + 19f;
+                float stripCx = sy + 19f;
                 var dCol = c.Completed ? ColGreen : ColDim;
-                GUI.color = new Color(dCol.r, dCol.g, dCol.b, TabAnimDur);
-                GUI.DrawTexture(new Rect(SetZoneGap, cyc - 9f, CardGap, CardGap), _texDisc);
+                GUI.color = new Color(dCol.r, dCol.g, dCol.b, 0.22f);
+                GUI.DrawTexture(new Rect(SetZoneGap, stripCx - 9f, CardGap, CardGap), _texDisc);
                 GUI.color = dCol;
-                GUI.DrawTexture(new Rect(SetZoneGap, cyc - 9f, CardGap, CardGap), _texRing);
+                GUI.DrawTexture(new Rect(SetZoneGap, stripCx - 9f, CardGap, CardGap), _texRing);
                 GUI.color = Color.white;
                 GUI.contentColor = c.Completed ? ColGreen : ColGrey;
-                TextLayout.Label(new Rect(SetZoneGap, cyc - 10f, CardGap, CardGap),
+                TextLayout.Label(new Rect(SetZoneGap, stripCx - 10f, CardGap, CardGap),
                     c.Completed ? "✓" : "", _sChip);
                 GUI.contentColor = Color.white;
 
                 // ── vertical hairline + description (capped so it never reaches the reward column) ──
-                FillRect(divX, sy + 12f, 1f, TabBarH, new Color(1, 1, 1, DealDelay));
+                FillRect(divX, sy + 12f, 1f, TabBarH, new Color(1, 1, 1, 0.06f));
                 GUI.contentColor = c.Completed ? new Color(0.52f, 0.52f, 0.55f, 1f) : ColText;
                 TextLayout.Label(new Rect(ix, sy + 9f, divX - ix - MX, CardGap), disp, _sRow);
 
@@ -198,16 +198,16 @@ namespace WeekendDropsUI.UI
                 // Stops short of the hairline so it never runs under the reward column.
                 float bx = ix;
                 float bw = divX - 14f - ix;
-                float byy = sy + rowH - 5f - 9f;
-                GUI.DrawTexture(new Rect(bx, byy, bw, 5f), _texBarBg);
+                float barY = sy + rowH - 5f - 9f;
+                GUI.DrawTexture(new Rect(bx, barY, bw, 5f), _texBarBg);
                 // An empty bar skips the fill draw, so there is no zero-width texture call.
                 if (pct > 0f)
-                    GUI.DrawTexture(new Rect(bx, byy, bw * pct, 5f), c.Completed ? _texBarDone : tone);
+                    GUI.DrawTexture(new Rect(bx, barY, bw * pct, 5f), c.Completed ? _texBarDone : tone);
 
-                // dui is the row's draw index across categories, used to stagger the card fade-in.
-                FadeInCard(0f, sy, w, rowH, dui);
+                // drawIndex is the row's draw index across categories, used to stagger the card fade-in.
+                FadeInCard(0f, sy, w, rowH, drawIndex);
                 sy += HeaderH;
-                dui++;
+                drawIndex++;
             }
 
             GUI.EndScrollView();
@@ -366,7 +366,7 @@ namespace WeekendDropsUI.UI
             double ctSecs = _contractsState != null ? Math.Max(0, _contractsState.NextRefreshSeconds - ctOff) : 0;
             if (ctSecs > 0)
             {
-                GUI.contentColor = new Color(FlipDur, 0.70f, 1f);
+                GUI.contentColor = new Color(0.35f, 0.70f, 1f);
                 TextLayout.Label(new Rect(x,
                     y, cw, CardGap),
                     Loc.T("ui.newBoardIn", FormatTime(ctSecs)), _sCount);
@@ -376,8 +376,8 @@ namespace WeekendDropsUI.UI
             // ── Cards ──
             float gridTop = y + PodSlot;
             float gridH = h - PodSlot;
-            var contracks = _contractsState?.Contracts;
-            if (contracks == null || contracks.Count == 0)
+            var contracts = _contractsState?.Contracts;
+            if (contracts == null || contracts.Count == 0)
             {
                 DrawEmptyState(x, gridTop, cw, gridH, "◎", Loc.T("ui.noBounties"), Loc.T("ui.noBountiesSub"));
                 return;
@@ -387,9 +387,9 @@ namespace WeekendDropsUI.UI
             // objective text and Accept button have room, so no empty void gets stretched
             // down the right hand side of the tab.
             int perRow = Mathf.Max(1, Mathf.FloorToInt((cw + CatHeaderH) / 252f));
-            perRow = Mathf.Min(perRow, contracks.Count);
+            perRow = Mathf.Min(perRow, contracts.Count);
             // For example, 5 contracts at 3 per row give 2 rows, with the last row holding 2.
-            int rows = Mathf.CeilToInt(contracks.Count / (float)perRow);
+            int rows = Mathf.CeilToInt(contracts.Count / (float)perRow);
             // Panels are capped at 360 x 420 and shrink to fit the width and height minus the gaps
             // between them.
             float panelW = Mathf.Min(360f, (cw - CatHeaderH * (perRow - 1)) / perRow);
@@ -402,11 +402,11 @@ namespace WeekendDropsUI.UI
 
             // A non-empty ActiveContractId means a contract has been accepted. All other panels
             // then leave the board.
-            bool tutorialActive = !string.IsNullOrEmpty(_contractsState.ActiveContractId);
+            bool anyActive = !string.IsNullOrEmpty(_contractsState.ActiveContractId);
             bool pickAvailable = _contractsState.PickAvailable;
             bool debugMode = _contractsState.DebugMode;
             // seconds elapsed since the state was fetched
-            double cdLeft2 = _contractsState.FetchedAt > 0
+            double sinceFetch = _contractsState.FetchedAt > 0
                 ? Time.unscaledTime - _contractsState.FetchedAt
                 : 0;
             float now = Time.unscaledTime;
@@ -424,17 +424,16 @@ namespace WeekendDropsUI.UI
                 _contractExitStart = string.IsNullOrEmpty(activeId) ? -1f : now;
                 _prevActiveContractId = activeId;
             }
-            float cyc = gridX + stripW * 0.5f;   // horizontal centre of the strip
+            float stripCx = gridX + stripW * 0.5f;   // horizontal centre of the strip
 
-            for (int i = 0; i < contracks.Count; i++)
+            for (int i = 0; i < contracts.Count; i++)
             {
-                var c = contracks[i];
+                var c = contracts[i];
                 int col = i % perRow;            // column within its row
                 int row = i / perRow;            // which row it's on (0-based)
                 float px = gridX + col * (panelW + CatHeaderH);
                 float py = gridY + row * (panelH + CatHeaderH);
-                bool debug = debugMode;
-
+    
                 if (_tabAnimStart >= 0f)
                 {
                     // Each panel's drop-in starts 0.07 s after the previous one, easing up from 30
@@ -446,27 +445,27 @@ namespace WeekendDropsUI.UI
                 bool isActive = c.Active;
                 // CooldownSeconds is relative to the fetch, like the countdowns, so the time
                 // elapsed since the fetch is subtracted.
-                double cdLeft = c.CooldownSeconds - cdLeft2;
+                double cdLeft = c.CooldownSeconds - sinceFetch;
                 bool onCooldown = cdLeft > 0;
 
-                if (tutorialActive && !isActive)
+                if (anyActive && !isActive)
                 {
                     // Without a running exit animation, non-accepted panels are not drawn at all.
-                    // Once 0.4 s have passed, they are skipped too.
+                    // Once ContractExitDur has passed, they are skipped too.
                     if (_contractExitStart < 0f) continue;
-                    float xp = Mathf.Clamp01((now - _contractExitStart) / 0.4f);
+                    float xp = Mathf.Clamp01((now - _contractExitStart) / ContractExitDur);
                     if (xp >= 1f) continue;
                     // Panels left of the strip centre exit to the left, and the others exit to the
                     // right.
-                    DrawContractExit(px, py, panelW, panelH, c, px < cyc ? -1f : 1f, xp, onCooldown, cdLeft, tutorialActive, pickAvailable, debug);
+                    DrawContractExit(px, py, panelW, panelH, c, px < stripCx ? -1f : 1f, xp, onCooldown, cdLeft, anyActive, pickAvailable, debugMode);
                 }
                 else
                 {
-                    if (tutorialActive && isActive)
+                    if (anyActive && isActive)
                     {
                         // Slide the accepted panel to the centre of the strip.
-                        float animT = _contractExitStart < 0f ? 1f : Mathf.Clamp01((now - _contractExitStart) / 0.4f);
-                        px = Mathf.Lerp(px, cyc - panelW * 0.5f, EaseOut(animT));
+                        float animT = _contractExitStart < 0f ? 1f : Mathf.Clamp01((now - _contractExitStart) / ContractExitDur);
+                        px = Mathf.Lerp(px, stripCx - panelW * 0.5f, EaseOut(animT));
                     }
                     var hr = new Rect(px, py, panelW, panelH);
                     // The index is used as the hover key when the contract has no Id.
@@ -477,7 +476,7 @@ namespace WeekendDropsUI.UI
                     // The scale is applied only when hovered, so idle panels keep the unmodified
                     // matrix. The matrix is restored afterwards either way.
                     if (hv > 0.001f) GUIUtility.ScaleAroundPivot(new Vector2(gs, gs), new Vector2(px + panelW * 0.5f, py - lift + panelH * 0.5f));
-                    DrawContractPanel(px, py - lift, panelW, panelH, c, hv, isActive, onCooldown, cdLeft, tutorialActive, pickAvailable, debug);
+                    DrawContractPanel(px, py - lift, panelW, panelH, c, hv, isActive, onCooldown, cdLeft, anyActive, pickAvailable, debugMode);
                     FadeInCard(px, py - lift, panelW, panelH, i);
                     GUI.matrix = prevM;
                 }
@@ -526,8 +525,8 @@ namespace WeekendDropsUI.UI
             GUI.DrawTexture(new Rect(px, py, pw, active ? 4f : 3f + hv), _texWhite);   // top rule thickens on hover
             GUI.color = Color.white;
             // While accepted, the outline is at least 0.85 opaque. Otherwise it rises from
-            // TabAnimDur by up to 0.6 with hover.
-            float oa = Mathf.Max(active ? 0.85f : 0f, TabAnimDur + 0.6f * hv);
+            // 0.22 by up to 0.6 with hover.
+            float oa = Mathf.Max(active ? 0.85f : 0f, 0.22f + 0.6f * hv);
             GUI.color = new Color(accent.r, accent.g, accent.b, oa);
             DrawRectOutline(px, py, pw, ph, 1f);
             GUI.color = Color.white;

@@ -125,7 +125,7 @@ namespace WeekendDropsUI.UI
         private const float MX = 64, MY = 36, HeaderH = 78, TabBarH = 42, SepH = 1, FooterH = 40, MaxContentW = 1500f;
 
         // ── Painter cache ────────────────────────────────────────────────────
-        private Texture2D _texBg, _texAccent, _texSep, _texBarBg, _texBarFill, _texBarDone, _texTrack, _texTrackFill, _texItemBg, _texItemArt, _texTopAmber, _texTopGreen, _texTopGrey, _texTopPurple, _texBarKill, _texBarObtain, _texNodeBorder, _texCoin, _texDisc, _texRing, _texGlow, _texWhite, _texTabActiveBg, _texTabInactiveBg, _texTabHoverBg;
+        private Texture2D _texBg, _texAccent, _texSep, _texBarBg, _texBarFill, _texBarDone, _texTrack, _texTrackFill, _texItemBg, _texItemArt, _texTopAmber, _texTopGreen, _texTopGrey, _texTopGold, _texBarKill, _texBarObtain, _texNodeBorder, _texCoin, _texDisc, _texRing, _texGlow, _texWhite, _texTabActiveBg, _texTabInactiveBg, _texTabHoverBg;
 
         private bool     _texReady;
 
@@ -154,17 +154,17 @@ namespace WeekendDropsUI.UI
         private GUIStyle _sSquadName, _sSquadCell, _sSquadCellR, _sSquadHead, _sSquadHeadR;
 
         public const float SquadStripH = 100;
-        private const float HeroBandH = 150;   // native-header cover-up band
+        private const float HeroBandH = 150;   // weekly hero band height
 
         private const int MainTutorialStepCount = 13;
 
         private const int ModifierTutorialStepCount = 3;
 
-        private const string A = "<color=#CD8532><b>";
+        private const string AmberBold = "<color=#CD8532><b>";
 
-        private const string G = "<color=#6BA361><b>";
+        private const string GreenBold = "<color=#6BA361><b>";
 
-        private const string E = "</b></color>";
+        private const string BoldEnd = "</b></color>";
 
         private const float CatHeaderH = 22;
 
@@ -308,18 +308,9 @@ namespace WeekendDropsUI.UI
             this._cardFlip.Clear();
             this._cardBuy.Clear();
 
-            Action onOpenMarket = this.OnOpenMarket;
-
-            if (onOpenMarket == null)
-            {
-                // The open sound plays whether or not anything is subscribed to OnOpenMarket.
-                NativeAudio.Open();
-            }
-            else
-            {
-                onOpenMarket();
-                NativeAudio.Open();
-            }
+            this.OnOpenMarket?.Invoke();
+            // The open sound plays whether or not anything is subscribed to OnOpenMarket.
+            NativeAudio.Open();
         }
 
         public void CloseMarketScreen()
@@ -466,7 +457,7 @@ namespace WeekendDropsUI.UI
 
                 // A category outside 0..3 still counts toward the total and gets a row, but it has
                 // no counter and no chip.
-                if (cat >= 0 && cat < 4)
+                if (cat >= 0 && cat <= CatTradeIn)
                 {
                     this._shopCatCounts[cat]++;
                 }
@@ -744,12 +735,7 @@ namespace WeekendDropsUI.UI
             this._giftAmount = this._state?.GpCoins ?? 0;
             this._giftOpenTime = Time.unscaledTime;
 
-            Action onRequestFriends = this.OnRequestFriends;
-
-            if (onRequestFriends != null)
-            {
-                onRequestFriends();
-            }
+            this.OnRequestFriends?.Invoke();
 
             SoundUtil.Play("ButtonClick", "TabButton");
         }

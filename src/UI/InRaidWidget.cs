@@ -168,20 +168,20 @@ namespace WeekendDropsUI.UI
             // settling. Starting a PadX beyond the right screen edge keeps even the first frame
             // fully hidden.
             float startX = UIScale.VW + PadX; // off-screen so slide reads cleanly
-            float px;
+            float x;
             if (_phase == Phase.SlideIn)
             {
                 float t = (now - _slideStart) / SlideSeconds;
-                px = Mathf.Lerp(startX, endX, EaseOutBack(t));
+                x = Mathf.Lerp(startX, endX, EaseOutBack(t));
             }
             else if (_phase == Phase.SlideOut)
             {
                 float t = (now - _slideStart) / SlideSeconds;
                 // A cubic ease-in (t = 0.5 gives 0.125) starts the exit slowly and speeds it up
                 // toward the edge.
-                px = Mathf.Lerp(endX, startX, EaseIn(t));
+                x = Mathf.Lerp(endX, startX, EaseIn(t));
             }
-            else px = endX;
+            else x = endX;
 
             // Data
             bool active = _state?.IsWeekendActive ?? false;
@@ -209,7 +209,6 @@ namespace WeekendDropsUI.UI
             float dailyBlockH = hasDaily ? (SectionGap + SubHdrH + dailyTotal * (RowH + MiniBarH + RowGap)) : 0f;
             float h = AccentH + TitleH + SepH + PadTop + weeklyRowsH + dailyBlockH + PadBot;
 
-            float x = px;
             float y = Y_TOP;
 
             // Panel
@@ -300,17 +299,17 @@ namespace WeekendDropsUI.UI
 
         private void DrawRow(float x, float ry, string raw, string type, int cur, int tgt, bool completed)
         {
-            float glyphWCap = 14f;
+            float glyphW = 14f;
             // 10 inset + 3 accent bar + 8 gap + 14 disc + 6 gap puts the text 41 px from the
             // panel's left edge.
-            float textX = x + PadX + 3f + 8f + glyphWCap + 6f; // accent + glyph + gap
+            float textX = x + PadX + 3f + 8f + glyphW + 6f; // accent + glyph + gap
             // A target of zero or less draws an empty bar rather than dividing by zero. Overshoot
             // is clamped to a full bar.
             float fillPct = tgt > 0 ? Mathf.Clamp01((float)cur / tgt) : 0f;
 
             Texture2D acc = RowAccent(type, completed);
             // Left accent bar — full row height (RowH + MiniBarH = 23) at x+10, 3px wide
-            GUI.DrawTexture(new Rect(x + PadX, ry + 1f, 3f, 23f), acc);
+            GUI.DrawTexture(new Rect(x + PadX, ry + 1f, 3f, RowH + MiniBarH), acc);
 
             // Completion disc
             float dsz = 14f;
@@ -401,8 +400,8 @@ namespace WeekendDropsUI.UI
             return s.Trim();
         }
 
-        // Demo challenges may arrive prefixed "[TEST]"/"(TEST)"; strip it so an old
-        // persisted run (or any pre-strip build) that baked a prefix in still renders clean here.
+        // Demo challenges may arrive prefixed "[TEST]"/"(TEST)" (an old persisted run may have
+        // saved one); strip it so the row renders clean.
         static string StripTestPrefix(string s)
         {
             if (s == null) return "";

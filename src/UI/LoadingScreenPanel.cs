@@ -89,9 +89,8 @@ namespace WeekendDropsUI.UI
             // All timing uses unscaled time so intro, page cycling and comet keep running while
             // the game is paused or time-scaled; t counts from Show().
             float t = Time.unscaledTime - _shownAt;
-            float a = EaseOutCubic(Mathf.Clamp01(t / IntroSeconds));
-            float alpha = a;
-            float slide = (1f - a) * 18f;                       // slides up into its resting spot
+            float alpha = EaseOutCubic(Mathf.Clamp01(t / IntroSeconds));
+            float slide = (1f - alpha) * 18f;                       // slides up into its resting spot
 
             var pages = BuildPages();
             int n = pages.Count;
@@ -113,10 +112,10 @@ namespace WeekendDropsUI.UI
             else _animContentH = Mathf.Lerp(_animContentH, desiredH, 1f - Mathf.Exp(-12f * Time.unscaledDeltaTime));
             float contentH = _animContentH;
 
-            float footerH = 45f;
-            // The header block is sized by footerH rather than TitleH + SubH, so the separator
+            float headerH = 45f;
+            // The header block is sized by headerH rather than TitleH + SubH, so the separator
             // sits at ty + 45 + 12 regardless of title font height.
-            float panelH = ContentPad + footerH + HdrGap + SepH + SecPad + SecH + SecGap
+            float panelH = ContentPad + headerH + HdrGap + SepH + SecPad + SecH + SecGap
                          + contentH + ContentPad + BarH + PadBot;
 
             float x = UIScale.VW * AnchorCX - W * 0.5f;
@@ -130,7 +129,7 @@ namespace WeekendDropsUI.UI
             HandleDrag(ref x, ref y, panelH);
 
             Draw(x, y, W, panelH, ColBg, _texBg, alpha);
-            Draw(x, y, W, ContentPad + footerH, ColBgTop, _texTop, alpha * 0.6f);
+            Draw(x, y, W, ContentPad + headerH, ColBgTop, _texTop, alpha * 0.6f);
             Draw(x, y, W, AccentH, ColAccent, _texAccent, alpha);
             DrawBorder(x, y, W, panelH, ColBorder, alpha);
 
@@ -144,7 +143,7 @@ namespace WeekendDropsUI.UI
             Label(new Rect(px, ty + TitleH, pw, SubH), HeaderStatus(active), _subStyle, ColDim, alpha);
             DrawPageDots(x + W - PadX, ty, TitleH, n, page, alpha);
 
-            float sepY = ty + footerH + HdrGap;
+            float sepY = ty + headerH + HdrGap;
             Draw(px, sepY, pw, SepH, ColSep, _texSep, alpha);
 
             float secY = sepY + SepH + SecPad;
@@ -509,11 +508,11 @@ namespace WeekendDropsUI.UI
 
         static Texture2D MakeComet(Color c)
         {
-            const int W2 = 96;
-            var t = new Texture2D(W2, 1, TextureFormat.RGBA32, false);
-            for (int x = 0; x < W2; x++)
+            const int TexW = 96;
+            var t = new Texture2D(TexW, 1, TextureFormat.RGBA32, false);
+            for (int x = 0; x < TexW; x++)
             {
-                float u = x / (float)(W2 - 1);
+                float u = x / (float)(TexW - 1);
                 // The comet is transparent at its tail and opaque at its head, and the last few
                 // pixels shift up to 60% toward white for a bright tip.
                 float alpha = Mathf.Pow(u, 1.8f);

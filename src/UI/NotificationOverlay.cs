@@ -39,7 +39,7 @@ public class NotificationOverlay
     private static readonly Color ColBg = new(0.092f, 0.090f, 0.096f, 0.97f);
     private static readonly Color ColBgTier = new(0.082f, 0.098f, 0.082f, 0.97f);
     private static readonly Color ColBgBuy = new(0.105f, 0.090f, 0.066f, 0.97f);
-    private static readonly Color ColBgCon = new(0.115f, 0.073f, 0.066f, 0.97f);
+    private static readonly Color ColBgContract = new(0.115f, 0.073f, 0.066f, 0.97f);
     private static readonly Color ColBgGift = new(0.110f, 0.098f, 0.062f, 0.97f);
     private static readonly Color ColBgClaim = new(0.150f, 0.113f, 0.052f, 0.98f);
 
@@ -828,7 +828,7 @@ public class NotificationOverlay
         _texBg = MakeTex(ColBg);
         _texBgTier = MakeTex(ColBgTier);
         _texBgBuy = MakeTex(ColBgBuy);
-        _texBgContract = MakeTex(ColBgCon);
+        _texBgContract = MakeTex(ColBgContract);
         _texBgGift = MakeTex(ColBgGift);
         _texBgClaim = MakeTex(ColBgClaim);
         _texAccent = MakeTex(ColAmber);

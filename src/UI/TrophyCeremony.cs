@@ -168,11 +168,11 @@ namespace WeekendDropsUI.UI
                 ? Mathf.Lerp(0.2f, 1f, EaseOutBack(t / DimIn))
                 : 1f + 0.03f * Mathf.Sin((t - DimIn) * 2.4f);   // gentle breath while held
             // The halo disc is drawn before the scale matrix, so it does not pop with the icon.
-            float pedSize = 352.6f; // Base size
+            float haloSize = 352.6f;
             float halo = 0.5f + 0.5f * Mathf.Sin(t * 2.2f);
             // halo runs 0..1, so the disc alpha swings between 0.18 and 0.30, times env.
             GUI.color = new Color(ColGold.r, ColGold.g, ColGold.b, (0.18f + 0.12f * halo) * env);
-            GUI.DrawTexture(new Rect(cx - pedSize * 0.5f, cy - pedSize * 0.5f, pedSize, pedSize), _texDisc);
+            GUI.DrawTexture(new Rect(cx - haloSize * 0.5f, cy - haloSize * 0.5f, haloSize, haloSize), _texDisc);
             GUI.color = Color.white;
 
             // ScaleAroundPivot changes GUI.matrix, so it is restored after the icon, or the text
@@ -200,8 +200,8 @@ namespace WeekendDropsUI.UI
             GUI.matrix = prevMat;
 
             // ---- words (fade with `env`)
-            float wAlpha = 1f - Mathf.Clamp01((t - 0.27f) / 0.50f);
-            float textY = cy + 86f + 26f + wAlpha * 18f;
+            float wordsRise = 1f - Mathf.Clamp01((t - 0.27f) / 0.50f);
+            float textY = cy + 86f + 26f + wordsRise * 18f;
             _titleStyle.normal.textColor = new Color(ColGold.r, ColGold.g, ColGold.b,
                 Mathf.Clamp01((t - 0.27f) / 0.5f) * env);
             ProjectBrainiac.WeekendTextLayout.TextLayout.Label(new Rect(0, textY, sw, 40f),
@@ -296,23 +296,23 @@ namespace WeekendDropsUI.UI
             var prev = GUI.matrix;
             for (int i = 0; i < ConfettiCount; i++)
             {
-                // Each particle runs on its own clock after its delay; dur is the fraction of the
+                // Each particle runs on its own clock after its delay; fall is the fraction of the
                 // fall done.
-                float a = age - _cfDelay[i];
-                if (a <= 0f) continue;
-                float dur = a * _cfSpeed[i];
-                // At dur = 1 the particle is 20 px below the screen. The slowest (delay 1.4, speed
+                float ownAge = age - _cfDelay[i];
+                if (ownAge <= 0f) continue;
+                float fall = ownAge * _cfSpeed[i];
+                // At fall = 1 the particle is 20 px below the screen. The slowest (delay 1.4, speed
                 // 0.42) reaches 1.15 at about 4.14 s, within Total.
-                if (dur > 1.15f) continue;
-                float x = (_cfX[i] + _cfDrift[i] * Mathf.Sin(a * 3f)) * sw;
-                float y = -20f + dur * (sh + 40f);
+                if (fall > 1.15f) continue;
+                float x = (_cfX[i] + _cfDrift[i] * Mathf.Sin(ownAge * 3f)) * sw;
+                float y = -20f + fall * (sh + 40f);
                 float s = _cfSize[i];
-                // Full alpha until dur = 0.15, then a linear fade to 0 at 1.15.
-                float a2 = Mathf.Clamp01(1.15f - dur) * fade;
+                // Full alpha until fall = 0.15, then a linear fade to 0 at 1.15.
+                float alpha = Mathf.Clamp01(1.15f - fall) * fade;
                 GUI.matrix = prev;
-                GUIUtility.RotateAroundPivot(a * _cfSpin[i], new Vector2(x, y));
+                GUIUtility.RotateAroundPivot(ownAge * _cfSpin[i], new Vector2(x, y));
                 var c = _cfCol[i];
-                GUI.color = new Color(c.r, c.g, c.b, a2);
+                GUI.color = new Color(c.r, c.g, c.b, alpha);
                 // A 1 by 0.7 flake centred on (x, y), so it spins about its own centre.
                 GUI.DrawTexture(new Rect(x - s * 0.5f, y - s * 0.35f, s, s * 0.7f), _texWhite);
             }
@@ -415,9 +415,8 @@ namespace WeekendDropsUI.UI
             float cc = (w - 1) * 0.5f;
             for (int y = 0; y < h; y++)
             {
-                float age = y / (float)(h - 1);   // 0 at the bottom row, 1 at the top
-                float along = age;
-                float fall = age * age;
+                float along = y / (float)(h - 1);   // 0 at the bottom row, 1 at the top
+                float fall = along * along;
                 for (int x = 0; x < w; x++)
                 {
                     // The allowed half-width grows with height: the bottom row is fully clear, and
