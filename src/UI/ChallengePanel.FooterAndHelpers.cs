@@ -150,8 +150,8 @@ namespace WeekendDropsUI.UI
                 StartTutorial();
             }
             cx += 106f;
-            // DEBUG 토글 (DebugMode일 때만). 접힘이 기본 — 개발자 버튼이 중앙 컬럼을
-            // 잡아먹지 않도록. 탭하면 내부 행 펼침.
+            // DEBUG toggle (only in DebugMode). Folded by default, so the developer buttons do not
+            // take over the centre column; a click unfolds the rows.
             if (!(_state?.DebugMode ?? false)) _debugOpen = false;
             bool dbg = _state?.DebugMode ?? false;
             if (dbg)
@@ -186,8 +186,8 @@ namespace WeekendDropsUI.UI
             GUI.contentColor = Color.white;
         }
 
-        // DEBUG 버튼 행: 접힘이 기본이고 펼치면, 폼 너비를 넘치지 않게
-        // 접어서 쌓는다 (행 수에 맞춰 팔레트가 위로 늘어나며 앵커는 제자리).
+        // DEBUG button rows: folded by default; unfolded, they wrap and stack so they never
+        // overflow the form width (the palette grows upward with the row count, its anchor stays).
         private void DrawDebugRows(float x, float y, float cw)
         {
             float rowW = Mathf.Max(200f, cw - HeroBandH);
