@@ -626,7 +626,7 @@ namespace WeekendDropsUI
 
             // A longest kill kept locally by an older version is handed to the server once.
             var legacyShot = InRaidProgressTracker.TakeLegacyLongestShot();
-            // TakeLegacyLongestShot presumably clears the value, so the seed goes out once; the
+            // TakeLegacyLongestShot deletes the stored value, so the seed goes out once; the
             // records are fetched again so the panel shows the seeded best.
             if (legacyShot > 0)
             {

@@ -64,17 +64,17 @@ namespace WeekendDropsUI.UI
                 foreach (var s in sets) if (s != null) { donated += s.Donated; total += s.Total; }
 
             GUI.contentColor = ColGrey;
-            TextLayout.Label(new Rect(x, y, HeroBandH, CardGap), Loc.T("ui.collection.title"), _sSection);
+            TextLayout.Label(new Rect(x, y, 150f, 18f), Loc.T("ui.collection.title"), _sSection);
             if (total > 0)
-                TextLayout.Label(new Rect(x + HeroBandH, y, 300f, CardGap), Loc.T("ui.collection.summary", AmberBold + donated + BoldEnd, total), _sSub);
+                TextLayout.Label(new Rect(x + 150f, y, 300f, 18f), Loc.T("ui.collection.summary", AmberBold + donated + BoldEnd, total), _sSub);
             // The result of a donation takes the right-hand slot for a moment, then the FiR rule returns.
             if (_donateMsg != null && Time.unscaledTime < _donateMsgUntil)
             {
                 GUI.contentColor = _donateMsgOk ? ColGreen : ColBounty;
-                TextLayout.Label(new Rect(x + cw - 400f, y, 400f, CardGap), _donateMsg, _sCount);
+                TextLayout.Label(new Rect(x + cw - 400f, y, 400f, 18f), _donateMsg, _sCount);
             }
             else if (_collection != null && _collection.RequireFoundInRaid)
-                TextLayout.Label(new Rect(x + cw - 400f, y, 400f, CardGap), Loc.T("ui.collection.firOnly"), _sCount);
+                TextLayout.Label(new Rect(x + cw - 400f, y, 400f, 18f), Loc.T("ui.collection.firOnly"), _sCount);
             GUI.contentColor = Color.white;
             y += 26f; h -= 26f;
 
@@ -88,7 +88,7 @@ namespace WeekendDropsUI.UI
 
             // Size for the full width first, then again without the scrollbar gutter if it overflows.
             bool over = SetsHeight(sets, cw) > h;
-            float w = over ? cw - SetPadX : cw;
+            float w = over ? cw - 16f : cw;
             float content = SetsHeight(sets, w);
             _collectionScroll = GUI.BeginScrollView(new Rect(x, y, cw, h), _collectionScroll,
                 new Rect(0, 0, w, Mathf.Max(content, h)), GUIStyle.none, over ? GUI.skin.verticalScrollbar : GUIStyle.none);
@@ -99,7 +99,7 @@ namespace WeekendDropsUI.UI
                 float sh = SetCardHeight(sets[i], w);
                 // Cards wholly outside the visible window are skipped; the layout still advances.
                 if (sy + sh >= _collectionScroll.y && sy <= _collectionScroll.y + h) DrawSetCard(0f, sy, w, sh, sets[i], i);
-                sy += sh + CardGap;
+                sy += sh + 18f;
             }
             GUI.EndScrollView();
             GUI.contentColor = Color.white;
@@ -115,15 +115,15 @@ namespace WeekendDropsUI.UI
             int items = set.Items?.Count ?? 0, cols = PodCols(w);
             int rows = (items + cols - 1) / cols;
             float pods = rows > 0 ? rows * (PodSlot + PodGap) - PodGap : 0f;
-            float ladder = CardGap + (set.Milestones?.Count ?? 0) * MilestoneH;
+            float ladder = 18f + (set.Milestones?.Count ?? 0) * MilestoneH;
             return 2f * SetPadX + Mathf.Max(SetIdH, Mathf.Max(pods, ladder));
         }
 
         private static float SetsHeight(List<CollectionSetDto> sets, float w)
         {
             float total = 0f;
-            foreach (var s in sets) if (s != null) total += SetCardHeight(s, w) + CardGap;
-            return total > 0f ? total - CardGap : 0f;
+            foreach (var s in sets) if (s != null) total += SetCardHeight(s, w) + 18f;
+            return total > 0f ? total - 18f : 0f;
         }
 
         // One set: its header (name, count, GP per item) | one pod per item | the milestone ladder.
@@ -143,17 +143,17 @@ namespace WeekendDropsUI.UI
             GUI.contentColor = ColGrey;
             TextLayout.Label(new Rect(ix, iy + 24f, SetIdW, 32f), set.Description ?? "", _sDesc);
             GUI.contentColor = complete ? ColGreen : ColGrey;
-            TextLayout.Label(new Rect(ix, iy + 58f, SetIdW, CardGap), Loc.T("ui.collection.progress", set.Donated, set.Total), _sColLine);
+            TextLayout.Label(new Rect(ix, iy + 58f, SetIdW, 18f), Loc.T("ui.collection.progress", set.Donated, set.Total), _sColLine);
             GUI.contentColor = Color.white;
             float pct = set.Total > 0 ? Mathf.Clamp01((float)set.Donated / set.Total) : 0f;
             GUI.DrawTexture(new Rect(ix, iy + 78f, SetIdW, 5f), _texBarBg);
             if (pct > 0f) GUI.DrawTexture(new Rect(ix, iy + 78f, SetIdW * pct, 5f), complete ? _texBarDone : _texBarFill);
             GUI.DrawTexture(new Rect(ix, iy + 92f, 14f, 14f), _texCoin);
             GUI.contentColor = ColAmber;
-            TextLayout.Label(new Rect(ix + CardGap, iy + 90f, SetIdW - CardGap, CardGap), Loc.T("ui.collection.gpPerItem", set.GpPerItem.ToString("N0")), _sGpBadge);
+            TextLayout.Label(new Rect(ix + 18f, iy + 90f, SetIdW - 18f, 18f), Loc.T("ui.collection.gpPerItem", set.GpPerItem.ToString("N0")), _sGpBadge);
             GUI.contentColor = Color.white;
             if (complete)
-                DrawChip(ix + SetIdW - 90f, iy + 56f, 90f, CardGap, Loc.T("ui.collection.complete"),
+                DrawChip(ix + SetIdW - 90f, iy + 56f, 90f, 18f, Loc.T("ui.collection.complete"),
                     new Color(ColGreen.r, ColGreen.g, ColGreen.b, 0.16f), ColGreen, ColGreen, _sChip);
 
             // ── pods ──
@@ -198,12 +198,12 @@ namespace WeekendDropsUI.UI
             float tx = r.x + PodSlot + 8f, tw = r.width - PodSlot - 8f;
             string name = WdItemNameCache.Get(item.TemplateId);
             GUI.contentColor = item.Donated ? ColGrey : ColText;
-            TextLayout.Label(new Rect(tx, r.y + 2f, tw, SetZoneGap), string.IsNullOrEmpty(name) ? Loc.T("ui.shop.unknownItem") : name, _sColName);
-            Rect status = new Rect(tx, r.y + 24f, Mathf.Min(tw, 96f), SetZoneGap);
+            TextLayout.Label(new Rect(tx, r.y + 2f, tw, 20f), string.IsNullOrEmpty(name) ? Loc.T("ui.shop.unknownItem") : name, _sColName);
+            Rect status = new Rect(tx, r.y + 24f, Mathf.Min(tw, 96f), 20f);
             if (item.Donated)
             {
                 GUI.contentColor = ColGreen;
-                TextLayout.Label(new Rect(tx, status.y, tw, SetZoneGap), Loc.T("ui.collection.donated"), _sColLine);
+                TextLayout.Label(new Rect(tx, status.y, tw, 20f), Loc.T("ui.collection.donated"), _sColLine);
             }
             else if (held)
             {
@@ -220,7 +220,7 @@ namespace WeekendDropsUI.UI
             else
             {
                 GUI.contentColor = ColDim;
-                TextLayout.Label(new Rect(tx, status.y, tw, SetZoneGap), Loc.T("ui.collection.missing"), _sColLine);
+                TextLayout.Label(new Rect(tx, status.y, tw, 20f), Loc.T("ui.collection.missing"), _sColLine);
             }
             GUI.contentColor = Color.white;
         }
@@ -232,7 +232,7 @@ namespace WeekendDropsUI.UI
             TextLayout.Label(new Rect(lx, ly, SetLadderW, 14f), Loc.T("ui.collection.milestones"), _sSection);
             GUI.contentColor = Color.white;
             if (set.Milestones == null) return;
-            float my = ly + CardGap;
+            float my = ly + 18f;
             bool nextSeen = false;
             foreach (var m in set.Milestones)
             {
@@ -241,18 +241,18 @@ namespace WeekendDropsUI.UI
                 if (next) nextSeen = true;
                 Color col = m.Reached ? ColGreen : next ? ColAmber : ColGrey;
                 GUI.color = new Color(col.r, col.g, col.b, 0.22f);
-                GUI.DrawTexture(new Rect(lx, my + 2f, CardGap, CardGap), _texDisc);
+                GUI.DrawTexture(new Rect(lx, my + 2f, 18f, 18f), _texDisc);
                 GUI.color = col;
-                GUI.DrawTexture(new Rect(lx, my + 2f, CardGap, CardGap), _texRing);
+                GUI.DrawTexture(new Rect(lx, my + 2f, 18f, 18f), _texRing);
                 GUI.color = Color.white;
                 GUI.contentColor = col;
-                TextLayout.Label(new Rect(lx, my + 2f, CardGap, CardGap), m.Reached ? "✓" : m.Required.ToString(), _sChip);
-                TextLayout.Label(new Rect(lx + 26f, my, SetLadderW - 100f, CardGap), Loc.T("ui.collection.atCount", m.Required), _sColName);
-                TextLayout.Label(new Rect(lx + SetLadderW - 74f, my, 74f, CardGap), Loc.T("ui.gpPlus", m.GpReward.ToString("N0")), _sCount);
+                TextLayout.Label(new Rect(lx, my + 2f, 18f, 18f), m.Reached ? "✓" : m.Required.ToString(), _sChip);
+                TextLayout.Label(new Rect(lx + 26f, my, SetLadderW - 100f, 18f), Loc.T("ui.collection.atCount", m.Required), _sColName);
+                TextLayout.Label(new Rect(lx + SetLadderW - 74f, my, 74f, 18f), Loc.T("ui.gpPlus", m.GpReward.ToString("N0")), _sCount);
                 // A GP-percent perk is worded here; any other perk is the server's own description.
                 string perk = m.Perk == GpPercentPerk ? Loc.T("ui.collection.perkGpPercent", m.PerkValue.ToString("0.#")) : m.Description;
                 GUI.contentColor = m.Reached ? ColGrey : ColDim;
-                TextLayout.Label(new Rect(lx + 26f, my + CardGap, SetLadderW - 26f, SetPadX), perk ?? "", _sColLine);
+                TextLayout.Label(new Rect(lx + 26f, my + 18f, SetLadderW - 26f, 16f), perk ?? "", _sColLine);
                 GUI.contentColor = Color.white;
                 my += MilestoneH;
             }
@@ -267,9 +267,9 @@ namespace WeekendDropsUI.UI
 
             var recs = _records?.Records;
             GUI.contentColor = ColGrey;
-            TextLayout.Label(new Rect(x, y, HeroBandH, CardGap), Loc.T("ui.record.title"), _sSection);
+            TextLayout.Label(new Rect(x, y, 150f, 18f), Loc.T("ui.record.title"), _sSection);
             if (recs != null && recs.Count > 0)
-                TextLayout.Label(new Rect(x + cw - 500f, y, 500f, CardGap),
+                TextLayout.Label(new Rect(x + cw - 500f, y, 500f, 18f),
                     Loc.T("ui.record.totals", GreenBold + _records.TotalBeats.ToString("N0") + BoldEnd, AmberBold + _records.TotalGpEarned.ToString("N0") + " GP" + BoldEnd), _sCount);
             GUI.contentColor = Color.white;
             y += 26f; h -= 26f;
@@ -280,18 +280,18 @@ namespace WeekendDropsUI.UI
                 return;
             }
 
-            int cols = Mathf.Clamp(Mathf.FloorToInt((cw + CardGap) / (RecordCardW + CardGap)), 1, MaxCols);
+            int cols = Mathf.Clamp(Mathf.FloorToInt((cw + 18f) / (RecordCardW + 18f)), 1, MaxCols);
             int rows = (recs.Count + cols - 1) / cols;
-            float content = rows * (RecordCardH + CardGap) - CardGap;
+            float content = rows * (RecordCardH + 18f) - 18f;
             bool over = content > h;
-            float w = over ? cw - SetPadX : cw;
-            float cardW = (w - (cols - 1) * CardGap) / cols;
+            float w = over ? cw - 16f : cw;
+            float cardW = (w - (cols - 1) * 18f) / cols;
             _statsScroll = GUI.BeginScrollView(new Rect(x, y, cw, h), _statsScroll,
                 new Rect(0, 0, w, Mathf.Max(content, h)), GUIStyle.none, over ? GUI.skin.verticalScrollbar : GUIStyle.none);
             for (int i = 0, si = 0; i < recs.Count; i++)
             {
                 if (recs[i] == null) continue;
-                DrawRecordCard((si % cols) * (cardW + CardGap), (si / cols) * (RecordCardH + CardGap), cardW, recs[i], si);
+                DrawRecordCard((si % cols) * (cardW + 18f), (si / cols) * (RecordCardH + 18f), cardW, recs[i], si);
                 si++;
             }
             GUI.EndScrollView();
@@ -308,14 +308,14 @@ namespace WeekendDropsUI.UI
             GUI.color = new Color(0.225f, 0.215f, 0.205f, 1f);
             DrawRectOutline(px, py, w, RecordCardH, 1f);
             GUI.color = new Color(col.r, col.g, col.b, 0.22f);
-            GUI.DrawTexture(new Rect(px + SetPadX, py + SetPadX, FooterH, FooterH), _texDisc);
+            GUI.DrawTexture(new Rect(px + SetPadX, py + SetPadX, 40f, 40f), _texDisc);
             GUI.color = Color.white;
             GUI.contentColor = col;
-            TextLayout.Label(new Rect(px + SetPadX, py + SetPadX, FooterH, FooterH), RecordIds.Glyph(r.Id), _sTierIcon);
+            TextLayout.Label(new Rect(px + SetPadX, py + SetPadX, 40f, 40f), RecordIds.Glyph(r.Id), _sTierIcon);
 
-            float tx = px + SetPadX + FooterH + 12f, tw = w - (tx - px) - SetPadX;
+            float tx = px + SetPadX + 40f + 12f, tw = w - (tx - px) - SetPadX;
             GUI.contentColor = ColText;
-            TextLayout.Label(new Rect(tx, py + 14f, tw, SetZoneGap), RecordIds.Label(r.Id), _sColName);
+            TextLayout.Label(new Rect(tx, py + 14f, tw, 20f), RecordIds.Label(r.Id), _sColName);
             GUI.contentColor = col;
             TextLayout.Label(new Rect(tx, py + 34f, tw, 26f), hasValue ? RecordIds.Format(r.Unit, r.Value) : Loc.T("ui.record.none"), _sGpValue);
 
@@ -323,14 +323,14 @@ namespace WeekendDropsUI.UI
             GUI.contentColor = ColGrey;
             if (hasValue)
             {
-                TextLayout.Label(new Rect(lx, py + 70f, lw, CardGap),
+                TextLayout.Label(new Rect(lx, py + 70f, lw, 18f),
                     r.Previous > 0 ? Loc.T("ui.record.previous", RecordIds.Format(r.Unit, r.Previous)) : Loc.T("ui.record.first"), _sColLine);
-                TextLayout.Label(new Rect(lx, py + 88f, lw, CardGap), Loc.T("ui.record.where", MapLabel(r.Location), RecordDate(r.DateUtc)), _sColLine);
+                TextLayout.Label(new Rect(lx, py + 88f, lw, 18f), Loc.T("ui.record.where", MapLabel(r.Location), RecordDate(r.DateUtc)), _sColLine);
             }
             FillRect(lx, py + RecordCardH - 36f, lw, SepH, ColSep);
-            TextLayout.Label(new Rect(lx, py + RecordCardH - 28f, lw * 0.5f, CardGap), Loc.T("ui.record.beats", r.Beats), _sColLine);
+            TextLayout.Label(new Rect(lx, py + RecordCardH - 28f, lw * 0.5f, 18f), Loc.T("ui.record.beats", r.Beats), _sColLine);
             GUI.contentColor = r.GpEarned > 0 ? ColAmber : ColGrey;
-            TextLayout.Label(new Rect(lx + lw * 0.5f, py + RecordCardH - 28f, lw * 0.5f, CardGap), Loc.T("ui.gpPlus", r.GpEarned.ToString("N0")), _sCount);
+            TextLayout.Label(new Rect(lx + lw * 0.5f, py + RecordCardH - 28f, lw * 0.5f, 18f), Loc.T("ui.gpPlus", r.GpEarned.ToString("N0")), _sCount);
             GUI.contentColor = Color.white;
 
             FadeInCard(px, py, w, RecordCardH, index);

@@ -23,7 +23,7 @@ namespace WeekendDropsUI.UI
             x += (cw - maxCw) * 0.5f;
             cw = maxCw;
             GUI.contentColor = ColGrey;
-            TextLayout.Label(new Rect(x, y, 200f, CardGap), Loc.T("ui.dailyChallenges"), _sSection);
+            TextLayout.Label(new Rect(x, y, 200f, 18f), Loc.T("ui.dailyChallenges"), _sSection);
 
             // total and done count every challenge, claimed or not. They drive the header ratio
             // and the summary panel. When the state or list is null, both stay 0 and the ratio
@@ -47,7 +47,7 @@ namespace WeekendDropsUI.UI
                 if (total > 0)
                 {
                     GUI.contentColor = done >= total ? ColGreen : ColGrey;
-                    TextLayout.Label(new Rect(x + HeroBandH, y, 80f, CardGap),
+                    TextLayout.Label(new Rect(x + 150f, y, 80f, 18f),
                         string.Format("{0} / {1}", done, total), _sSection);
                 }
                 // The reroll counter only appears when rerolls are enabled and have a positive
@@ -55,13 +55,13 @@ namespace WeekendDropsUI.UI
                 if (_dailyState.RerollEnabled && _dailyState.RerollsMax > 0)
                 {
                     GUI.contentColor = _dailyState.RerollAvailable ? ColGrey : ColDim;
-                    TextLayout.Label(new Rect(x + 240f, y, 200f, CardGap),
+                    TextLayout.Label(new Rect(x + 240f, y, 200f, 18f),
                         Loc.T("ui.rerollsUsed", _dailyState.RerollsUsed, _dailyState.RerollsMax), _sSection);
                 }
                 GUI.contentColor = ColGrey;
-                TextLayout.Label(new Rect(x + cw - 240f, y, 80f, CardGap), Loc.T("ui.resetsIn"), _sSub);
+                TextLayout.Label(new Rect(x + cw - 240f, y, 80f, 18f), Loc.T("ui.resetsIn"), _sSub);
                 GUI.contentColor = PulsePaleGold();
-                TextLayout.Label(new Rect(x + cw - 160f, y - 1f, 160f, SetZoneGap), timer, _sTimerSm);
+                TextLayout.Label(new Rect(x + cw - 160f, y - 1f, 160f, 20f), timer, _sTimerSm);
             }
             GUI.contentColor = Color.white;
 
@@ -85,16 +85,16 @@ namespace WeekendDropsUI.UI
             var byCat = _dailyByCat;
 
             // Content height for scroll decision + summary placement
-            float contentH = catN * CatHeaderH + n * HeaderH - 12f;
+            float contentH = catN * CatHeaderH + n * 78f - 12f;
             // The summary is shown only if the list content, one extra header-sized gap and the
             // 132 px summary all fit. Otherwise the list takes the whole height and the summary is
             // dropped.
-            bool showSummary = h - contentH - CatHeaderH >= 132f; // reserve a full header pad so a header
-            float listH = showSummary ? h - 132f - CatHeaderH : h; // + 1-3 rows can't collapse the list to nothing.
+            bool showSummary = h - contentH - 22f >= 132f; // reserve a full header pad so a header
+            float listH = showSummary ? h - 132f - 22f : h; // + 1-3 rows can't collapse the list to nothing.
             // The scrollbar width is removed from the row width only when the content overflows.
             // This keeps rows from running under the bar.
             bool needScroll = contentH > listH;
-            float w = needScroll ? cw - SetPadX : cw;
+            float w = needScroll ? cw - 16f : cw;
 
             // The view rect height is at least listH. A short list then still fills the visible
             // area instead of collapsing the scroll view.
@@ -107,7 +107,7 @@ namespace WeekendDropsUI.UI
             float sy = 0f;
             const float accentW = 4f;        // narrow type-colour stripe
             const float rowH = 66f;          // taller rows — reward gets real room
-            float ix = PodSlot;              // title column
+            float ix = 46f;              // title column
             float rwW = 172f;                // right column — claim / progress stacked
             float rwX = w - rwW;
             float divX = rwX - 12f;          // hairline separator
@@ -115,7 +115,7 @@ namespace WeekendDropsUI.UI
             int drawIndex = 0;
             int lastCat = -1;
 
-            // Each row advances sy by HeaderH, matching the n * HeaderH used for contentH above.
+            // Each row advances sy by 78, matching the n * 78 used for contentH above.
             // Changing one without the other breaks the scroll extent.
             foreach (var c in byCat)
             {
@@ -143,23 +143,23 @@ namespace WeekendDropsUI.UI
                 float stripCx = sy + 19f;
                 var dCol = c.Completed ? ColGreen : ColDim;
                 GUI.color = new Color(dCol.r, dCol.g, dCol.b, 0.22f);
-                GUI.DrawTexture(new Rect(SetZoneGap, stripCx - 9f, CardGap, CardGap), _texDisc);
+                GUI.DrawTexture(new Rect(20f, stripCx - 9f, 18f, 18f), _texDisc);
                 GUI.color = dCol;
-                GUI.DrawTexture(new Rect(SetZoneGap, stripCx - 9f, CardGap, CardGap), _texRing);
+                GUI.DrawTexture(new Rect(20f, stripCx - 9f, 18f, 18f), _texRing);
                 GUI.color = Color.white;
                 GUI.contentColor = c.Completed ? ColGreen : ColGrey;
-                TextLayout.Label(new Rect(SetZoneGap, stripCx - 10f, CardGap, CardGap),
+                TextLayout.Label(new Rect(20f, stripCx - 10f, 18f, 18f),
                     c.Completed ? "✓" : "", _sChip);
                 GUI.contentColor = Color.white;
 
                 // ── vertical hairline + description (capped so it never reaches the reward column) ──
-                FillRect(divX, sy + 12f, 1f, TabBarH, new Color(1, 1, 1, 0.06f));
+                FillRect(divX, sy + 12f, 1f, 42f, new Color(1, 1, 1, 0.06f));
                 GUI.contentColor = c.Completed ? new Color(0.52f, 0.52f, 0.55f, 1f) : ColText;
-                TextLayout.Label(new Rect(ix, sy + 9f, divX - ix - MX, CardGap), disp, _sRow);
+                TextLayout.Label(new Rect(ix, sy + 9f, divX - ix - 64f, 18f), disp, _sRow);
 
                 // ── progress count, pinned top-right of the row ──
                 GUI.contentColor = c.Completed ? ColGreen : ColGrey;
-                TextLayout.Label(new Rect(divX - 58f, sy + 9f, 50f, CardGap),
+                TextLayout.Label(new Rect(divX - 58f, sy + 9f, 50f, 18f),
                     string.Format("{0}/{1}", Mathf.Min(c.Current, c.Target), c.Target), _sCount);
                 GUI.contentColor = Color.white;
 
@@ -169,7 +169,7 @@ namespace WeekendDropsUI.UI
                 // incomplete rows show the GP badge and can offer a reroll.
                 if (c.RewardClaimed)
                 {
-                    DrawChip(rx + rwW - 112f, sy + 8f, 104f, SetZoneGap, Loc.T("ui.collected"),
+                    DrawChip(rx + rwW - 112f, sy + 8f, 104f, 20f, Loc.T("ui.collected"),
                         new Color(ColGreen.r, ColGreen.g, ColGreen.b, 0.16f), ColGreen, ColGreen, _sChip);
                 }
                 else if (c.Completed)
@@ -184,12 +184,12 @@ namespace WeekendDropsUI.UI
                 {
                     GUI.DrawTexture(new Rect(rx + rwW - 86f, sy + 8f, 14f, 14f), _texCoin);
                     GUI.contentColor = new Color(0.62f, 0.50f, 0.24f, 1f);
-                    TextLayout.Label(new Rect(rx + rwW - 68f, sy + 6f, MX, CardGap),
+                    TextLayout.Label(new Rect(rx + rwW - 68f, sy + 6f, 64f, 18f),
                         Loc.T("ui.gpPlus", c.GpReward), _sGpBadge);
                     GUI.contentColor = Color.white;
                     // Reroll for a still-incomplete challenge sits in the bottom-right corner of the row.
                     if (_dailyState.RerollEnabled)
-                        DrawDailyRerollButton(rx + rwW - SquadStripH, sy + rowH - 30f, 96f, CatHeaderH, c);
+                        DrawDailyRerollButton(rx + rwW - 100f, sy + rowH - 30f, 96f, 22f, c);
                 }
 
                 GUI.contentColor = Color.white;
@@ -206,7 +206,7 @@ namespace WeekendDropsUI.UI
 
                 // drawIndex is the row's draw index across categories, used to stagger the card fade-in.
                 FadeInCard(0f, sy, w, rowH, drawIndex);
-                sy += HeaderH;
+                sy += 78f;
                 drawIndex++;
             }
 
@@ -215,7 +215,7 @@ namespace WeekendDropsUI.UI
             // The summary sits below the scroll view, with the same header-sized gap that was
             // reserved in the showSummary check.
             if (showSummary)
-                DrawDailySummary(x, y + listH + CatHeaderH, cw, 132f, done, total);
+                DrawDailySummary(x, y + listH + 22f, cw, 132f, done, total);
         }
 
         private void DrawDailyRerollButton(float bx, float by, float bw, float bh, DailyChallengeDto c)
@@ -247,7 +247,7 @@ namespace WeekendDropsUI.UI
 
         private void DrawDailySummary(float x, float y, float cw, float h, int done, int total)
         {
-            float half = (cw - SetPadX) * 0.5f;
+            float half = (cw - 16f) * 0.5f;
             int totalGp = 0, claimedGp = 0;
             if (_dailyState?.Challenges != null)
                 foreach (var ch in _dailyState.Challenges) { totalGp += ch.GpReward; if (ch.RewardClaimed) claimedGp += ch.GpReward; }
@@ -271,7 +271,7 @@ namespace WeekendDropsUI.UI
             DrawRectOutline(xL, y, half, h, 1f);
             GUI.color = Color.white;
             GUI.contentColor = ColGrey;
-            TextLayout.Label(new Rect(xL + SetPadX, y + 12f, half - 32f, SetPadX), Loc.T("ui.todaysProgress"), _sSection);
+            TextLayout.Label(new Rect(xL + SetPadX, y + 12f, half - 32f, 16f), Loc.T("ui.todaysProgress"), _sSection);
             GUI.contentColor = Color.white;
 
             GUI.contentColor = allDone ? ColGreen : ColText;
@@ -285,15 +285,15 @@ namespace WeekendDropsUI.UI
 
             GUI.DrawTexture(new Rect(xL + SetPadX, y + 86f, 15f, 15f), _texCoin);
             GUI.contentColor = ColText;
-            TextLayout.Label(new Rect(xL + MY, y + 84f, half - 52f, CardGap),
+            TextLayout.Label(new Rect(xL + 36f, y + 84f, half - 52f, 18f),
                 Loc.T("ui.gpAvailableToday", totalGp.ToString("N0")), _sItemSub);
             GUI.contentColor = ColGrey;
-            TextLayout.Label(new Rect(xL + MY, y + 104f, half - 52f, CardGap),
+            TextLayout.Label(new Rect(xL + 36f, y + 104f, half - 52f, 18f),
                 Loc.T("ui.gpCollected", claimedGp.ToString("N0")), _sItemSub);
             GUI.contentColor = Color.white;
 
             // ── Right: daily bonus ──
-            float xR = x + half + SetPadX;
+            float xR = x + half + 16f;
             // The amber glow and outline appear only while the bonus can actually be claimed: all
             // done and not yet claimed.
             bool bonusUnlocked = allDone && !bonusClaimed;
@@ -307,14 +307,14 @@ namespace WeekendDropsUI.UI
             DrawRectOutline(xR, y, half, h, 1f);
             GUI.color = Color.white;
             GUI.contentColor = ColGrey;
-            TextLayout.Label(new Rect(xR + SetPadX, y + 12f, half - 32f, SetPadX), Loc.T("ui.completeAllBonus"), _sSection);
+            TextLayout.Label(new Rect(xR + SetPadX, y + 12f, half - 32f, 16f), Loc.T("ui.completeAllBonus"), _sSection);
             GUI.contentColor = Color.white;
 
             GUI.contentColor = ColText;
             TextLayout.Label(new Rect(xR + SetPadX, y + 32f, half - 120f, 26f), Loc.T("ui.finishEveryDaily"), _sItemLabel);
             GUI.DrawTexture(new Rect(xR + half - 96f, y + 34f, 15f, 15f), _texCoin);
             GUI.contentColor = allDone ? ColAmber : ColGrey;
-            TextLayout.Label(new Rect(xR + half - 76f, y + 32f, 70f, CardGap),
+            TextLayout.Label(new Rect(xR + half - 76f, y + 32f, 70f, 18f),
                 Loc.T("ui.gpPlus", bonus.ToString("N0")), _sPrice);
             GUI.contentColor = Color.white;
 
@@ -354,9 +354,9 @@ namespace WeekendDropsUI.UI
         {
             // ── Header row ──
             GUI.contentColor = ColBounty;
-            TextLayout.Label(new Rect(x, y, 320f, CardGap), Loc.T("ui.bountyBoard"), _sSection);
+            TextLayout.Label(new Rect(x, y, 320f, 18f), Loc.T("ui.bountyBoard"), _sSection);
             GUI.contentColor = ColGrey;
-            TextLayout.Label(new Rect(x, y + CardGap, cw, CardGap),
+            TextLayout.Label(new Rect(x, y + 18f, cw, 18f),
                 Loc.T("ui.bountyBoardSub"), _sSub);
             // ── Rotation countdown (top-right) ──
             double ctOff = _contractsState != null && _contractsState.FetchedAt > 0
@@ -368,14 +368,14 @@ namespace WeekendDropsUI.UI
             {
                 GUI.contentColor = new Color(0.35f, 0.70f, 1f);
                 TextLayout.Label(new Rect(x,
-                    y, cw, CardGap),
+                    y, cw, 18f),
                     Loc.T("ui.newBoardIn", FormatTime(ctSecs)), _sCount);
             }
             GUI.contentColor = Color.white;
 
             // ── Cards ──
-            float gridTop = y + PodSlot;
-            float gridH = h - PodSlot;
+            float gridTop = y + 46f;
+            float gridH = h - 46f;
             var contracts = _contractsState?.Contracts;
             if (contracts == null || contracts.Count == 0)
             {
@@ -386,15 +386,15 @@ namespace WeekendDropsUI.UI
             // Fixed wide panels, centred as a block - the wider the panel, the better the
             // objective text and Accept button have room, so no empty void gets stretched
             // down the right hand side of the tab.
-            int perRow = Mathf.Max(1, Mathf.FloorToInt((cw + CatHeaderH) / 252f));
+            int perRow = Mathf.Max(1, Mathf.FloorToInt((cw + 22f) / 252f));
             perRow = Mathf.Min(perRow, contracts.Count);
             // For example, 5 contracts at 3 per row give 2 rows, with the last row holding 2.
             int rows = Mathf.CeilToInt(contracts.Count / (float)perRow);
             // Panels are capped at 360 x 420 and shrink to fit the width and height minus the gaps
             // between them.
-            float panelW = Mathf.Min(360f, (cw - CatHeaderH * (perRow - 1)) / perRow);
-            float panelH = Mathf.Min(420f, (gridH - CatHeaderH * (rows - 1)) / rows);
-            float stripW = panelW * perRow + CatHeaderH * (perRow - 1);
+            float panelW = Mathf.Min(360f, (cw - 22f * (perRow - 1)) / perRow);
+            float panelH = Mathf.Min(420f, (gridH - 22f * (rows - 1)) / rows);
+            float stripW = panelW * perRow + 22f * (perRow - 1);
             float gridX = x + (cw - stripW) * 0.5f;
             float gridY = rows == 1                                                 // single row: centre it vertically
                 ? gridTop + Mathf.Max(0f, (gridH - panelH) * 0.5f)
@@ -431,8 +431,8 @@ namespace WeekendDropsUI.UI
                 var c = contracts[i];
                 int col = i % perRow;            // column within its row
                 int row = i / perRow;            // which row it's on (0-based)
-                float px = gridX + col * (panelW + CatHeaderH);
-                float py = gridY + row * (panelH + CatHeaderH);
+                float px = gridX + col * (panelW + 22f);
+                float py = gridY + row * (panelH + 22f);
     
                 if (_tabAnimStart >= 0f)
                 {
@@ -532,7 +532,7 @@ namespace WeekendDropsUI.UI
             GUI.color = Color.white;
 
             float cx = px + pw * 0.5f;
-            DrawTargetGlyph(cx, py + FooterH, 30f, accent, hv);
+            DrawTargetGlyph(cx, py + 40f, 30f, accent, hv);
 
             GUI.contentColor = active ? ColAmber : ColText;
             TextLayout.Label(new Rect(px + 14f, py + 70f, pw - 28f, 44f), c.Name ?? Loc.T("ui.contract"), _sContractName);
@@ -541,8 +541,8 @@ namespace WeekendDropsUI.UI
             string map = c.Sealed ? Loc.T("ui.locationClassified") : MapLabel(c.Map);
             // The chip width is estimated from the character count, about 7.4 px per character
             // plus padding, and capped to fit inside the panel.
-            float chipW = Mathf.Min(pw - FooterH, map.Length * 7.4f + 8f + SetPadX);
-            DrawChip(cx - chipW * 0.5f, py + 116f, chipW, CardGap, map.ToUpperInvariant(),
+            float chipW = Mathf.Min(pw - 40f, map.Length * 7.4f + 8f + SetPadX);
+            DrawChip(cx - chipW * 0.5f, py + 116f, chipW, 18f, map.ToUpperInvariant(),
                 new Color(accent.r, accent.g, accent.b, 0.14f), accent, accent, _sChip);
 
 
@@ -561,7 +561,7 @@ namespace WeekendDropsUI.UI
             GUI.contentColor = Color.white;
 
             float bountyY = py + ph - 70f;
-            GUI.DrawTexture(new Rect(px + SetPadX, bountyY + 4f, CatHeaderH, CatHeaderH), _texCoin);
+            GUI.DrawTexture(new Rect(px + SetPadX, bountyY + 4f, 22f, 22f), _texCoin);
             GUI.contentColor = ColBounty;
             TextLayout.Label(new Rect(px + 44f, bountyY, pw - 60f, 28f), string.Format("{0:N0}", c.GpReward), _sContractGp);
             GUI.contentColor = ColGrey;

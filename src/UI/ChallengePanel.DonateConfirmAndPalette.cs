@@ -35,15 +35,15 @@ namespace WeekendDropsUI.UI
             // optional item name, body, optional quest warning, warning, gap, 32px buttons, footer
             // band. Adding a row here without drawing it (or the reverse) misplaces the buttons,
             // which are anchored to the bottom.
-            float h = CatHeaderH + headH + 10 + 72 + 10
+            float h = 22f + headH + 10 + 72 + 10
                 + (itemH > 0 ? itemH + 6 : 0)
                 + bodyH + 10
-                + (quest != null ? questH + 6 : 0) + warnH + CardGap + 32 + CatHeaderH;
+                + (quest != null ? questH + 6 : 0) + warnH + 18f + 32 + 22f;
 
             float x = (sw - w) * 0.5f;
-            // Centred vertically, but never closer to the top than SetZoneGap; a dialog taller
+            // Centred vertically, but never closer to the top than 20px; a dialog taller
             // than the screen runs off the bottom rather than the top.
-            float y = Mathf.Max(SetZoneGap, (sh - h) * 0.5f);
+            float y = Mathf.Max(20f, (sh - h) * 0.5f);
 
             GUI.DrawTexture(new Rect(x, y, w, h), _texItemBg);
             GUI.DrawTexture(new Rect(x, y, w, 4), _texTopAmber);
@@ -56,7 +56,7 @@ namespace WeekendDropsUI.UI
             // 26px side padding on each side, which is why every text width is w - 52 (408 for w =
             // 460).
             float cx = x + 26;
-            float cy = y + CatHeaderH;
+            float cy = y + 22f;
 
             GUI.contentColor = ColAmber;
             GUI.Label(new Rect(cx, cy, w - 52, headH), head, _sDlgTitle);
@@ -92,7 +92,7 @@ namespace WeekendDropsUI.UI
 
             // Buttons are placed from the bottom edge rather than the running cy, so they stay
             // aligned with the height computed above.
-            float btnY = y + h - CatHeaderH - 32;
+            float btnY = y + h - 22f - 32;
             // Two equal buttons with a 14px gap: (460 - 52 - 14) / 2 = 197 each.
             float btnW = (w - 52 - 14) / 2;
             // Both buttons are disabled while a donation is in flight, so it can neither be

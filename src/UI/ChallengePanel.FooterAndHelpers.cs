@@ -30,7 +30,7 @@ namespace WeekendDropsUI.UI
                     bc.TemplateId, out have);
                 bool ok = have >= bc.Count;
                 Rect slot = new Rect(ix, iy,
-                    SetZoneGap, SetZoneGap);
+                    20f, 20f);
                 GUI.DrawTexture(slot, _texItemArt);
                 WdItemIconCache.Request(bc.TemplateId);
                 Sprite bcIcon = WdItemIconCache.Get(bc.TemplateId);
@@ -40,14 +40,14 @@ namespace WeekendDropsUI.UI
                     ? new Color(ColGreen.r, ColGreen.g,
                         ColGreen.b, 0.55f)
                     : new Color(0.66f, 0.34f, 0.26f, 0.6f);
-                DrawRectOutline(ix, iy, SetZoneGap,
-                    SetZoneGap, 1f);
+                DrawRectOutline(ix, iy, 20f,
+                    20f, 1f);
                 GUI.color = Color.white;
                 GUI.contentColor = ok
                     ? ColGreen
                     : new Color(0.8f, 0.45f, 0.36f, 1f);
                 TextLayout.Label(
-                    new Rect(ix + 24f, iy + 1f, FooterH, CardGap),
+                    new Rect(ix + 24f, iy + 1f, 40f, 18f),
                     string.Format("{0}/{1}",
                         Mathf.Min(have, bc.Count),
                         bc.Count),
@@ -173,7 +173,7 @@ namespace WeekendDropsUI.UI
             if (!string.IsNullOrEmpty(credit))
             {
                 GUI.contentColor = ColDim;
-                TextLayout.Label(new Rect(x + cw - 500f, y + 8f, 350f, SetZoneGap),
+                TextLayout.Label(new Rect(x + cw - 500f, y + 8f, 350f, 20f),
                     Loc.T(
                         "ui.translatedBy",
                         Loc.LanguageName ?? Loc.Language,
@@ -182,7 +182,7 @@ namespace WeekendDropsUI.UI
                 GUI.contentColor = Color.white;
             }
             GUI.contentColor = ColGrey;
-            TextLayout.Label(new Rect(x + cw - 140f, y + 8f, 130f, SetZoneGap), Loc.T("ui.escClose"), _sSub);
+            TextLayout.Label(new Rect(x + cw - 140f, y + 8f, 130f, 20f), Loc.T("ui.escClose"), _sSub);
             GUI.contentColor = Color.white;
         }
 
@@ -190,7 +190,7 @@ namespace WeekendDropsUI.UI
         // overflow the form width (the palette grows upward with the row count, its anchor stays).
         private void DrawDebugRows(float x, float y, float cw)
         {
-            float rowW = Mathf.Max(200f, cw - HeroBandH);
+            float rowW = Mathf.Max(200f, cw - 150f);
             int rows = 1;
             float acc = 0f;
             foreach (var b in DebugButtons)
@@ -205,9 +205,9 @@ namespace WeekendDropsUI.UI
             // The block grows upward by 32 per row so the bottom row sits just above the footer's
             // buttons, which are drawn first and would take its clicks.
             float top = y - rows * 32f;
-            FillRect(x - 8f, top - 2f, rowW + SetPadX, rows * 32f + 4f,
+            FillRect(x - 8f, top - 2f, rowW + 16f, rows * 32f + 4f,
                 new Color(0.04f, 0.04f, 0.05f, 0.88f));
-            _rDebugRows = new Rect(x - 8f, top - 2f, rowW + SetPadX, rows * 32f + 4f);
+            _rDebugRows = new Rect(x - 8f, top - 2f, rowW + 16f, rows * 32f + 4f);
             float cx = x;
             float cy = top;
             foreach (var b in DebugButtons)

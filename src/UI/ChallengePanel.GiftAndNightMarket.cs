@@ -30,8 +30,8 @@ public partial class ChallengePanel
         const float cw = 560f;
         const float ch = 470f;
         float cx = (sw - cw) * 0.5f;
-        // The box starts CatHeaderH lower and slides up to centre as the open value reaches 1.
-        float cy = (sh - ch) * 0.5f + Mathf.Lerp(CatHeaderH, 0f, open);
+        // The box starts 22 px lower and slides up to centre as the open value reaches 1.
+        float cy = (sh - ch) * 0.5f + Mathf.Lerp(22f, 0f, open);
         DrawOutlineGlow(cx, cy, cw, ch, ColAmber, 0.30f);
         GUI.DrawTexture(new Rect(cx, cy, cw, ch), _texItemBg);
         GUI.DrawTexture(new Rect(cx, cy, cw, 4f), _texTopAmber);
@@ -47,8 +47,8 @@ public partial class ChallengePanel
             return;
         }
 
-        float lx = cx + MY;
-        float w = cw - MY * 2f;
+        float lx = cx + 36f;
+        float w = cw - 36f * 2f;
         int coins = _state?.GpCoins ?? 0;
         bool any = _giftFriends != null && _giftFriends.Count > 0;
         bool canSend = coins > 0;
@@ -58,13 +58,13 @@ public partial class ChallengePanel
         int amount = _giftAmount;
 
         GUI.contentColor = ColAmber;
-        TextLayout.Label(new Rect(lx, cy + MY - 10f, w, 32f), Loc.T("ui.gift.title"), _sTitle);
+        TextLayout.Label(new Rect(lx, cy + 36f - 10f, w, 32f), Loc.T("ui.gift.title"), _sTitle);
         GUI.contentColor = ColGrey;
-        TextLayout.Label(new Rect(lx, cy + MX, w, CardGap), Loc.T("ui.gift.sub"), _sSub);
+        TextLayout.Label(new Rect(lx, cy + 64f, w, 18f), Loc.T("ui.gift.sub"), _sSub);
         GUI.contentColor = Color.white;
 
         GUI.contentColor = ColGrey;
-        TextLayout.Label(new Rect(lx, cy + 98f, w, SetPadX), Loc.T("ui.gift.recipient"), _sSection);
+        TextLayout.Label(new Rect(lx, cy + 98f, w, 16f), Loc.T("ui.gift.recipient"), _sSection);
         GUI.contentColor = Color.white;
         float recY = cy + 118f;
         GUI.DrawTexture(new Rect(lx, recY, w, 60f), _texItemArt);
@@ -94,7 +94,7 @@ public partial class ChallengePanel
         // still held.
         string recipient = any ? _giftFriends[Mathf.Clamp(_giftRecipientIndex, 0, _giftFriends.Count - 1)].Nickname ?? Loc.T("ui.unknown") : Loc.T("ui.gift.noPlayers");
         GUI.contentColor = any ? ColText : ColGrey;
-        TextLayout.Label(new Rect(lx + 44f + SetPadX, recY, w - 120f, 60f), recipient, _sRecipient);
+        TextLayout.Label(new Rect(lx + 44f + 16f, recY, w - 120f, 60f), recipient, _sRecipient);
         if (any && _giftFriends.Count > 1)
         {
             GUI.contentColor = ColGrey;
@@ -104,18 +104,18 @@ public partial class ChallengePanel
 
         GUI.contentColor = Color.white;
 
-        float y = recY + 60f + CardGap;
+        float y = recY + 60f + 18f;
         GUI.contentColor = ColGrey;
-        TextLayout.Label(new Rect(lx, y, 200f, SetPadX), Loc.T("ui.gift.amount"), _sSection);
+        TextLayout.Label(new Rect(lx, y, 200f, 16f), Loc.T("ui.gift.amount"), _sSection);
         GUI.contentColor = amount > 0 ? ColGold : ColGrey;
         TextLayout.Label(new Rect(lx + w - 220f, y - 4f, 160f, 26f), $"{amount:N0}", _sGpValue);
         GUI.contentColor = ColGrey;
-        TextLayout.Label(new Rect(lx + w - 56f, y + 1f, 56f, CardGap), $"/ {coins:N0}", _sItemSub);
+        TextLayout.Label(new Rect(lx + w - 56f, y + 1f, 56f, 18f), $"/ {coins:N0}", _sItemSub);
         GUI.contentColor = Color.white;
         float stepY = y + 30f;
         // With no coins every amount control is disabled, since the only valid amount would be 0.
         GUI.enabled = canSend && !_giftBusy;
-        if (GUI.Button(new Rect(lx, stepY, 34f, CatHeaderH), "−", _sTutBtn))
+        if (GUI.Button(new Rect(lx, stepY, 34f, 22f), "−", _sTutBtn))
         {
             _giftAmount = Mathf.Max(0, _giftAmount - 1);
             SoundUtil.Play("ButtonClick");
@@ -125,7 +125,7 @@ public partial class ChallengePanel
         float sliderW = w - (34f + 12f) * 2f;
         // The slider's top is at least 1 so its range is never 0..0 when coins is 0; the result is
         // rounded to whole coins.
-        int sliderValue = Mathf.RoundToInt(GUI.HorizontalSlider(new Rect(sliderX, stepY + CatHeaderH * 0.5f - 4f, sliderW, 12f), _giftAmount, 0f, Mathf.Max(1, coins)));
+        int sliderValue = Mathf.RoundToInt(GUI.HorizontalSlider(new Rect(sliderX, stepY + 22f * 0.5f - 4f, sliderW, 12f), _giftAmount, 0f, Mathf.Max(1, coins)));
         // The slider writes back only when its value changed, so a button press earlier in the
         // same frame is not overwritten by it.
         if (sliderValue != _giftAmount)
@@ -134,14 +134,14 @@ public partial class ChallengePanel
             _giftAmount = Mathf.Clamp(sliderValue, 0, coins);
         }
 
-        if (GUI.Button(new Rect(lx + w - 34f, stepY, 34f, CatHeaderH), "＋", _sTutBtn))
+        if (GUI.Button(new Rect(lx + w - 34f, stepY, 34f, 22f), "＋", _sTutBtn))
         {
             _giftAmount = Mathf.Min(coins, _giftAmount + 1);
             SoundUtil.Play("ButtonClick");
         }
 
-        float quickY = stepY + CatHeaderH + 12f;
-        float quickW = (w - SetZoneGap) / 3f;
+        float quickY = stepY + 22f + 12f;
+        float quickW = (w - 20f) / 3f;
         GUI.enabled = canSend && !_giftBusy;
         if (GUI.Button(new Rect(lx, quickY, quickW, 26f), Loc.T("ui.qty.none"), _sTutBtn))
         {
@@ -169,7 +169,7 @@ public partial class ChallengePanel
         if (!string.IsNullOrEmpty(_giftError))
         {
             GUI.contentColor = ColBounty;
-            TextLayout.Label(new Rect(lx, quickY + 30f, w, CardGap), _giftError, _sSub);
+            TextLayout.Label(new Rect(lx, quickY + 30f, w, 18f), _giftError, _sSub);
             GUI.contentColor = Color.white;
         }
 
@@ -231,11 +231,11 @@ public partial class ChallengePanel
         TextLayout.Label(new Rect(cx - r, cy - r * 0.5f, r * 2f, r), "✓", _sEmptyGlyph);
         GUI.contentColor = Color.white;
         GUI.contentColor = ColText;
-        TextLayout.Label(new Rect(cardX, cy + r * 0.5f + CardGap, cardW, 26f), Loc.T("ui.gift.sent"), _sEmptyTitle);
+        TextLayout.Label(new Rect(cardX, cy + r * 0.5f + 18f, cardW, 26f), Loc.T("ui.gift.sent"), _sEmptyTitle);
         GUI.contentColor = ColGold;
-        TextLayout.Label(new Rect(cardX, cy + r * 0.5f + PodSlot, cardW, 32f), $"{_giftResultAmt:N0} GP", _sDepositAmt);
+        TextLayout.Label(new Rect(cardX, cy + r * 0.5f + 46f, cardW, 32f), $"{_giftResultAmt:N0} GP", _sDepositAmt);
         GUI.contentColor = ColGrey;
-        TextLayout.Label(new Rect(cardX, cy + r * 0.5f + 86f, cardW, CardGap),
+        TextLayout.Label(new Rect(cardX, cy + r * 0.5f + 86f, cardW, 18f),
             string.IsNullOrEmpty(_giftResultNick) ? Loc.T("ui.gift.delivered") : Loc.T("ui.gift.deliveredTo", _giftResultNick), _sEmptySub);
         GUI.contentColor = Color.white;
     }
@@ -276,7 +276,7 @@ public partial class ChallengePanel
         if (gain > 0)
         {
             GUI.contentColor = ColGold;
-            TextLayout.Label(new Rect(x + w - 170f, y + 2f, 170f, CardGap), Loc.T("ui.gpPlus", gain.ToString("N0")), _sCount);
+            TextLayout.Label(new Rect(x + w - 170f, y + 2f, 170f, 18f), Loc.T("ui.gpPlus", gain.ToString("N0")), _sCount);
         }
 
         GUI.contentColor = Color.white;
@@ -299,9 +299,9 @@ public partial class ChallengePanel
         float tx = icon.xMax + 14f;
         float tw = r.xMax - tx - 12f;
         GUI.contentColor = avail ? ColText : ColGrey;
-        TextLayout.Label(new Rect(tx, r.y + 14f, tw, CatHeaderH), label, _sItemLabel);
+        TextLayout.Label(new Rect(tx, r.y + 14f, tw, 22f), label, _sItemLabel);
         GUI.contentColor = amount > 0 ? ColGold : ColGrey;
-        TextLayout.Label(new Rect(tx, r.y + 40f, tw, CardGap),
+        TextLayout.Label(new Rect(tx, r.y + 40f, tw, 18f),
             amount > 0 ? Loc.T("ui.deposit.selected", amount.ToString("N0")) : avail ? Loc.T("ui.deposit.available", count.ToString("N0")) : Loc.T("ui.deposit.noneInStash"), _sItemSub);
         GUI.contentColor = Color.white;
         // A selected tile or a running deposit gives no button, so reselecting the same tile or
@@ -400,7 +400,7 @@ public partial class ChallengePanel
         float cw = Mathf.Max(gridW + 96f, 620f);
         float ch = gridH + 236f;
         float cx = (sw - cw) * 0.5f;
-        float cy = (sh - ch) * 0.5f + Mathf.Lerp(CatHeaderH, 0f, open);
+        float cy = (sh - ch) * 0.5f + Mathf.Lerp(22f, 0f, open);
         // The glow's strength breathes 0.1 around 0.3, so the night frame pulses slowly.
         DrawOutlineGlow(cx, cy, cw, ch, ColNight, 0.30f + 0.1f * Mathf.Sin(now * 1.1f));
         GUI.DrawTexture(new Rect(cx, cy, cw, ch), _texItemBg);
@@ -408,11 +408,11 @@ public partial class ChallengePanel
         GUI.color = new Color(ColNight.r, ColNight.g, ColNight.b, 0.8f);
         DrawRectOutline(cx, cy, cw, ch, 1f);
         GUI.color = Color.white;
-        float lx = cx + FooterH;
+        float lx = cx + 40f;
         float w = cw - 80f;
         TextLayout.Label(new Rect(lx, cy + 28f, w, 34f), Loc.T("ui.market.title"), _sTitleNight);
         GUI.contentColor = ColGrey;
-        TextLayout.Label(new Rect(lx, cy + 68f, w - 220f, CardGap), Loc.T("ui.market.sub"), _sSub);
+        TextLayout.Label(new Rect(lx, cy + 68f, w - 220f, 18f), Loc.T("ui.market.sub"), _sSub);
         GUI.contentColor = Color.white;
         // Balance banner top-right: the live tarcoin balance, ticking.
         int tcNow = _market?.Tarcoins ?? _state?.Tarcoins ?? 0;
@@ -423,7 +423,7 @@ public partial class ChallengePanel
             _tcLabel = tcNow.ToString("N0");
         }
 
-        DrawCurrencyIcon(new Rect(cx + cw - 200f, cy + 32f, SetZoneGap, SetZoneGap), GpDeposit.TarcoinTpl, Color.white);
+        DrawCurrencyIcon(new Rect(cx + cw - 200f, cy + 32f, 20f, 20f), GpDeposit.TarcoinTpl, Color.white);
         GUI.contentColor = ColNight;
         TextLayout.Label(new Rect(cx + cw - 174f, cy + 29f, 140f, 26f), _tcLabel, _sGpValue);
         GUI.contentColor = Color.white;
@@ -432,13 +432,13 @@ public partial class ChallengePanel
         if (_market?.ForceOpen ?? false)
         {
             GUI.contentColor = ColBounty;
-            TextLayout.Label(new Rect(lx, cy + 94f, w, SetPadX), Loc.T("ui.market.forced"), _sSectionTint);
+            TextLayout.Label(new Rect(lx, cy + 94f, w, 16f), Loc.T("ui.market.forced"), _sSectionTint);
             GUI.contentColor = Color.white;
         }
         else if (_market != null && _market.Open && _market.SecondsRemaining > 0)
         {
             GUI.contentColor = ColGrey;
-            TextLayout.Label(new Rect(lx, cy + 94f, w, SetPadX), Loc.T("ui.market.closes", FormatDuration(_market.SecondsRemaining)), _sSectionTint);
+            TextLayout.Label(new Rect(lx, cy + 94f, w, 16f), Loc.T("ui.market.closes", FormatDuration(_market.SecondsRemaining)), _sSectionTint);
             GUI.contentColor = Color.white;
         }
 
@@ -455,7 +455,7 @@ public partial class ChallengePanel
             TextLayout.Label(new Rect(lx, gy + 30f, w, 24f), _market.SecondsUntilOpen > 0 ? Loc.T("ui.market.opensIn", FormatDuration(_market.SecondsUntilOpen)) : Loc.T("ui.market.closed"), _sSub);
             if (!string.IsNullOrEmpty(_market.ScheduleText))
             {
-                TextLayout.Label(new Rect(lx, gy + 58f, w, SetZoneGap), _market.ScheduleText, _sItemSub);
+                TextLayout.Label(new Rect(lx, gy + 58f, w, 20f), _market.ScheduleText, _sItemSub);
             }
 
             GUI.contentColor = Color.white;
@@ -480,11 +480,11 @@ public partial class ChallengePanel
         if (_marketMsg != null && now < _marketMsgUntil)
         {
             GUI.contentColor = ColBounty;
-            TextLayout.Label(new Rect(lx, cy + ch - 96f, w, SetZoneGap), _marketMsg, _sCount);
+            TextLayout.Label(new Rect(lx, cy + ch - 96f, w, 20f), _marketMsg, _sCount);
             GUI.contentColor = Color.white;
         }
 
-        if (GUI.Button(new Rect(lx, cy + ch - 62f, w, FooterH), Loc.T("ui.close"), _sCloseBtn))
+        if (GUI.Button(new Rect(lx, cy + ch - 62f, w, 40f), Loc.T("ui.close"), _sCloseBtn))
         {
             CloseMarketScreen();
         }
@@ -521,7 +521,7 @@ public partial class ChallengePanel
         GUI.color = new Color(c.r, c.g, c.b, alpha);
         for (int i = 0; i < 3; i++)
         {
-            GUI.DrawTexture(new Rect(sweepX - r.x + i * 7f, -20f, 11f, r.height + FooterH), _texWhite);
+            GUI.DrawTexture(new Rect(sweepX - r.x + i * 7f, -20f, 11f, r.height + 40f), _texWhite);
         }
 
         GUI.color = Color.white;

@@ -220,7 +220,7 @@ namespace WeekendDropsUI.UI
                 return;
             }
 
-            float mx = cx + MY; // 36 = same edge as the card's top/right padding
+            float mx = cx + 36f; // 36 = same edge as the card's top/right padding
             float w = 488f;
             int stashCoins = _stashCoins, balance = _state?.GpCoins ?? 0, tarcoins = _state?.Tarcoins ?? 0;
             int tarRate = _state?.TarcoinRate ?? 0;

@@ -61,7 +61,7 @@ namespace WeekendDropsUI.UI
             TextLayout.Label(new Rect(tx, py + 72f, tw, 64f), tBody, _sTutBody);
             GUI.contentColor = Color.white;
             if (GUI.Button(new Rect(px + w - 70f, py + 14f, 56f, 22f), Loc.T("ui.tut.skip"), _sTutSkip)) EndTutorial(true);
-            float by = py + h - TabBarH; const float btnW = 140f;
+            float by = py + h - 42f; const float btnW = 140f;
             // Back is hidden on the first step; on the last step the main button finishes the
             // tutorial instead of advancing.
             if (_tutorialStep > 0) if (GUI.Button(new Rect(tx, by, 100f, 30f), Loc.T("ui.tut.back"), _sTutBtn)) GoToTutorialStep(_tutorialStep - 1);

@@ -165,9 +165,9 @@ namespace WeekendDropsUI.UI
             // Compute panel rect
             float endX = UIScale.VW - W - X_MARGIN;
             // EaseOutBack overshoots past 1 near the end, so the panel briefly passes endX before
-            // settling. Starting a PadX beyond the right screen edge keeps even the first frame
+            // settling. Starting 10 px beyond the right screen edge keeps even the first frame
             // fully hidden.
-            float startX = UIScale.VW + PadX; // off-screen so slide reads cleanly
+            float startX = UIScale.VW + 10f; // off-screen so slide reads cleanly
             float x;
             if (_phase == Phase.SlideIn)
             {
