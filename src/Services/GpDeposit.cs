@@ -9,7 +9,7 @@ using UnityEngine;
 namespace WeekendDropsUI.Services
 {
     /// <summary>
-    /// Counting and submitting the collection coins (GP Coin, Tarcoin) the hall's "Turn in" wants.
+    /// Counting and submitting the coins (GP Coin, Tarcoin) that the deposit screen turns into GP.
     /// </summary>
     internal static class GpDeposit
     {
@@ -181,12 +181,12 @@ namespace WeekendDropsUI.Services
             return CollectCoins(ic, tpl, out diag).Values.ToList();
         }
 
-        /// <summary>Submit `target` coins to the hub game. This removes the native item it submits.</summary>
+        /// <summary>Submit `target` GP coins for a deposit. This removes the stash items it submits.</summary>
         public static IEnumerator DepositCoins(int target, Action<int> removed = null)
         {
             return Deposit(GpCoinTpl, target, removed);
         }
-        /// <summary>Submit Tarcoins. The hall calls this Turn in.</summary>
+        /// <summary>Submit `target` Tarcoins for a deposit, the same way.</summary>
         public static IEnumerator DepositTarcoins(int target, Action<int> removed = null)
         {
             return Deposit(TarcoinTpl, target, removed);
