@@ -102,10 +102,10 @@ namespace WeekendDropsUI.Tests
             // Done and claimed elsewhere between two fetches; the GP mark tells when each fetch landed.
             host.Server.Change(s => { Done(s.Weekly.Challenges[0]); s.Weekly.ClaimedTiers.Add(3); s.Weekly.GpCoins = 6000; });
             Reopen(host, "6,000");
+            Assert.True(host.Shows("Challenge complete") && host.Shows("Drop unlocked"));
             host.Server.Change(s => s.Weekly.GpCoins = 7000);
             Reopen(host, "7,000");
 
-            Assert.True(host.Shows("Challenge complete") && host.Shows("Drop unlocked"));
             Assert.Single(host.Log, l => l.Data.ToString().Contains("Challenge complete: "));
             Assert.True(host.Logged("Challenge complete: Kill 20 Scavs"));
             Assert.Single(host.Log, l => l.Data.ToString().Contains("Tier unlocked: 3"));
