@@ -416,8 +416,8 @@ namespace WeekendDropsUI.UI
             float tabOffset = Mathf.Lerp(_tab >= _tabAnimFrom ? 28f : -28f, 0f, EaseOut(tabAnimP));
             float bx = cx + tabOffset;
             // The body's buttons under the open DEBUG palette, drawn before it, would take its clicks.
-            bool underPalette = _debugOpen && _rDebugRows.Contains(Event.current.mousePosition);
-            if (underPalette) GUI.enabled = false;
+            bool bodyEnabled = GUI.enabled;
+            if (_debugOpen && _rDebugRows.Contains(Event.current.mousePosition)) GUI.enabled = false;
             switch (_tab)
             {
                 case 0: DrawWeeklyContent(bx, y, maxCw, bodyH); break;
@@ -427,7 +427,7 @@ namespace WeekendDropsUI.UI
                 case 4: DrawCollectionContent(bx, y, maxCw, bodyH); break;
                 case 5: DrawStatsContent(bx, y, maxCw, bodyH); break;
             }
-            if (underPalette) GUI.enabled = prevEnabled && !modal;
+            GUI.enabled = bodyEnabled;
 
             DrawFooter(cx, footerY, maxCw);
             GUI.enabled = prevEnabled;
