@@ -71,7 +71,7 @@ namespace WeekendDropsUI
         private float _nextMenuVisCheck;
         private int _contractKills;                   // your own contract kills this raid
         private int _crewDown;                        // contract targets down this raid, by you or not
-        private string _completedContractId;               // set once the contract is done this raid, awaiting extract
+        private string _completedContractId;          // set once the contract is done this raid, awaiting extract
 
         // Configuration Manager, when installed: while its window is open our UI is not drawn.
         private BepInEx.BaseUnityPlugin _configManager;
