@@ -433,7 +433,7 @@ namespace WeekendDropsUI.UI
                 int row = i / perRow;            // which row it's on (0-based)
                 float px = gridX + col * (panelW + 22f);
                 float py = gridY + row * (panelH + 22f);
-    
+
                 if (_tabAnimStart >= 0f)
                 {
                     // Each panel's drop-in starts 0.07 s after the previous one, easing up from 30
